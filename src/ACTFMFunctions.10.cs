@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using Act.Shared;
 using Act.Framework;
 using Act.Framework.Contacts;
 using Microsoft.VisualBasic;
@@ -15,11 +14,8 @@ using Act.Framework.Opportunities;
 using Act.Framework.Notes;
 
 using System.Drawing.Imaging;
-using Act.Diagnostics;
-using Act.Framework.Updates;
 using Act.UI;
 using Act.Framework.SupplementalFiles;
-using Act.Framework.Calendar;
 using Keystroke.SQLFunctions;
 
 namespace ACTFMFunctions

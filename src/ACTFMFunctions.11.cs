@@ -13,9 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using ACTFMFunctions.SafetyExtensions;
 using ACTFMFunctions;
-using ACTFMFunctions.ACTFMDataQuery;
 using System.Linq.Expressions;
 
 namespace ACTFMFunctions

@@ -6,7 +6,6 @@ namespace ACTFMFunctions {
     using Act.Framework.Entities;
     using Act.Framework.Groups;
     using Act.Framework.Opportunities;
-    using Act.Framework.Products;
     using Microsoft.VisualBasic;
     using Microsoft.VisualBasic.CompilerServices;
     using System;
@@ -601,42 +600,42 @@ namespace ACTFMFunctions {
                                 // The raw text is converted to the type of the underlying database
                                 // field before assignment. A conversion failure leaves the field
                                 // empty without stopping the rest.
-                                opp.User1 = this.GetDataAsTypeForField(dblField1, User1);
+                                opp.User1 = GetDataAsTypeForField(dblField1, User1);
                             }
                             catch (System.Exception e35) {
                             }
                             try {
-                                opp.User2 = this.GetDataAsTypeForField(dblField2, User2);
+                                opp.User2 = GetDataAsTypeForField(dblField2, User2);
                             }
                             catch (System.Exception e36) {
                             }
                             try {
-                                opp.User3 = this.GetDataAsTypeForField(dblField3, User3);
+                                opp.User3 = GetDataAsTypeForField(dblField3, User3);
                             }
                             catch (System.Exception e37) {
                             }
                             try {
-                                opp.User4 = this.GetDataAsTypeForField(dblField4, User4);
+                                opp.User4 = GetDataAsTypeForField(dblField4, User4);
                             }
                             catch (System.Exception e38) {
                             }
                             try {
-                                opp.User5 = this.GetDataAsTypeForField(dblField5, User5);
+                                opp.User5 = GetDataAsTypeForField(dblField5, User5);
                             }
                             catch (System.Exception e39) {
                             }
                             try {
-                                opp.User6 = this.GetDataAsTypeForField(dblField6, User6);
+                                opp.User6 = GetDataAsTypeForField(dblField6, User6);
                             }
                             catch (System.Exception e40) {
                             }
                             try {
-                                opp.User7 = this.GetDataAsTypeForField(dblField7, User7);
+                                opp.User7 = GetDataAsTypeForField(dblField7, User7);
                             }
                             catch (System.Exception e41) {
                             }
                             try {
-                                opp.User8 = this.GetDataAsTypeForField(dblField8, User8);
+                                opp.User8 = GetDataAsTypeForField(dblField8, User8);
                             }
                             catch (System.Exception e42) {
                             }

@@ -848,9 +848,6 @@ namespace ACTFMFunctions
 
         private ACTFMFunctions actfmFunctions;
             
-        /// <summary>
-        /// Fields and Values start out null, so SetField throws until both arrays are assigned.
-        /// </summary>
         public ACTCompany(ActFramework ACTFM)
         {
             actfmFunctions = new ACTFMFunctions(ACTFM);
@@ -860,8 +857,8 @@ namespace ACTFMFunctions
         {
             // Each call appends one entry, and a repeated name is added again. Fields and Values
             // stay the same length only if both are changed only through this method.
-            Array.Resize(ref Fields, Fields.Length + 1);
-            Array.Resize(ref Values, Values.Length + 1);
+            Array.Resize(ref Fields, (Fields == null ? 0 : Fields.Length) + 1);
+            Array.Resize(ref Values, (Values == null ? 0 : Values.Length) + 1);
             Fields[Fields.Length - 1] = FieldName;
             // Values are stored as strings, whatever type was passed in.
             Values[Values.Length - 1] = Conversions.ToString(FieldValue);

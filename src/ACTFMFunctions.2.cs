@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ACTFMFunctions.ECNCustom;
-using Act.Shared;
 using Act.Framework;
 using Act.Shared.Collections;
 using Act.Data;
@@ -11,7 +9,6 @@ using Act.Framework.Companies;
 using Act.Framework.Groups;
 using Act.Framework.Notes;
 using Act.Framework.SupplementalFiles;
-using Act.Framework.ECN;
 using Act.Framework.ComponentModel;
 using Microsoft.VisualBasic;
 using System.Windows.Forms;

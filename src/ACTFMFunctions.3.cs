@@ -354,7 +354,7 @@ namespace ACTFMFunctions
                 // Validate the field exists
                 if (CheckField(MyField))
                 {
-                    var fdResults = ACTGetDBFieldObject(MyField.DisplayName, MyField.RequestedObjectType ?? MyField.RequestedName, false, false);
+                    var fdResults = ACTGetDBFieldObject(MyField.DisplayName, EntityType, false, false);
 
                     var TableDisplayName = "";
                     var ColumnDisplayName = "";

@@ -19,7 +19,6 @@ using cACT = Act.Framework.ActFramework;
 
 using blah = Act.Framework.Database.FieldDescriptor;
 using System.ComponentModel;
-using Act.Data.Agents;
 
 using System.Text.RegularExpressions;
 

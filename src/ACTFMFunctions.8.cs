@@ -10,7 +10,6 @@ using System.Windows.Forms;
 
 using Act.Data;
 using Act.Framework;
-using Act.Framework.ClientWindow;
 using Act.Framework.ComponentModel;
 using Act.Framework.Companies;
 using Act.Framework.Contacts;
@@ -110,7 +109,7 @@ namespace ACTFMFunctions
                         sqlCommand.ExecuteNonQuery();
                         sqlCommand.Dispose();
                     }
-                    else if (type == typeof(Group).ToString())
+                    else if (type == typeof(Act.Framework.Groups.Group).ToString())
                     {
                         SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEDATE = @CreateDate WHERE GROUPID = @RecordID", sqlConnection);
                         sqlCommand2.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
@@ -160,7 +159,7 @@ namespace ACTFMFunctions
                             sqlCommand.ExecuteNonQuery();
                             sqlCommand.Dispose();
                         }
-                        else if (type == typeof(Group).ToString())
+                        else if (type == typeof(Act.Framework.Groups.Group).ToString())
                         {
                             SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEUSERID = @CreateUserID WHERE GROUPID = @RecordID", sqlConnection);
                             sqlCommand2.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
@@ -687,6 +686,8 @@ namespace ACTFMFunctions
                     TempField.Field = field as DBFieldDescriptor;
                     TempField.ID = "";
                     TempField.FoundInDB = true;
+                    Act.Framework.Database.LengthAttribute LengthAtt = (Act.Framework.Database.LengthAttribute)field.Attributes[typeof(Act.Framework.Database.LengthAttribute)];
+                    TempField.Length = LengthAtt == null ? 0 : LengthAtt.Length;
                     TempField.RequestedName = null;
                     TempField.RequestedObjectType = null;
                     TempField.TableName = MEfield.TableName;
@@ -697,9 +698,9 @@ namespace ACTFMFunctions
 
             return output.ToArray();
         }
-        public Group ACTCreateGroup(ACTGroup Group)
+        public Act.Framework.Groups.Group ACTCreateGroup(ACTGroup Group)
         {
-            Group TempGroup = this.ACTFM.Groups.CreateGroup();
+            Act.Framework.Groups.Group TempGroup = this.ACTFM.Groups.CreateGroup();
             TempGroup.Name = Group.Name;
 
             if (Group.Fields != null)

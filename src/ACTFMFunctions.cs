@@ -1,4 +1,3 @@
-using Act;
 using Act.Framework;
 using Act.Framework.Activities;
 using Act.Framework.Companies;

@@ -1,0 +1,192 @@
+// Stand-in for the CRM host framework (not the host itself): opportunities, products, processes and stages,
+// and custom sub-entities.
+using System;
+using System.Collections.Generic;
+using Act.Framework.ComponentModel;
+using Act.Framework.Contacts;
+using Act.Framework.CustomEntities;
+using Act.Framework.Entities;
+using Act.Framework.MutableEntities;
+using Act.Framework.Opportunities;
+using Act.Framework.Shared;
+using Act.Shared.Collections;
+
+namespace Act.Framework.Opportunities
+{
+    public enum OpportunityStatus { Open = 0, Won = 1, Lost = 2, Inactive = 3 }
+
+    public enum StandardOpportunityField { Details = 0, User1 = 1, User2 = 2, User3 = 3, User4 = 4, User5 = 5, User6 = 6, User7 = 7, User8 = 8 }
+
+    public class Process
+    {
+        internal Process(string name) { Name = name; }
+
+        public string Name { get; }
+        public Stage[] Stages { get; internal set; }
+    }
+
+    public class Stage
+    {
+        internal Stage(Process process, string name)
+        {
+            Process = process;
+            Name = name;
+        }
+
+        public string Name { get; }
+        public Process Process { get; }
+    }
+
+    public class StageManagerInfo
+    {
+        internal readonly ActFramework Framework;
+
+        internal StageManagerInfo(ActFramework framework) { Framework = framework; }
+
+        public Process[] ActiveProcesses => throw new NotImplementedException();
+    }
+
+    public class Opportunity : ManagedEntity
+    {
+        internal Opportunity(ActFramework framework) : base(framework, "Opportunity") { OpportunityFields = new OpportunityFieldsCollection(this); }
+
+        public DateTime ActualCloseDate { get => Get<DateTime>("ACTUALCLOSEDATE"); set => Write("ACTUALCLOSEDATE", value); }
+        public string Competitor { get => Get<string>("COMPETITOR"); set => Write("COMPETITOR", value); }
+        public DateTime EstimatedCloseDate { get => Get<DateTime>("ESTIMATEDCLOSEDATE"); set => Write("ESTIMATEDCLOSEDATE", value); }
+        public bool IsPrivate { get => Get<bool>("ISPRIVATE"); set => Write("ISPRIVATE", value); }
+        public string Name { get => Get<string>("NAME"); set => Write("NAME", value); }
+        public DateTime OpenDate { get => Get<DateTime>("OPENDATE"); set => Write("OPENDATE", value); }
+        public OpportunityFieldsCollection OpportunityFields { get; }
+        public int Probability { get => Get<int>("PROBABILITY"); set => Write("PROBABILITY", value); }
+        public decimal ProductTotal { get => Get<decimal>("PRODUCTTOTAL"); set => Write("PRODUCTTOTAL", value); }
+        public string Reason { get => Get<string>("REASON"); set => Write("REASON", value); }
+        public string Source { get => Get<string>("REFERRED_BY"); set => Write("REFERRED_BY", value); }
+        public Stage Stage { get => Get<Stage>("STAGE"); set => Write("STAGE", value); }
+        public OpportunityStatus Status { get => Get<OpportunityStatus>("STATUS"); set => Write("STATUS", value); }
+        public object User1 { get => Read("OPPORTUNITY_FIELD_1"); set => Write("OPPORTUNITY_FIELD_1", value); }
+        public object User2 { get => Read("OPPORTUNITY_FIELD_2"); set => Write("OPPORTUNITY_FIELD_2", value); }
+        public object User3 { get => Read("OPPORTUNITY_FIELD_3"); set => Write("OPPORTUNITY_FIELD_3", value); }
+        public object User4 { get => Read("OPPORTUNITY_FIELD_4"); set => Write("OPPORTUNITY_FIELD_4", value); }
+        public object User5 { get => Read("OPPORTUNITY_FIELD_5"); set => Write("OPPORTUNITY_FIELD_5", value); }
+        public object User6 { get => Read("OPPORTUNITY_FIELD_6"); set => Write("OPPORTUNITY_FIELD_6", value); }
+        public object User7 { get => Read("OPPORTUNITY_FIELD_7"); set => Write("OPPORTUNITY_FIELD_7", value); }
+        public object User8 { get => Read("OPPORTUNITY_FIELD_8"); set => Write("OPPORTUNITY_FIELD_8", value); }
+
+        public ContactList GetContacts() => throw new NotImplementedException();
+        public OpportunityProductList GetProducts(SortCriteria[] sort) => throw new NotImplementedException();
+        public void UpdateCompanies(Guid[] add, Guid[] remove) => throw new NotImplementedException();
+        public void UpdateContacts(Guid[] add, Guid[] remove) => throw new NotImplementedException();
+        public void UpdateGroups(Guid[] add, Guid[] remove) => throw new NotImplementedException();
+        public void UpdateProducts(OpportunityProduct[] add, OpportunityProduct[] remove) => throw new NotImplementedException();
+    }
+
+    // The opportunity's fields by standard field or by column name.
+    public class OpportunityFieldsCollection
+    {
+        private readonly Opportunity opportunity;
+
+        internal OpportunityFieldsCollection(Opportunity opportunity) { this.opportunity = opportunity; }
+
+        public object this[StandardOpportunityField field]
+        {
+            set => opportunity.Write(field == StandardOpportunityField.Details ? "DETAILS" : "OPPORTUNITY_FIELD_" + (int)field, value);
+        }
+
+        public object this[string name, FieldNameType nameType]
+        {
+            set => opportunity.Write(name, value);
+        }
+    }
+
+    public class OpportunityList : EntityList<Opportunity>
+    {
+        internal OpportunityList(IEnumerable<Opportunity> items) : base(items) { }
+    }
+
+    public class OpportunityManager : EntityManager
+    {
+        internal OpportunityManager(ActFramework framework) : base(framework, "OPPORTUNITY") { }
+
+        public Opportunity CreateOpportunity() => throw new NotImplementedException();
+
+        public Opportunity CreateOpportunity(string name, OpportunityStatus status, Stage stage, DateTime estimatedCloseDate, bool isPrivate) =>
+            throw new NotImplementedException();
+
+        public OpportunityList GetOpportunities(SortCriteria[] sort) => throw new NotImplementedException();
+        public OpportunityList GetOpportunityAsOpportunityList(Opportunity opportunity) => new OpportunityList(new[] { opportunity });
+        public DBFieldDescriptor[] GetOpportunityFieldDescriptors() => GetFieldDescriptors();
+    }
+
+    public class OpportunityProduct : MutableEntity
+    {
+        internal OpportunityList Opportunities;
+
+        internal OpportunityProduct(ActFramework framework) : base(framework, "OpportunityProduct") { }
+
+        public decimal Cost { get => Get<decimal>("COST"); set => Write("COST", value); }
+        public decimal Discount { get => Get<decimal>("DISCOUNT"); set => Write("DISCOUNT", value); }
+        public string ItemNumber { get => Get<string>("ITEMNUMBER"); set => Write("ITEMNUMBER", value); }
+        public string Name { get => Get<string>("NAME"); set => Write("NAME", value); }
+        public decimal Price { get => Get<decimal>("PRICE"); set => Write("PRICE", value); }
+        public Guid ProductID { get; set; }
+        public decimal Quantity { get => Get<decimal>("QUANTITY"); set => Write("QUANTITY", value); }
+        public Guid RecordManagerID { get; internal set; }
+
+        public void SetOpportunities(OpportunityList opportunities) { Opportunities = opportunities; }
+    }
+
+    public class OpportunityProductInfo
+    {
+        internal OpportunityProductInfo() { }
+    }
+
+    public class OpportunityProductList : EntityList<OpportunityProduct>
+    {
+        internal OpportunityProductList(IEnumerable<OpportunityProduct> items) : base(items) { }
+    }
+
+    // A product of the product list.
+    public class Product : MutableEntity
+    {
+        internal Product(ActFramework framework) : base(framework, "Product") { }
+
+        public decimal Cost { get => Get<decimal>("COST"); internal set => Write("COST", value); }
+        public string ItemNumber { get => Get<string>("ITEMNUMBER"); internal set => Write("ITEMNUMBER", value); }
+        public string Name { get => Get<string>("NAME"); internal set => Write("NAME", value); }
+        public decimal Price { get => Get<decimal>("PRICE"); internal set => Write("PRICE", value); }
+    }
+
+    public class ProductManager : EntityManager
+    {
+        internal ProductManager(ActFramework framework) : base(framework, "PRODUCT")
+        {
+            OpportunityProductManager = new CustomSubEntityManager<OpportunityProduct>(framework, "OPPORTUNITYPRODUCT");
+        }
+
+        public CustomSubEntityManager<OpportunityProduct> OpportunityProductManager { get; }
+    }
+}
+
+namespace Act.Framework.CustomEntities
+{
+    public class CustomSubEntity : MutableEntity
+    {
+        internal CustomSubEntity(ActFramework framework, string entityName) : base(framework, entityName) { }
+    }
+
+    public class CustomSubEntityManager<T> : EntityManager where T : MutableEntity
+    {
+        internal CustomSubEntityManager(ActFramework framework, string entity) : base(framework, entity) { }
+
+        public T CreateCustomEntity() => throw new NotImplementedException();
+    }
+
+    public class CustomEntityManager
+    {
+        internal readonly ActFramework Framework;
+
+        internal CustomEntityManager(ActFramework framework) { Framework = framework; }
+
+        public CustomSubEntityManager<T> GetSubEntityManager<T>(string name) where T : MutableEntity => throw new NotImplementedException();
+    }
+}

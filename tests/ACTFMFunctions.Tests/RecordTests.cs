@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using Act.Framework;
+using Act.Framework.ComponentModel;
+using Act.Framework.Contacts;
+using Act.Framework.MutableEntities;
+using Xunit;
+
+namespace ACTFMFunctions.Tests
+{
+    // J1-J5: create contacts, companies and groups, read and write their fields.
+    public class RecordTests
+    {
+        private readonly ActFramework framework = new ActFramework("TestDB", "Chris Huffman", "Allison Mikola");
+        private readonly ACTFMFunctions functions;
+
+        public RecordTests() { functions = new ACTFMFunctions(framework); }
+
+        // What the host holds for a field, read through the host's own descriptor.
+        private static object Stored(MutableEntity record, DBFieldDescriptor[] fields, string displayName) =>
+            fields.First(f => f.DisplayName == displayName).GetValue(record);
+
+        private Contact NewContact()
+        {
+            var contact = new ACTContact(framework) { FullName = "Mary Smith" };
+            contact.SetField("City", "Scottsdale");
+            contact.SetField("Zip", "85251");
+            contact.SetField("Mobile", "480-555-0199");
+            return functions.ACTCreateContact(contact);
+        }
+
+        [Fact]
+        public void CreateContactSavesTheFieldsGiven()
+        {
+            var contact = NewContact();
+            var fields = framework.Contacts.GetContactFieldDescriptors();
+            Assert.Equal(contact, framework.Contacts.GetContactsByID(null, contact.ID)[0]);
+            Assert.Equal("Mary Smith", contact.FullName);
+            Assert.Equal("Scottsdale", Stored(contact, fields, "City"));
+            Assert.Equal("85251", Stored(contact, fields, "ZIP Code"));
+            Assert.Equal("480-555-0199", Stored(contact, fields, "Mobile Phone"));
+        }
+
+        [Fact]
+        public void CreateCompanySavesTheFieldsGiven()
+        {
+            var company = new ACTCompany(framework) { Name = "Smith & Co", City = "Tempe", Fax = "480-555-0100", Website = "smith.example" };
+            company.SetField("Industry", "Software");
+            var saved = functions.ACTCreateCompany(company);
+            var fields = framework.Companies.GetCompanyFieldDescriptors();
+            Assert.Equal("Smith & Co", saved.Name);
+            Assert.Equal("Tempe", Stored(saved, fields, "City"));
+            Assert.Equal("480-555-0100", Stored(saved, fields, "Fax"));
+            Assert.Equal("smith.example", Stored(saved, fields, "Web Site"));
+            Assert.Equal("Software", Stored(saved, fields, "Industry"));
+        }
+
+        [Fact]
+        public void CreateGroupSavesTheFieldsGiven()
+        {
+            var group = new ACTGroup(framework) { Name = "West Region" };
+            group.SetField("Description", "Customers west of the Rockies");
+            var saved = functions.ACTCreateGroup(group);
+            var fields = framework.Groups.GetGroupFieldDescriptors();
+            Assert.Equal("West Region", saved.Name);
+            Assert.Equal("Customers west of the Rockies", Stored(saved, fields, "Description"));
+        }
+
+        [Fact]
+        public void GetDataAndGetDataNowReadAField()
+        {
+            var contact = NewContact();
+            Assert.Equal("Scottsdale", functions.GetData(contact, "City"));
+            Assert.Equal("Scottsdale", functions.GetDataNow(contact, "City"));
+            Assert.Equal(contact.ID.ToString(), functions.GetData(contact, "ID"));
+        }
+
+        [Fact]
+        public void SetDataWritesAndCutsAValueTooLongForItsField()
+        {
+            var contact = NewContact();
+            var fields = framework.Contacts.GetContactFieldDescriptors();
+            functions.SetData(contact, "City", "Tempe");
+            Assert.Equal("Tempe", Stored(contact, fields, "City"));
+
+            object longName = "Llanfairpwllgwyngyllgogerychwyrndrobwll";
+            functions.SetDataWithField(contact, fields.First(f => f.DisplayName == "City"), ref longName);
+            Assert.Equal("Llanfairpwllgwyngyllgogerychwy", Stored(contact, fields, "City"));
+
+            functions.SetData(contact, "First Name", "Maria");
+            Assert.Equal("Maria Smith", contact.FullName);
+        }
+
+        [Fact]
+        public void GetDataAsTypeForFieldConvertsToTheFieldsType()
+        {
+            var fields = framework.Contacts.GetContactFieldDescriptors();
+            Assert.Equal(new DateTime(2024, 3, 5), ACTFMFunctions.GetDataAsTypeForField(fields.First(f => f.DisplayName == "Birth Date"), "2024-03-05"));
+        }
+
+        [Fact]
+        public void UnknownFieldNamesAreIgnored()
+        {
+            var contact = NewContact();
+            functions.SetData(contact, "No Such Field", "x", NoErrors: true);
+            Assert.Equal("", functions.GetDataNow(contact, "No Such Field"));
+            Assert.Null(functions.ACTGetDBFieldObject("No Such Field", "Contact"));
+        }
+
+        [Fact]
+        public void EmptyValuesClearTheField()
+        {
+            var contact = NewContact();
+            var fields = framework.Contacts.GetContactFieldDescriptors();
+            functions.SetData(contact, "City", "");
+            Assert.Equal("", Stored(contact, fields, "City"));
+            functions.SetData(contact, "Birth Date", "2024-03-05");
+            functions.SetData(contact, "Birth Date", "");
+            Assert.Null(Stored(contact, fields, "Birth Date"));
+            Assert.Equal("", functions.GetDataNow(contact, "Birth Date"));
+        }
+    }
+}
