@@ -20,7 +20,6 @@ namespace ContactExample
             contact.SetField("E-mail", "mary@example.com");
             var record = functions.ACTCreateContact(contact);
             functions.SetData(record, "State", "AZ");
-            record.Update();
 
             foreach (var field in new[] { "Contact", "Company", "City", "State", "Phone", "E-mail" })
                 Console.WriteLine(field + ": " + functions.GetData(record, field));
