@@ -981,10 +981,9 @@ namespace ACTFMFunctions
             int NrOfAttributes = ctDescriptor.Attributes.Count - 1;
             for (int j = 0; j <= NrOfAttributes; j++)
             {
-                // The full type name is compared as text with this exact casing, so if the runtime
-                // name is cased differently, nothing matches and 0 is returned. The last matching
-                // attribute wins.
-                if (((object)ctDescriptor.Attributes[j]).GetType().ToString() == "Act.FrameWork.Database.DecimalPrecisionAttribute")
+                // The full type name is compared as text ignoring case, as in GetPicklistName. The
+                // last matching attribute wins.
+                if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.DecimalPrecisionAttribute", StringComparison.OrdinalIgnoreCase))
                 {
                     theLeftPrec = ((DecimalPrecisionAttribute)(object)ctDescriptor.Attributes[j]).LeftPrecision;
                 }
@@ -1005,7 +1004,7 @@ namespace ACTFMFunctions
             int NrOfAttributes = ctDescriptor.Attributes.Count - 1;
             for (int j = 0; j <= NrOfAttributes; j++)
             {
-                if (((object)ctDescriptor.Attributes[j]).GetType().ToString() == "Act.FrameWork.Database.DecimalPrecisionAttribute")
+                if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.DecimalPrecisionAttribute", StringComparison.OrdinalIgnoreCase))
                 {
                     theRightPrec = ((DecimalPrecisionAttribute)(object)ctDescriptor.Attributes[j]).RightPrecision;
                 }
@@ -1027,7 +1026,7 @@ namespace ACTFMFunctions
             for (int j = 0; j <= NrOfAttributes; j++)
             {
                 // A field with no mask attribute returns an empty string.
-                if (((object)ctDescriptor.Attributes[j]).GetType().ToString() == "Act.FrameWork.Database.MaskAttribute")
+                if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.MaskAttribute", StringComparison.OrdinalIgnoreCase))
                 {
                     theFormat = ((MaskAttribute)(object)ctDescriptor.Attributes[j]).Mask;
                 }

@@ -15,10 +15,9 @@ namespace ACTFMFunctions
 
             if (key == null)
             {
-                // The fallback creates the path under Software, while the first open is relative
-                // to CurrentUser, so both agree only if regPath is resolved the same way.
-                key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software", true);
-                key = key.CreateSubKey(regPath);
+                // The fallback creates the same path that the first open looked for, so
+                // SetRegistry finds it afterwards.
+                key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regPath);
             }
 
             try

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Act.Framework.ComponentModel;
 
 namespace Act.Framework.Database
 {
@@ -10,26 +11,29 @@ namespace Act.Framework.Database
 
     public enum FieldDescriptorAccess { Read = 0 }
 
-    // The definition of a field of the database (not a record's field value).
+    // The definition of a field of the database (not a record's field value), over the schema's
+    // descriptor of that field.
     public class FieldDescriptor
     {
-        private readonly int size;
+        internal readonly DBFieldDescriptor Field;
 
-        internal FieldDescriptor(string name, int size, AttributeCollection attributes)
+        internal FieldDescriptor(DBFieldDescriptor field)
         {
-            Name = name;
-            this.size = size;
-            Attributes = attributes;
+            Field = field;
+            IsReadOnly = field.ReadOnly;
         }
 
-        public bool AllowEmpty { get; internal set; }
-        public AttributeCollection Attributes { get; }
-        public bool IsPrimary { get; internal set; }
+        public bool AllowEmpty => Field.AllowEmpty;
+        public AttributeCollection Attributes => Field.Attributes;
+        public bool IsPrimary => Field.Primary;
+        // Changed here; the schema takes it when the field is saved.
         public bool IsReadOnly { get; set; }
-        public bool IsTracked { get; internal set; }
-        public string Name { get; }
+        public bool IsTracked => Field.Tracked;
+        // The field's name: its alias where it has one ("OPPORTUNITY FIELD 1"), else its display name.
+        public string Name => Field.AliasName;
 
-        public int GetSize() => size;
+        // The size in bytes: two per character.
+        public int GetSize() => Field.Length * 2;
     }
 
     public class FieldDescriptorCollection
@@ -53,9 +57,17 @@ namespace Act.Framework.Database
 
         internal FieldManager(ActFramework framework) { Framework = framework; }
 
-        public FieldDescriptorCollection GetFields(RecordType recordType) => throw new NotImplementedException();
-        public FieldDescriptorCollection GetFields(RecordType recordType, FieldDescriptorAccess access) => throw new NotImplementedException();
-        public void Save(FieldDescriptor field) => throw new NotImplementedException();
+        // The entity of each record type, in RecordType's numbering.
+        internal static readonly string[] Entities = { "CONTACT", "COMPANY", "GROUP", "OPPORTUNITY", "PRODUCT" };
+
+        // The fields of a record type, from the database's schema of that entity.
+        public FieldDescriptorCollection GetFields(RecordType recordType) =>
+            new FieldDescriptorCollection(Framework.Schema(Entities[(int)recordType]).Select(f => new FieldDescriptor(f)));
+
+        public FieldDescriptorCollection GetFields(RecordType recordType, FieldDescriptorAccess access) => GetFields(recordType);
+
+        // Stores the changed definition in the schema.
+        public void Save(FieldDescriptor field) { field.Field.ReadOnly = field.IsReadOnly; }
     }
 
     public class DatabaseManager
@@ -64,8 +76,11 @@ namespace Act.Framework.Database
 
         internal DatabaseManager(ActFramework framework) { Framework = framework; }
 
-        public void LockDatabase(DatabaseLockReason reason) => throw new NotImplementedException();
-        public void UnlockDatabase() => throw new NotImplementedException();
+        // Why the database is locked, or null when it is not.
+        internal DatabaseLockReason? Lock;
+
+        public void LockDatabase(DatabaseLockReason reason) { Lock = reason; }
+        public void UnlockDatabase() { Lock = null; }
     }
 
     public class PickList
@@ -87,6 +102,11 @@ namespace Act.Framework.Database
 
         internal PickListManager(ActFramework framework) { Framework = framework; }
 
-        public PickList GetPickList(Guid id) => throw new NotImplementedException();
+        // A field's pick list bears the name of the first field that uses it; null for an unknown id.
+        public PickList GetPickList(Guid id) =>
+            FieldManager.Entities.SelectMany(e => Framework.Schema(e))
+                .Where(f => f.Attributes.OfType<PickListAttribute>().Any(a => a.PickListID == id))
+                .Select(f => new PickList(id, f.DisplayName))
+                .FirstOrDefault();
     }
 }

@@ -24,10 +24,20 @@ namespace Act.Framework.SupplementalFiles
         internal readonly string DisplayName;
     }
 
-    // The user's personal supplemental files store.
+    // The user's personal supplemental files store, kept in the host's database.
     public class Personal
     {
-        internal Personal() { }
+        private readonly SupplementalFilesDatabase sfDB;
+
+        internal Personal(Act.Data.CommandLoader loader) { sfDB = new SupplementalFilesDatabase(loader); }
+    }
+
+    // The store's access to the database, through the session's command loader.
+    internal class SupplementalFilesDatabase
+    {
+        private readonly Act.Data.CommandLoader commandLoader;
+
+        internal SupplementalFilesDatabase(Act.Data.CommandLoader loader) { commandLoader = loader; }
     }
 
     public class SupplementalFileManagerInfo
@@ -36,7 +46,10 @@ namespace Act.Framework.SupplementalFiles
 
         internal SupplementalFileManagerInfo(ActFramework framework) { Framework = framework; }
 
-        public Personal Personal => throw new NotImplementedException();
+        private Personal personal;
+
+        // Made on first use: the session is opened after this manager.
+        public Personal Personal => personal ?? (personal = new Personal(((Act.Data.SessionManager)Framework.SessionManager).Loader));
 
         public Attachment CreateAttachment(AttachmentMate mate, string path, string displayName, bool copyFile) =>
             new Attachment(mate, path, displayName);

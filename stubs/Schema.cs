@@ -134,6 +134,7 @@ namespace Act.Framework.ComponentModel
         internal readonly string AliasName;
         internal readonly int Length;
         internal bool ReadOnly;
+        internal bool Primary, Tracked, AllowEmpty = true;
 
         public FieldDataType ACTFieldType { get; }
         public string ColumnName { get; }
@@ -320,6 +321,14 @@ namespace Act.Framework.ComponentModel
             if (entity == "CONTACT" || entity == "COMPANY" || entity == "OPPORTUNITY")
                 foreach (var f in result)
                     f.ReadOnly = f.ColumnName == "CREATEDATE" || f.ColumnName == "EDITDATE";
+            // The field settings: a record's name is required, a contact's company and business
+            // address are primary (shared with the company), and its ID/Status changes make history.
+            foreach (var f in result)
+            {
+                f.AllowEmpty = f.ColumnName != "NAME";
+                f.Primary = entity == "CONTACT" && (f.ColumnName == "COMPANYNAME" || f.ColumnName.StartsWith("BUSINESS_") && f.ColumnName != "BUSINESS_EMAIL");
+                f.Tracked = entity == "CONTACT" && f.ColumnName == "IDSTATUS";
+            }
             return result.ToArray();
         }
     }
