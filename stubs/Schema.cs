@@ -134,7 +134,7 @@ namespace Act.Framework.ComponentModel
         internal readonly string AliasName;
         internal readonly int Length;
         internal bool ReadOnly;
-        internal bool Primary, Tracked, AllowEmpty = true;
+        internal bool Primary, Tracked, AllowEmpty;
 
         public FieldDataType ACTFieldType { get; }
         public string ColumnName { get; }
