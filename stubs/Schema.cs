@@ -154,7 +154,7 @@ namespace Act.Framework.ComponentModel
         public override void SetValue(object component, object value)
         {
             if (ReadOnly)
-                throw new InvalidOperationException("The field " + display + " is read-only.");
+                throw new InvalidOperationException("Cannot write to " + display + ": it is a read-only field.");
             if (value is string s && Length > 0 && s.Length > Length)
                 throw new ArgumentException("The value is longer than the field " + display + " allows (" + Length + ").");
             ((MutableEntity)component).Write(ColumnName, value);

@@ -92,6 +92,17 @@ namespace ACTFMFunctions.Tests
         }
 
         [Fact]
+        public void SetDataMakesAReadOnlyFieldWritableAndWrites()
+        {
+            var contact = NewContact();
+            var fields = framework.Contacts.GetContactFieldDescriptors();
+            functions.SetIsReadOnly("City", EntityType.Contact, true);
+            functions.SetData(contact, "City", "Mesa");
+            Assert.Equal("Mesa", Stored(contact, fields, "City"));
+            Assert.False(fields.First(f => f.DisplayName == "City").IsReadOnly);
+        }
+
+        [Fact]
         public void GetDataAsTypeForFieldConvertsToTheFieldsType()
         {
             var fields = framework.Contacts.GetContactFieldDescriptors();
