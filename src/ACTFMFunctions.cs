@@ -307,9 +307,9 @@ namespace ACTFMFunctions
                 if (FileBytes != null)
                 {
                     // The file name has characters Windows does not allow stripped and is put in
-                    // the temp folder; doubled backslashes from the joined separator are
-                    // collapsed.
-                    string OriginalFilePath = (Path.GetTempPath() + @"\" + FileName.ToString().Replace(":", "").Replace("*", "").Replace("?", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "").Replace("/", "")).Replace(@"\\", @"\");
+                    // the temp folder; the separator joined on is the system's, and doubled
+                    // separators from it are collapsed.
+                    string OriginalFilePath = (Path.GetTempPath() + Path.DirectorySeparatorChar + FileName.ToString().Replace(":", "").Replace("*", "").Replace("?", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "").Replace("/", "")).Replace(new string(Path.DirectorySeparatorChar, 2), Path.DirectorySeparatorChar.ToString());
                     // Base and extension assume a three-letter extension: "report.pdf" gives
                     // "report" and ".pdf", while "data.xlsx" would give "data." and "xlsx".
                     string FileBase = Strings.Mid(OriginalFilePath, 1, Strings.Len(OriginalFilePath) - 4);

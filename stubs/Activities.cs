@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using Act.Framework.Activities;
 using Act.Framework.Companies;
 using Act.Framework.Contacts;
@@ -20,7 +21,14 @@ namespace Act.Framework
 
         internal CalendarDelegates(ActFramework framework) { Framework = framework; }
 
-        public CalendarDelegateGrantor GetCalendarDelegateGrantorByAccessorId(Guid accessorId) => throw new NotImplementedException();
+        // Every user of the database other than the one logged on shares their calendar with the
+        // logged-on user. A user is named by their ID or by their own contact's ID.
+        public CalendarDelegateGrantor GetCalendarDelegateGrantorByAccessorId(Guid accessorId)
+        {
+            var user = Framework.Users.Users.FirstOrDefault(u => u.ID == accessorId || u.MyRecord == accessorId);
+            if (user == null || user == Framework.CurrentUser) return null;
+            return new CalendarDelegateGrantor(user.ID, user.MyRecord);
+        }
 
         public class CalendarDelegateGrantor
         {
@@ -68,12 +76,15 @@ namespace Act.Framework.Activities
         internal ActivityRecurSpec() { }
     }
 
-    // A scheduled activity as the host reads it back.
+    // A scheduled activity as the host reads it back; it keeps the template it was saved from.
     public class Activity : MutableEntity
     {
         internal Activity(ActFramework framework) : base(framework, "Activity") { }
 
+        internal ActivityTemplate Template;
+
         public Guid ActivityId { get; internal set; }
+        // The user the activity is scheduled for.
         public Guid OrganizeUserId { get; internal set; }
     }
 
@@ -93,7 +104,8 @@ namespace Act.Framework.Activities
         public void Add(Contact contact) { Items.Add(contact); }
     }
 
-    // A new activity being filled in; Update schedules it.
+    // A new activity being filled in; Update schedules it. It is scheduled for the logged-on user
+    // unless created for another user or given an organizer.
     public class ActivityTemplate
     {
         internal readonly ActFramework Framework;
@@ -102,11 +114,16 @@ namespace Act.Framework.Activities
         internal OpportunityList Opportunities;
         internal Guid CreateUserID;
         internal Guid RecordManagerID;
+        internal Guid ScheduledForID;
+        internal Activity Saved;
 
-        internal ActivityTemplate(ActFramework framework)
+        internal ActivityTemplate(ActFramework framework, Guid scheduledFor)
         {
             Framework = framework;
             ActivityContacts = new ActivityContactCollection();
+            CreateUserID = RecordManagerID = framework.CurrentUser?.ID ?? Guid.Empty;
+            ScheduledForID = scheduledFor;
+            Priority = framework.Activities.GetActivityPriority(StandardActivityPriority.Medium);
         }
 
         public ActivityContactCollection ActivityContacts { get; }
@@ -120,8 +137,9 @@ namespace Act.Framework.Activities
         public bool IsTimeless { get; set; }
         public int LeadMinutes { get; set; }
         public string Location { get; set; }
-        public DateTime OccurEndTime { get; set; }
-        public DateTime OccurTime { get; set; }
+        // The occurrence's times are the activity's start and end.
+        public DateTime OccurEndTime { get => EndTime; set => EndTime = value; }
+        public DateTime OccurTime { get => StartTime; set => StartTime = value; }
         public CalendarDelegates.CalendarDelegateGrantor Organizer { get; set; }
         public ActivityPriority Priority { get; set; }
         public ActivityRecurSpec RecurSpec { get; set; }
@@ -135,21 +153,61 @@ namespace Act.Framework.Activities
         public void SetOpportunities(OpportunityList opportunities) { Opportunities = opportunities; }
         public void SetRecordManagerID(Guid userId) { RecordManagerID = userId; }
 
-        public void Update() => throw new NotImplementedException();
+        // Saves the activity (the first time with a new ID) for the organizer, if one was given.
+        public void Update()
+        {
+            if (Saved == null)
+            {
+                Saved = new Activity(Framework) { Template = this };
+                ActivityId = Saved.ID;
+            }
+            Saved.ActivityId = ActivityId;
+            Saved.OrganizeUserId = Organizer?.Key ?? ScheduledForID;
+            Saved.Write("REGARDING", Regarding);
+            Saved.Write("DETAILS", Details);
+            Saved.Write("LOCATION", Location);
+            Saved.Write("STARTDATETIME", StartTime);
+            Saved.Write("ENDDATETIME", EndTime);
+            Saved.Update();
+        }
     }
 
     public class ActivityManager : EntityManager
     {
+        private readonly Dictionary<StandardActivityType, ActivityType> types = new Dictionary<StandardActivityType, ActivityType>
+        {
+            [StandardActivityType.Call] = new ActivityType("Call"),
+            [StandardActivityType.Meeting] = new ActivityType("Meeting"),
+            [StandardActivityType.ToDo] = new ActivityType("To-Do"),
+            [StandardActivityType.CallHistory] = new ActivityType("Call History"),
+        };
+
+        private readonly ActivityPriority[] priorities =
+            Enum.GetValues(typeof(StandardActivityPriority)).Cast<StandardActivityPriority>().Select(p => new ActivityPriority((int)p, p.ToString())).ToArray();
+
         internal ActivityManager(ActFramework framework) : base(framework, "ACTIVITY") { }
 
-        public ActivityTemplate CreateActivity() => throw new NotImplementedException();
-        public ActivityTemplate CreateActivity(ActivityType type, DateTime start, DateTime end, Guid organizer) => throw new NotImplementedException();
-        public ActivityList GetActivitiesForContact(Contact contact, FirstInstanceRestriction restriction) => throw new NotImplementedException();
-        public ActivityList GetActivityInstancesByActivityId(Guid activityId) => throw new NotImplementedException();
-        public ActivityPriority[] GetActivityPriorities(bool activeOnly) => throw new NotImplementedException();
-        public ActivityPriority GetActivityPriority(StandardActivityPriority priority) => throw new NotImplementedException();
-        public ActivityPriority GetActivityPriority(string name) => throw new NotImplementedException();
-        public ActivityType GetActivityType(StandardActivityType type) => throw new NotImplementedException();
-        public ActivityType GetActivityType(string name) => throw new NotImplementedException();
+        public ActivityTemplate CreateActivity() => new ActivityTemplate(Framework, Framework.CurrentUser?.ID ?? Guid.Empty);
+
+        public ActivityTemplate CreateActivity(ActivityType type, DateTime start, DateTime end, Guid organizer) =>
+            new ActivityTemplate(Framework, organizer) { Type = type, StartTime = start, EndTime = end };
+
+        public ActivityList GetActivitiesForContact(Contact contact, FirstInstanceRestriction restriction) =>
+            new ActivityList(Framework.Saved<Activity>().Where(a => a.Template.ActivityContacts.Items.Contains(contact)));
+
+        public ActivityList GetActivityInstancesByActivityId(Guid activityId) =>
+            new ActivityList(Framework.Saved<Activity>().Where(a => a.ActivityId == activityId));
+
+        public ActivityPriority[] GetActivityPriorities(bool activeOnly) => priorities;
+
+        public ActivityPriority GetActivityPriority(StandardActivityPriority priority) => priorities[(int)priority];
+
+        public ActivityPriority GetActivityPriority(string name) =>
+            priorities.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
+
+        public ActivityType GetActivityType(StandardActivityType type) => types[type];
+
+        public ActivityType GetActivityType(string name) =>
+            types.Values.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
     }
 }

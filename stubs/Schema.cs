@@ -286,6 +286,7 @@ namespace Act.Framework.ComponentModel
                 F("Details", "DETAILS", FieldDataType.Memo, 0),
                 F("Location", "LOCATION", FieldDataType.Character, 128),
                 F("Start Time", "STARTDATETIME", FieldDataType.DateTime, 0),
+                F("End Time", "ENDDATETIME", FieldDataType.DateTime, 0),
             },
         };
 
