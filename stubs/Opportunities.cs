@@ -2,6 +2,7 @@
 // and custom sub-entities.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Act.Framework.ComponentModel;
 using Act.Framework.Contacts;
 using Act.Framework.CustomEntities;
@@ -10,6 +11,9 @@ using Act.Framework.MutableEntities;
 using Act.Framework.Opportunities;
 using Act.Framework.Shared;
 using Act.Shared.Collections;
+
+// The tests read an opportunity's company and group links, which the library only writes.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ACTFMFunctions.Tests")]
 
 namespace Act.Framework.Opportunities
 {
@@ -41,9 +45,25 @@ namespace Act.Framework.Opportunities
     {
         internal readonly ActFramework Framework;
 
-        internal StageManagerInfo(ActFramework framework) { Framework = framework; }
+        // The database's sales processes, each with its stages in order.
+        internal StageManagerInfo(ActFramework framework)
+        {
+            Framework = framework;
+            ActiveProcesses = new[]
+            {
+                NewProcess("Standard Sales", "Lead", "Qualified", "Proposal", "Negotiation", "Closing"),
+                NewProcess("Renewal", "Review", "Quote", "Signed"),
+            };
+        }
 
-        public Process[] ActiveProcesses => throw new NotImplementedException();
+        public Process[] ActiveProcesses { get; }
+
+        private static Process NewProcess(string name, params string[] stages)
+        {
+            var process = new Process(name);
+            process.Stages = stages.Select(s => new Stage(process, s)).ToArray();
+            return process;
+        }
     }
 
     public class Opportunity : ManagedEntity
@@ -72,12 +92,36 @@ namespace Act.Framework.Opportunities
         public object User7 { get => Read("OPPORTUNITY_FIELD_7"); set => Write("OPPORTUNITY_FIELD_7", value); }
         public object User8 { get => Read("OPPORTUNITY_FIELD_8"); set => Write("OPPORTUNITY_FIELD_8", value); }
 
-        public ContactList GetContacts() => throw new NotImplementedException();
-        public OpportunityProductList GetProducts(SortCriteria[] sort) => throw new NotImplementedException();
-        public void UpdateCompanies(Guid[] add, Guid[] remove) => throw new NotImplementedException();
-        public void UpdateContacts(Guid[] add, Guid[] remove) => throw new NotImplementedException();
-        public void UpdateGroups(Guid[] add, Guid[] remove) => throw new NotImplementedException();
-        public void UpdateProducts(OpportunityProduct[] add, OpportunityProduct[] remove) => throw new NotImplementedException();
+        // The records the opportunity is linked to, by ID.
+        internal readonly List<Guid> ContactIDs = new List<Guid>(), CompanyIDs = new List<Guid>(), GroupIDs = new List<Guid>();
+
+        public ContactList GetContacts() => Framework.Contacts.GetContactsByID(null, ContactIDs.ToArray());
+
+        // The saved product lines linked to this opportunity.
+        public OpportunityProductList GetProducts(SortCriteria[] sort) =>
+            new OpportunityProductList(Framework.Saved<OpportunityProduct>().Where(p => p.Opportunities != null && p.Opportunities.Contains(this)));
+
+        public void UpdateCompanies(Guid[] add, Guid[] remove) => Link(CompanyIDs, add, remove);
+        public void UpdateContacts(Guid[] add, Guid[] remove) => Link(ContactIDs, add, remove);
+        public void UpdateGroups(Guid[] add, Guid[] remove) => Link(GroupIDs, add, remove);
+
+        // Adds product lines to the opportunity (saving them) and takes others off it.
+        public void UpdateProducts(OpportunityProduct[] add, OpportunityProduct[] remove)
+        {
+            foreach (var p in add ?? new OpportunityProduct[0])
+            {
+                p.SetOpportunities(new OpportunityList(new[] { this }));
+                p.Update();
+            }
+            foreach (var p in remove ?? new OpportunityProduct[0])
+                p.SetOpportunities(null);
+        }
+
+        private static void Link(List<Guid> links, Guid[] add, Guid[] remove)
+        {
+            links.RemoveAll(id => remove != null && remove.Contains(id));
+            links.AddRange((add ?? new Guid[0]).Where(id => !links.Contains(id)));
+        }
     }
 
     // The opportunity's fields by standard field or by column name.
@@ -107,12 +151,13 @@ namespace Act.Framework.Opportunities
     {
         internal OpportunityManager(ActFramework framework) : base(framework, "OPPORTUNITY") { }
 
-        public Opportunity CreateOpportunity() => throw new NotImplementedException();
+        // A new opportunity; Update saves it.
+        public Opportunity CreateOpportunity() => new Opportunity(Framework);
 
         public Opportunity CreateOpportunity(string name, OpportunityStatus status, Stage stage, DateTime estimatedCloseDate, bool isPrivate) =>
-            throw new NotImplementedException();
+            new Opportunity(Framework) { Name = name, Status = status, Stage = stage, EstimatedCloseDate = estimatedCloseDate, IsPrivate = isPrivate };
 
-        public OpportunityList GetOpportunities(SortCriteria[] sort) => throw new NotImplementedException();
+        public OpportunityList GetOpportunities(SortCriteria[] sort) => new OpportunityList(Framework.Saved<Opportunity>());
         public OpportunityList GetOpportunityAsOpportunityList(Opportunity opportunity) => new OpportunityList(new[] { opportunity });
         public DBFieldDescriptor[] GetOpportunityFieldDescriptors() => GetFieldDescriptors();
     }
@@ -121,7 +166,10 @@ namespace Act.Framework.Opportunities
     {
         internal OpportunityList Opportunities;
 
-        internal OpportunityProduct(ActFramework framework) : base(framework, "OpportunityProduct") { }
+        internal OpportunityProduct(ActFramework framework) : base(framework, "OpportunityProduct")
+        {
+            RecordManagerID = framework.CurrentUser?.ID ?? Guid.Empty;
+        }
 
         public decimal Cost { get => Get<decimal>("COST"); set => Write("COST", value); }
         public decimal Discount { get => Get<decimal>("DISCOUNT"); set => Write("DISCOUNT", value); }
@@ -148,7 +196,14 @@ namespace Act.Framework.Opportunities
     // A product of the product list.
     public class Product : MutableEntity
     {
-        internal Product(ActFramework framework) : base(framework, "Product") { }
+        // An entry of the database's product list, as the host hands it out.
+        public Product(ActFramework framework, string name, string itemNumber, decimal cost, decimal price) : base(framework, "Product")
+        {
+            Name = name;
+            ItemNumber = itemNumber;
+            Cost = cost;
+            Price = price;
+        }
 
         public decimal Cost { get => Get<decimal>("COST"); internal set => Write("COST", value); }
         public string ItemNumber { get => Get<string>("ITEMNUMBER"); internal set => Write("ITEMNUMBER", value); }
@@ -160,7 +215,7 @@ namespace Act.Framework.Opportunities
     {
         internal ProductManager(ActFramework framework) : base(framework, "PRODUCT")
         {
-            OpportunityProductManager = new CustomSubEntityManager<OpportunityProduct>(framework, "OPPORTUNITYPRODUCT");
+            OpportunityProductManager = new CustomSubEntityManager<OpportunityProduct>(framework, "OPPORTUNITYPRODUCT", f => new OpportunityProduct(f));
         }
 
         public CustomSubEntityManager<OpportunityProduct> OpportunityProductManager { get; }
@@ -176,9 +231,15 @@ namespace Act.Framework.CustomEntities
 
     public class CustomSubEntityManager<T> : EntityManager where T : MutableEntity
     {
-        internal CustomSubEntityManager(ActFramework framework, string entity) : base(framework, entity) { }
+        private readonly Func<ActFramework, T> create;
 
-        public T CreateCustomEntity() => throw new NotImplementedException();
+        internal CustomSubEntityManager(ActFramework framework, string entity, Func<ActFramework, T> create) : base(framework, entity)
+        {
+            this.create = create;
+        }
+
+        // A new record of the sub-entity; Update saves it.
+        public T CreateCustomEntity() => create(Framework);
     }
 
     public class CustomEntityManager
@@ -187,6 +248,10 @@ namespace Act.Framework.CustomEntities
 
         internal CustomEntityManager(ActFramework framework) { Framework = framework; }
 
-        public CustomSubEntityManager<T> GetSubEntityManager<T>(string name) where T : MutableEntity => throw new NotImplementedException();
+        // The manager of a sub-entity by name; the database has only the opportunity products.
+        public CustomSubEntityManager<T> GetSubEntityManager<T>(string name) where T : MutableEntity =>
+            string.Equals(name, "OpportunityProduct", StringComparison.OrdinalIgnoreCase) && Framework.Products.OpportunityProductManager is CustomSubEntityManager<T> manager
+                ? manager
+                : throw new ArgumentException("The sub-entity " + name + " was not found.");
     }
 }

@@ -228,7 +228,7 @@ namespace Act.Framework.ComponentModel
             },
             ["OPPORTUNITY"] = new[]
             {
-                F("Opportunity Name", "NAME", FieldDataType.Character, 64),
+                F("Opportunity Name", "NAME", FieldDataType.Character, 65),
                 F("Status", "STATUS", FieldDataType.Number, 0),
                 F("Probability", "PROBABILITY", FieldDataType.Number, 0),
                 F("Stage", "STAGE", FieldDataType.Character, 0),
