@@ -149,5 +149,15 @@ namespace ACTFMFunctions.Tests
             var opp = ForContact(name, "Renewal", "Quote", DateTime.Today, DateTime.Today);
             Assert.Equal(name.Substring(0, FieldLength("Opportunity Name")), Stored(opp, "Opportunity Name"));
         }
+
+        // The library reads the length through ACTGetFieldLength, that is ActFramework.Fields.GetFields:
+        // this passes once the stand-in's FieldManager reports the opportunity fields.
+        [Fact]
+        public void UserFieldLongerThanItsFieldIsCut()
+        {
+            string text = new string('u', 40);
+            var opp = ForContact("Long user field", "Renewal", "Quote", DateTime.Today, DateTime.Today, text);
+            Assert.Equal(text.Substring(0, FieldLength("User 1")), Stored(opp, "User 1"));
+        }
     }
 }
