@@ -20,7 +20,7 @@ namespace Act.Framework.Shared
 
         public Guid RecordManagerID { get; private set; }
 
-        public void SetRecordManager(User user) { RecordManagerID = user?.ID ?? Guid.Empty; }
+        public void SetRecordManager(User user) { RecordManagerID = user.ID; }
     }
 }
 

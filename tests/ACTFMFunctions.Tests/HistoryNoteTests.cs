@@ -179,8 +179,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal(allison.ID, n6.ManageUserID);
         }
 
-        // Runs once the opportunities stand-in keeps an opportunity's contacts (UpdateContacts, GetContacts).
-        [Fact(Skip = "Opportunity.GetContacts and UpdateContacts are filled by the opportunities issue")]
+        [Fact]
         public void ANoteOnAnOpportunityIsLinkedToTheOpportunityAlone()
         {
             var contacts = NewContacts("Gus Seven");
