@@ -107,12 +107,12 @@ namespace Act.Framework.Opportunities
     {
         internal OpportunityManager(ActFramework framework) : base(framework, "OPPORTUNITY") { }
 
-        public Opportunity CreateOpportunity() => throw new NotImplementedException();
+        public Opportunity CreateOpportunity() => new Opportunity(Framework);
 
         public Opportunity CreateOpportunity(string name, OpportunityStatus status, Stage stage, DateTime estimatedCloseDate, bool isPrivate) =>
             throw new NotImplementedException();
 
-        public OpportunityList GetOpportunities(SortCriteria[] sort) => throw new NotImplementedException();
+        public OpportunityList GetOpportunities(SortCriteria[] sort) => Framework.Lookups.LookupOpportunitiesReplace(null).GetOpportunities(sort);
         public OpportunityList GetOpportunityAsOpportunityList(Opportunity opportunity) => new OpportunityList(new[] { opportunity });
         public DBFieldDescriptor[] GetOpportunityFieldDescriptors() => GetFieldDescriptors();
     }
