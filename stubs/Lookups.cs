@@ -299,7 +299,8 @@ namespace Act.Framework.Lookups
                 if (c.LogicalOperator == LogicalOperator.End) break;
             }
             if (list.Any(c => c.Column == null)) throw new InvalidOperationException("A criteria has no column.");
-            var found = records.Where(r => new Expression(list, r).Evaluate()).ToList();
+            var expression = new Expression(list);
+            var found = records.Where(expression.Matches).ToList();
             var keys = (sort ?? new SortCriteria[0]).Where(s => s?.Field != null).ToList();
             if (keys.Count == 0) return found;
             return found.OrderBy(r => r, Comparer<T>.Create((a, b) =>
@@ -317,12 +318,11 @@ namespace Act.Framework.Lookups
         private class Expression
         {
             private readonly List<object> tokens = new List<object>();
-            private readonly MutableEntity record;
+            private MutableEntity record;
             private int at;
 
-            internal Expression(List<Criteria> criteria, MutableEntity record)
+            internal Expression(List<Criteria> criteria)
             {
-                this.record = record;
                 for (int i = 0; i < criteria.Count; i++)
                 {
                     var c = criteria[i];
@@ -333,7 +333,12 @@ namespace Act.Framework.Lookups
                 }
             }
 
-            internal bool Evaluate() => tokens.Count == 0 || Or();
+            internal bool Matches(MutableEntity record)
+            {
+                this.record = record;
+                at = 0;
+                return tokens.Count == 0 || Or();
+            }
 
             private object Next => at < tokens.Count ? tokens[at] : null;
 
@@ -395,7 +400,7 @@ namespace Act.Framework.Lookups
                 }
             }
             string text = Text(value), wantedText = Text(wanted);
-            DateTime? date = Date(value);
+            DateTime? date = Date(value), wantedDate = Date(wanted);
             decimal days = Number(wanted) ?? 0;
             switch (op)
             {
@@ -408,8 +413,8 @@ namespace Act.Framework.Lookups
                 case OperatorEnum.GreaterThanOrEqualTo: return Compare(field, value, wanted) >= 0;
                 case OperatorEnum.LessThan: return Compare(field, value, wanted) < 0;
                 case OperatorEnum.LessThanOrEqualTo: return Compare(field, value, wanted) <= 0;
-                case OperatorEnum.OnOrAfter: return date.HasValue && Date(wanted).HasValue && date.Value.Date >= Date(wanted).Value.Date;
-                case OperatorEnum.OnOrBefore: return date.HasValue && Date(wanted).HasValue && date.Value.Date <= Date(wanted).Value.Date;
+                case OperatorEnum.OnOrAfter: return date.HasValue && wantedDate.HasValue && date.Value.Date >= wantedDate.Value.Date;
+                case OperatorEnum.OnOrBefore: return date.HasValue && wantedDate.HasValue && date.Value.Date <= wantedDate.Value.Date;
                 // Between takes "low;high".
                 case OperatorEnum.Between:
                     var range = wantedText.Split(';');
