@@ -438,7 +438,7 @@ namespace ACTFMFunctions
                         // An empty or null value with any operator other than ContainsData is
                         // turned into a "field is empty" test. Checkbox, date and number values
                         // were already converted above, so they never count as empty here.
-                        if (Conversions.ToBoolean(Operators.AndObject(Operators.OrObject(Operators.OrObject(Operators.ConditionalCompareObjectEqual(FieldValue[i], "", false), Operators.ConditionalCompareObjectEqual(FieldValue[i], string.Empty, false)), Operators.ConditionalCompareObjectEqual(FieldValue[i], null, false)), !SearchType[i].Equals(OperatorEnum.ContainsData))))
+                        if ((FieldValue[i] == null || Equals(FieldValue[i], "")) && !SearchType[i].Equals(OperatorEnum.ContainsData))
                         {
                             SearchType[i] = OperatorEnum.DoesNotContainData;
                             SQLValue = ValueEnum.Empty;

@@ -213,5 +213,17 @@ namespace ACTFMFunctions.Tests
             Assert.Equal(new[] { "Small Deal", "Big Deal" }, Names(found));
             Assert.Equal(new[] { "Small Deal" }, Names(functions.ACTGetOpportunitiesXML(Xml("|Competitor|Equal To|Acme||And", "|Opportunity Name|Starts With|Small||End"))));
         }
+
+        [Fact]
+        public void OpportunityCriteriaOnYesNoAndNumberFieldsCompareTheConvertedValue()
+        {
+            var fields = framework.Opportunities.GetOpportunityFieldDescriptors();
+            Save(framework.Opportunities.CreateOpportunity(), fields, "Opportunity Name", "Big Deal", "Private", true, "Total", 5000m);
+            Save(framework.Opportunities.CreateOpportunity(), fields, "Opportunity Name", "Small Deal", "Private", false, "Total", 500m);
+            OpportunityList Find(string field, string value) =>
+                functions.ACTGetOpportunities(new[] { field }, new object[] { value }, new[] { End }, new[] { Equal }, new byte[1], new byte[1]);
+            Assert.Equal(new[] { "Big Deal" }, Names(Find("Private", "Yes")));
+            Assert.Equal(new[] { "Small Deal" }, Names(Find("Total", "500")));
+        }
     }
 }
