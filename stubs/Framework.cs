@@ -34,8 +34,6 @@ namespace Act.Framework
     {
         internal readonly List<MutableEntity> Records = new List<MutableEntity>();
         private readonly Dictionary<string, DBFieldDescriptor[]> schema = new Dictionary<string, DBFieldDescriptor[]>();
-        private static readonly object InstallLock = new object();
-        private static bool installed;
 
         // The host's log-on: the database opened and its users, the first one logged on.
         public ActFramework(string database, params string[] userNames)
@@ -62,15 +60,9 @@ namespace Act.Framework
             StageManager = new StageManagerInfo(this);
             SupplementalFileManager = new SupplementalFileManagerInfo(this);
             SessionManager = new Act.Data.SessionManager(this);
-            // The host's installer records its update level where the opportunity field list reads it,
-            // once per process: frameworks made on parallel threads must not write the registry at once.
-            lock (InstallLock)
-            {
-                if (!installed)
-                    using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\ACT\\ACT7Updater"))
-                        key.SetValue("LastAppliedUpdateVersion", ActDatabase.SchemaVersion);
-                installed = true;
-            }
+            // The host's installer records its update level where the opportunity field list reads it.
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey("Software\\ACT\\ACT7Updater"))
+                key.SetValue("LastAppliedUpdateVersion", ActDatabase.SchemaVersion);
         }
 
         public ActDatabaseInfo ActDatabase { get; }

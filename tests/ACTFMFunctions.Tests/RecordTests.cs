@@ -6,6 +6,10 @@ using Act.Framework.Contacts;
 using Act.Framework.MutableEntities;
 using Xunit;
 
+// Each framework writes the host's install state to the registry, which Mono keeps in files that
+// two writers at once can corrupt: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ACTFMFunctions.Tests
 {
     // J1-J5: create contacts, companies and groups, read and write their fields.
