@@ -11,13 +11,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // The host's framework writes the registry on log-on, which Mono's registry does not take from
-    // two threads at once: these tests run apart from the others.
-    [CollectionDefinition("Host window", DisableParallelization = true)]
-    public class HostWindowCollection { }
-
     // J18: find the control that shows a field in the host's window.
-    [Collection("Host window")]
     public class ControlTests : IDisposable
     {
         private const string Panel = "Act.UI.Designer.Controls.Panel, Act.UI.Designer.Controls";
