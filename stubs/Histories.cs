@@ -17,7 +17,7 @@ namespace Act.Framework.Histories
     // The kind of a history (call, meeting, ...), as the caller hands it in.
     public class HistoryType
     {
-        public HistoryType(string name) { Name = name; }
+        internal HistoryType(string name) { Name = name; }
 
         internal readonly string Name;
     }

@@ -197,7 +197,7 @@ namespace Act.Framework.Opportunities
     public class Product : MutableEntity
     {
         // An entry of the database's product list, as the host hands it out.
-        public Product(ActFramework framework, string name, string itemNumber, decimal cost, decimal price) : base(framework, "Product")
+        internal Product(ActFramework framework, string name, string itemNumber, decimal cost, decimal price) : base(framework, "Product")
         {
             Name = name;
             ItemNumber = itemNumber;

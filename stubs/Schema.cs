@@ -25,32 +25,32 @@ namespace Act.Framework.Database
 
     public class LengthAttribute : Attribute
     {
-        public LengthAttribute(int length) { Length = length; }
+        internal LengthAttribute(int length) { Length = length; }
         public int Length { get; }
     }
 
     public class PickListAttribute : Attribute
     {
-        public PickListAttribute(Guid id) { PickListID = id; }
+        internal PickListAttribute(Guid id) { PickListID = id; }
         public Guid PickListID { get; }
     }
 
     public class DefaultValueAttribute : Attribute
     {
-        public DefaultValueAttribute(object value) { DefaultValue = value; }
+        internal DefaultValueAttribute(object value) { DefaultValue = value; }
         public object DefaultValue { get; }
     }
 
     public class DecimalPrecisionAttribute : Attribute
     {
-        public DecimalPrecisionAttribute(int left, int right) { LeftPrecision = left; RightPrecision = right; }
+        internal DecimalPrecisionAttribute(int left, int right) { LeftPrecision = left; RightPrecision = right; }
         public int LeftPrecision { get; }
         public int RightPrecision { get; }
     }
 
     public class MaskAttribute : Attribute
     {
-        public MaskAttribute(string mask) { Mask = mask; }
+        internal MaskAttribute(string mask) { Mask = mask; }
         public string Mask { get; }
     }
 }
@@ -59,7 +59,7 @@ namespace Act.Framework.MutableEntities
 {
     public class StringSizeAttribute : Attribute
     {
-        public StringSizeAttribute(int size) { Size = size; }
+        internal StringSizeAttribute(int size) { Size = size; }
         public int Size { get; }
     }
 
