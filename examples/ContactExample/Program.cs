@@ -1,10 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
 using Act.Framework;
+using Act.UI;
+using Act.UI.LayoutDesigner;
 using ACTFMFunctions;
 
 namespace ContactExample
 {
-    // Creates a contact through the library, as a plug-in would, and prints its fields back.
+    // Creates a contact through the library, as a plug-in would, prints its fields back, then finds
+    // the control of the host's window that shows one of them.
     public static class Program
     {
         public static void Main()
@@ -23,6 +30,21 @@ namespace ContactExample
 
             foreach (var field in new[] { "Contact", "Company", "City", "State", "Phone", "E-mail" })
                 Console.WriteLine(field + ": " + functions.GetData(record, field));
+
+            // The host's window shows a contact layout: a panel holding the City field's control,
+            // keyed by the Base64 of the field's "TABLE.COLUMN".
+            var city = framework.Contacts.GetContactFieldDescriptors().First(f => f.DisplayName == "City");
+            string key = Convert.ToBase64String(Encoding.ASCII.GetBytes(city.TableName + "." + city.ColumnName));
+            string layout = Path.Combine(Path.GetTempPath(), "ContactExample.cly");
+            File.WriteAllText(layout, "<Layout><Object type=\"Act.UI.Designer.Controls.Panel, Act.UI.Designer.Controls\" name=\"pnlAddress\">"
+                + "<Object type=\"Act.UI.PickList.NuPickListControl, Act.UI.PickList\" name=\"ctlCity\"><Property name=\"Field\">" + key + "</Property></Object>"
+                + "</Object></Layout>");
+            using (var app = new ActApplication(framework, new Dictionary<LayoutType, string> { [LayoutType.Card] = layout }))
+            {
+                functions.LoadControls(app);
+                Console.WriteLine("City is shown by: " + functions.ACTGetControlForField(app, city)?.Name);
+            }
+            File.Delete(layout);
         }
     }
 }
