@@ -185,16 +185,27 @@ namespace Act.Framework.Lookups
         public LogicalOperator LogicalOperator { get; set; }
     }
 
-    public class ContactLookup
+    // The result of a lookup: the saved records of one kind that its criteria select.
+    public class RecordLookup
     {
         internal readonly ActFramework Framework;
         internal readonly Criteria[] Criteria;
-        internal readonly bool IncludeUsers;
 
-        internal ContactLookup(ActFramework framework, Criteria[] criteria, bool includeUsers)
+        internal RecordLookup(ActFramework framework, Criteria[] criteria)
         {
             Framework = framework;
             Criteria = criteria;
+        }
+
+        internal IEnumerable<T> Run<T>(IEnumerable<T> records, SortCriteria[] sort) where T : MutableEntity => Query.Run(records, Criteria, sort);
+    }
+
+    public class ContactLookup : RecordLookup
+    {
+        internal readonly bool IncludeUsers;
+
+        internal ContactLookup(ActFramework framework, Criteria[] criteria, bool includeUsers) : base(framework, criteria)
+        {
             IncludeUsers = includeUsers;
         }
 
@@ -202,50 +213,29 @@ namespace Act.Framework.Lookups
 
         // Contacts have no private flag in the stand-in; the users' own records are left out unless asked for.
         public ContactList GetContacts(SortCriteria[] sort) =>
-            new ContactList(Query.Run(Framework.Saved<Contact>().Where(c => IncludeUsers || Framework.Users.Users.All(u => u.MyRecord != c.ID)), Criteria, sort));
+            new ContactList(Run(Framework.Saved<Contact>().Where(c => IncludeUsers || Framework.Users.Users.All(u => u.MyRecord != c.ID)), sort));
     }
 
-    public class CompanyLookup
+    public class CompanyLookup : RecordLookup
     {
-        internal readonly ActFramework Framework;
-        internal readonly Criteria[] Criteria;
-
-        internal CompanyLookup(ActFramework framework, Criteria[] criteria)
-        {
-            Framework = framework;
-            Criteria = criteria;
-        }
+        internal CompanyLookup(ActFramework framework, Criteria[] criteria) : base(framework, criteria) { }
 
         public CompanyList GetCompanies() => GetCompanies(null);
-        public CompanyList GetCompanies(SortCriteria[] sort) => new CompanyList(Query.Run(Framework.Saved<Company>(), Criteria, sort));
+        public CompanyList GetCompanies(SortCriteria[] sort) => new CompanyList(Run(Framework.Saved<Company>(), sort));
     }
 
-    public class GroupLookup
+    public class GroupLookup : RecordLookup
     {
-        internal readonly ActFramework Framework;
-        internal readonly Criteria[] Criteria;
+        internal GroupLookup(ActFramework framework, Criteria[] criteria) : base(framework, criteria) { }
 
-        internal GroupLookup(ActFramework framework, Criteria[] criteria)
-        {
-            Framework = framework;
-            Criteria = criteria;
-        }
-
-        public GroupList GetGroups(SortCriteria[] sort) => new GroupList(Query.Run(Framework.Saved<Group>(), Criteria, sort));
+        public GroupList GetGroups(SortCriteria[] sort) => new GroupList(Run(Framework.Saved<Group>(), sort));
     }
 
-    public class OpportunityLookup
+    public class OpportunityLookup : RecordLookup
     {
-        internal readonly ActFramework Framework;
-        internal readonly Criteria[] Criteria;
+        internal OpportunityLookup(ActFramework framework, Criteria[] criteria) : base(framework, criteria) { }
 
-        internal OpportunityLookup(ActFramework framework, Criteria[] criteria)
-        {
-            Framework = framework;
-            Criteria = criteria;
-        }
-
-        public OpportunityList GetOpportunities(SortCriteria[] sort) => new OpportunityList(Query.Run(Framework.Saved<Opportunity>(), Criteria, sort));
+        public OpportunityList GetOpportunities(SortCriteria[] sort) => new OpportunityList(Run(Framework.Saved<Opportunity>(), sort));
     }
 
     public class LookupManager
