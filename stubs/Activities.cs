@@ -71,9 +71,9 @@ namespace Act.Framework.Activities
         public string Name { get; }
     }
 
+    // How an activity recurs; the library only passes it on.
     public class ActivityRecurSpec
     {
-        internal ActivityRecurSpec() { }
     }
 
     // A scheduled activity as the host reads it back; it keeps the template it was saved from.

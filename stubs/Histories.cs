@@ -1,6 +1,7 @@
 // Stand-in for the CRM host framework (not the host itself): histories and notes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Act.Framework.Companies;
 using Act.Framework.Contacts;
 using Act.Framework.Entities;
@@ -51,7 +52,14 @@ namespace Act.Framework.Histories
     // users creates and saves the history at once.
     public class HistoryManager : EntityManager
     {
+        private readonly HistoryType[] types =
+            { new HistoryType("Call Completed"), new HistoryType("Meeting Held"), new HistoryType("To-Do Done"), new HistoryType("Field Changed") };
+
         internal HistoryManager(ActFramework framework) : base(framework, "HISTORY") { }
+
+        // The database's history type of that name, or null.
+        public HistoryType GetHistoryType(string name) =>
+            types.FirstOrDefault(t => string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase));
 
         public History CreateHistory() => new History(Framework);
 

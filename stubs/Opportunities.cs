@@ -219,6 +219,14 @@ namespace Act.Framework.Opportunities
         }
 
         public CustomSubEntityManager<OpportunityProduct> OpportunityProductManager { get; }
+
+        // Adds an entry to the database's product list and hands it back.
+        public Product CreateProduct(string name, string itemNumber, decimal cost, decimal price)
+        {
+            var product = new Product(Framework, name, itemNumber, cost, price);
+            product.Update();
+            return product;
+        }
     }
 }
 

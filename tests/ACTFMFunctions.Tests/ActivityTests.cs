@@ -94,7 +94,7 @@ namespace ACTFMFunctions.Tests
             var c6 = NewContact("Fay Six");
             var company = framework.Companies.CreateCompany();
             var group = framework.Groups.CreateGroup();
-            var opportunity = new Opportunity(framework);
+            var opportunity = framework.Opportunities.CreateOpportunity();
             Assert.True(functions.ACTCreateActivity(ListOf(c6), new CompanyList(new[] { company }), framework.Groups.GetGroupAsGroupList(group),
                 framework.Opportunities.GetOpportunityAsOpportunityList(opportunity), start, end, call, "Call Fay", Color: Color.Red.ToArgb()));
             var a6 = Scheduled(c6, "Call Fay").Template;

@@ -21,7 +21,7 @@ namespace ACTFMFunctions.Tests
         private readonly ACTFMFunctions functions;
         private readonly DateTime start = new DateTime(2026, 3, 2, 9, 0, 0);
         private readonly DateTime end = new DateTime(2026, 3, 2, 9, 20, 0);
-        private readonly HistoryType type = new HistoryType("Call Completed");
+        private readonly HistoryType type;
         private readonly User chris, allison;
         private readonly CompanyList companies;
         private readonly GroupList groups;
@@ -31,11 +31,12 @@ namespace ACTFMFunctions.Tests
         public HistoryNoteTests()
         {
             functions = new ACTFMFunctions(framework);
+            type = framework.Histories.GetHistoryType("Call Completed");
             chris = framework.Users.GetUser("Chris Huffman");
             allison = framework.Users.GetUser("Allison Mikola");
             companies = new CompanyList(new[] { framework.Companies.CreateCompany() });
             groups = framework.Groups.GetGroupAsGroupList(framework.Groups.CreateGroup());
-            opportunities = framework.Opportunities.GetOpportunityAsOpportunityList(new Opportunity(framework));
+            opportunities = framework.Opportunities.GetOpportunityAsOpportunityList(framework.Opportunities.CreateOpportunity());
         }
 
         private ContactList NewContacts(string name)
@@ -183,7 +184,7 @@ namespace ACTFMFunctions.Tests
         public void ANoteOnAnOpportunityIsLinkedToTheOpportunityAlone()
         {
             var contacts = NewContacts("Gus Seven");
-            var opportunity = new Opportunity(framework);
+            var opportunity = framework.Opportunities.CreateOpportunity();
             opportunity.UpdateContacts(new[] { contacts[0].ID }, new Guid[0]);
             Assert.True(functions.ACTCreateNote(opportunity, start, "N7", file, "Minutes", true));
             var note = Assert.Single(framework.Saved<Note>());

@@ -48,7 +48,7 @@ namespace ACTFMFunctions.Tests
             var group = framework.Groups.CreateGroup();
             group.Name = "West Region";
             group.Update();
-            var widget = new Product(framework, "Widget", "W-1", 5m, 12m);
+            var widget = framework.Products.CreateProduct("Widget", "W-1", 5m, 12m);
 
             var opp = functions.ACTCreateOpportunity(contact, framework.Groups.GetGroupAsGroupList(group), new CompanyList(new[] { company }),
                 "Acme renewal", 60, "Open", new DateTime(2026, 1, 5), new DateTime(2026, 3, 31), false, "Renewal", "quote", 135,
@@ -99,8 +99,8 @@ namespace ACTFMFunctions.Tests
         [Fact]
         public void CreateOpportunityWithProductObjectsSavesWhatItWasGiven()
         {
-            var widget = new Product(framework, "Widget", "W-1", 5m, 12m);
-            var gadget = new Product(framework, "Gadget", "G-7", 8m, 30m);
+            var widget = framework.Products.CreateProduct("Widget", "W-1", 5m, 12m);
+            var gadget = framework.Products.CreateProduct("Gadget", "G-7", 8m, 30m);
 
             var opp = functions.ACTCreateOpportunity(contact, "Acme add-on", 50, new DateTime(2026, 4, 15), true, 1, 2, 72,
                 new[] { widget, gadget }, new[] { 4d, 2d }, "Allison Mikola");
