@@ -21,12 +21,12 @@ namespace Act.Framework
 
         internal CalendarDelegates(ActFramework framework) { Framework = framework; }
 
-        // Every user of the database other than the one logged on shares their calendar with the
-        // logged-on user. A user is named by their ID or by their own contact's ID.
+        // Every user of the database shares their calendar with the logged-on user, who also has
+        // their own. A user is named by their ID or by their own contact's ID.
         public CalendarDelegateGrantor GetCalendarDelegateGrantorByAccessorId(Guid accessorId)
         {
             var user = Framework.Users.Users.FirstOrDefault(u => u.ID == accessorId || u.MyRecord == accessorId);
-            if (user == null || user == Framework.CurrentUser) return null;
+            if (user == null) return null;
             return new CalendarDelegateGrantor(user.ID, user.MyRecord);
         }
 

@@ -88,10 +88,17 @@ namespace Act.Framework
         public SupplementalFileManagerInfo SupplementalFileManager { get; }
         public UserManager Users { get; }
 
-        // Saves a record (new or changed) in the in-memory database.
+        // Saves a record (new or changed) in the in-memory database, stamping its create date on
+        // the first save and its edit date on every save.
         internal void Save(MutableEntity entity)
         {
-            if (!Records.Contains(entity)) Records.Add(entity);
+            var now = DateTime.Now;
+            if (!Records.Contains(entity))
+            {
+                Records.Add(entity);
+                entity.Write("CREATEDATE", now);
+            }
+            entity.Write("EDITDATE", now);
         }
 
         internal IEnumerable<T> Saved<T>() where T : MutableEntity => Records.OfType<T>();

@@ -125,6 +125,9 @@ namespace ACTFMFunctions.Tests
             var c11 = NewContact("Kim Eleven");
             Assert.True(functions.ACTCreateActivity(ListOf(c11), start, end, call, "Call Kim", "Allison Mikola"));
             Assert.Equal(allison.ID, Scheduled(c11, "Call Kim").OrganizeUserId);
+            var c13 = NewContact("Mo Thirteen");
+            Assert.True(functions.ACTCreateActivity(ListOf(c13), start, end, call, "Call Mo", "Chris Huffman"));
+            Assert.Equal(chris.ID, Scheduled(c13, "Call Mo").OrganizeUserId);
 
             var c12 = NewContact("Lou Twelve");
             Assert.True(functions.ACTCreateActivity(c12, start, end, StandardActivityType.Meeting, "Meet Lou", RecordManager: "Allison Mikola"));

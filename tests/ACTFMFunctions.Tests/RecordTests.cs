@@ -77,6 +77,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("Scottsdale", functions.GetData(contact, "City"));
             Assert.Equal("Scottsdale", functions.GetDataNow(contact, "City"));
             Assert.Equal(contact.ID.ToString(), functions.GetData(contact, "ID"));
+            Assert.Equal(DateTime.Today, Convert.ToDateTime(functions.GetData(contact, "Create Date")).Date);
         }
 
         [Fact]
