@@ -33,8 +33,8 @@ namespace ACTFMFunctions
         /// <returns></returns>
         public bool CheckField(string entityName)
         {
-            // Other entity names leave AllFields as it was, so the dictionary is rebuilt from the
-            // earlier list. If AllFields was never set, this throws.
+            // Names other than these four leave AllFields as it was, so the dictionary is rebuilt
+            // from the earlier list. If AllFields was never set, this throws.
             switch(entityName)
             {
                 case "CONTACT":
@@ -50,6 +50,7 @@ namespace ACTFMFunctions
                     AllFields = ACTGetFieldListAsActField("OPPORTUNITY", ReturnDataType.FieldObject, true, false);
                     break;
             }
+            AllFieldsEntity = entityName;
 
             // Fill the Dictionary
             dictAllFields = new Dictionary<string, ACTField>();
@@ -89,8 +90,9 @@ namespace ACTFMFunctions
         {
             bool bRetn;
 
-            // Populate the AllFields variable if necessary
-            if (AllFields == null)
+            // Populate the AllFields variable if necessary, and again when the field asks for
+            // another entity (a field taken from the list itself asks for none)
+            if (AllFields == null || afMyField.RequestedObjectType != null && afMyField.RequestedObjectType != AllFieldsEntity)
             {
                 switch (afMyField.RequestedObjectType)
                 {
@@ -107,6 +109,7 @@ namespace ACTFMFunctions
                         AllFields = ACTGetFieldListAsActField("OPPORTUNITY", ReturnDataType.FieldObject, true, false);
                         break;
                 }
+                AllFieldsEntity = afMyField.RequestedObjectType;
 
                 // Fill the Dictionary
                 dictAllFields = new Dictionary<string, ACTField>();
@@ -229,10 +232,9 @@ namespace ACTFMFunctions
                 // Contact → "CONTACT". It must match the case labels below and the TBL_SYSENTITY
                 // names.
                 var EntityType = ACTObject.GetType().Name.ToString().ToUpper();
-                // The field dictionary is built lazily on the first call. After that it is reused
-                // whatever entity is passed. A different entity type later still uses the first
-                // entity's fields.
-                if (dictAllFields == null)
+                // The field dictionary is built on the first call, and again when the entity
+                // differs from the one it was built for.
+                if (dictAllFields == null || AllFieldsEntity != EntityType)
                     CheckField(EntityType);
                 // An unknown field name gives "" or null, depending on ReturnString, and sends no
                 // query.

@@ -30,6 +30,11 @@ namespace ACTFMFunctions
         public ACTField[] AllFields;
         public Dictionary<string, ACTField> dictAllFields;
         /// <summary>
+        /// The entity AllFields and dictAllFields were last filled for; CheckField fills them
+        /// again when another entity is asked for.
+        /// </summary>
+        private string AllFieldsEntity;
+        /// <summary>
         /// Filled from the framework's user list on first use and kept for the life of this
         /// instance, so users added later are not seen.
         /// </summary>

@@ -77,6 +77,18 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("Scottsdale", functions.GetData(contact, "City"));
             Assert.Equal("Scottsdale", functions.GetDataNow(contact, "City"));
             Assert.Equal(contact.ID.ToString(), functions.GetData(contact, "ID"));
+
+            // The same instance then reads a company's and a group's own fields.
+            var company = new ACTCompany(framework) { Name = "Smith & Co" };
+            company.SetField("Industry", "Software");
+            var savedCompany = functions.ACTCreateCompany(company);
+            var group = new ACTGroup(framework) { Name = "West Region" };
+            group.SetField("Region", "West");
+            var savedGroup = functions.ACTCreateGroup(group);
+            Assert.Equal("Software", functions.GetDataNow(savedCompany, "Industry"));
+            Assert.Equal("West", functions.GetData(savedGroup, "Region"));
+            Assert.Equal("Smith & Co", functions.GetData(savedCompany, "Company"));
+            Assert.Equal("West", functions.GetDataNow(savedGroup, "Region"));
         }
 
         [Fact]
@@ -93,6 +105,11 @@ namespace ACTFMFunctions.Tests
 
             functions.SetData(contact, "First Name", "Maria");
             Assert.Equal("Maria Smith", contact.FullName);
+
+            // After the contact's fields, a company value is cut to the company field's length.
+            var company = functions.ACTCreateCompany(new ACTCompany(framework) { Name = "Smith & Co" });
+            functions.SetData(company, "Industry", new string('x', 70));
+            Assert.Equal(new string('x', 64), Stored(company, framework.Companies.GetCompanyFieldDescriptors(), "Industry"));
         }
 
         [Fact]
