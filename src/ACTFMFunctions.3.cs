@@ -236,18 +236,6 @@ namespace ACTFMFunctions
                 // differs from the one it was built for.
                 if (dictAllFields == null || AllFieldsEntity != EntityType)
                     CheckField(EntityType);
-                // An unknown field name gives "" or null, depending on ReturnString, and sends no
-                // query.
-                if (!dictAllFields.ContainsKey(FieldName))
-                {
-                    if (ReturnString)
-                        return "";
-                    else
-                        return null;
-                }
-
-                var MyField = dictAllFields[FieldName];
-
                 // SkipID lets a caller read the ID field through the database path instead of
                 // taking it straight from the object.
                 if (!SkipID)
@@ -306,6 +294,18 @@ namespace ACTFMFunctions
                             return Guid.Empty.ToString();
                     }
                 }
+
+                // An unknown field name gives "" or null, depending on ReturnString, and sends no
+                // query.
+                if (!dictAllFields.ContainsKey(FieldName))
+                {
+                    if (ReturnString)
+                        return "";
+                    else
+                        return null;
+                }
+
+                var MyField = dictAllFields[FieldName];
 
                 // Normal ID
                 string IDColumn = "";

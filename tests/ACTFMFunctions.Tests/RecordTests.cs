@@ -77,6 +77,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("Scottsdale", functions.GetData(contact, "City"));
             Assert.Equal("Scottsdale", functions.GetDataNow(contact, "City"));
             Assert.Equal(contact.ID.ToString(), functions.GetData(contact, "ID"));
+            Assert.Equal(contact.ID.ToString(), functions.GetDataNow(contact, "ID"));
 
             // The same instance then reads a company's and a group's own fields.
             var company = new ACTCompany(framework) { Name = "Smith & Co" };
