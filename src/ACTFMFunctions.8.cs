@@ -702,6 +702,7 @@ namespace ACTFMFunctions
         {
             Act.Framework.Groups.Group TempGroup = this.ACTFM.Groups.CreateGroup();
             TempGroup.Name = Group.Name;
+            this.SetData(TempGroup, "Description", Group.Description);
 
             if (Group.Fields != null)
             {

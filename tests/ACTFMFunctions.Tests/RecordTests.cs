@@ -62,12 +62,13 @@ namespace ACTFMFunctions.Tests
         [Fact]
         public void CreateGroupSavesTheFieldsGiven()
         {
-            var group = new ACTGroup(framework) { Name = "West Region" };
-            group.SetField("Description", "Customers west of the Rockies");
+            var group = new ACTGroup(framework) { Name = "West Region", Description = "Customers west of the Rockies" };
+            group.SetField("Region", "West");
             var saved = functions.ACTCreateGroup(group);
             var fields = framework.Groups.GetGroupFieldDescriptors();
             Assert.Equal("West Region", saved.Name);
             Assert.Equal("Customers west of the Rockies", Stored(saved, fields, "Description"));
+            Assert.Equal("West", Stored(saved, fields, "Region"));
         }
 
         [Fact]
