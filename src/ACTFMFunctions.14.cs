@@ -31,7 +31,8 @@ namespace ACTFMFunctions
         /// <summary>
         /// Gets the entity's own field descriptor for a display, alias or database name.
         /// ExpandedSearch also compares display names and aliases ignoring case; FirstMatch
-        /// accepts the first field whose name contains the one asked for. Null when nothing is found.
+        /// accepts the first field whose name contains the one asked for. For Contact, a secondary
+        /// contact field is found when the contact has no field by that name. Null when nothing is found.
         /// </summary>
         public DBFieldDescriptor ACTGetDBFieldObject(string FieldName, string Entity, bool ExpandedSearch = false, bool FirstMatch = false)
         {
@@ -87,6 +88,10 @@ namespace ACTFMFunctions
                         return Field.Field;
                     }
                 }
+            }
+            if (cType == "CONTACT")
+            {
+                return ACTGetDBFieldObject(FieldName, "SecondaryContact", ExpandedSearch, FirstMatch);
             }
             return null;
         }

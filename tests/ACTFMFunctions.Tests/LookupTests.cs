@@ -61,6 +61,7 @@ namespace ACTFMFunctions.Tests
         {
             Assert.Equal("John Jones", functions.ACTGetContact("City", "Phoenix").FullName);
             Assert.Equal("Ann Lee", functions.ACTGetContact(new[] { "City", "State" }, new object[] { "Tempe", "CA" }).FullName);
+            Assert.Equal("Bob Brown", functions.ACTGetContact(new[] { "Secondary E-mail" }, new object[] { "pat@example.com" }).FullName);
             Assert.Null(functions.ACTGetContact("City", "Mesa"));
         }
 
