@@ -102,7 +102,12 @@ namespace ACTFMFunctions
         public List<DBFieldDescriptor> ACTGetEmailFieldsForEntity(EntityType TheEntityType)
         {
             List<DBFieldDescriptor> output = new List<DBFieldDescriptor>();
-            foreach (ACTField Field in ACTGetFieldListAsActField(Enum.GetName(typeof(EntityType), TheEntityType), ReturnDataType.FieldObject))
+            string cType = Strings.UCase(Enum.GetName(typeof(EntityType), TheEntityType));
+            if (cType == "SECONDARYCONTACT")
+            {
+                cType = "SECONDARY CONTACT";
+            }
+            foreach (ACTField Field in ACTGetFieldListAsActField(cType, ReturnDataType.FieldObject))
             {
                 if (Field.Field.ACTFieldType == FieldDataType.Email)
                 {

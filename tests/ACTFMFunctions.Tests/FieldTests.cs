@@ -29,6 +29,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("TBL_OPPORTUNITY", user1.TableName);
             Assert.Equal(32, user1.Length);
             Assert.Same(framework.Opportunities.GetFieldDescriptors().First(f => f.DisplayName == "User 1"), user1.Field);
+            Assert.Equal(new[] { "Secondary E-mail" }, functions.ACTGetEmailFieldsForEntity(EntityType.SecondaryContact).Select(f => f.DisplayName));
 
             Assert.True(functions.CheckField("CONTACT"));
             Assert.True(functions.CheckField(new ACTField(framework, "Zip Code", "Contact")));
