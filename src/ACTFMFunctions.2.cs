@@ -624,7 +624,7 @@ namespace ACTFMFunctions
 
 			return true;
 		}
-		private System.Text.RegularExpressions.Regex TextRegex = new System.Text.RegularExpressions.Regex("[^\\d^A-Z^a-z]");
+		private System.Text.RegularExpressions.Regex TextRegex = new System.Text.RegularExpressions.Regex("[^\\dA-Za-z]");
 
 		//  internal cache of entities
 		public Dictionary<Type, bool> dictECNPresence = new Dictionary<Type, bool>();

@@ -11,6 +11,7 @@ namespace ACTFMFunctions.Tests
         {
             var functions = new ACTFMFunctions(new ActFramework("TestDB", "Chris Huffman"));
             Assert.Equal("4805550199ext7", functions.JustText("(480) 555-0199 ext. 7"));
+            Assert.Equal("ab", functions.JustText("a^b"));
             Assert.Equal("", functions.JustText(null));
             Assert.Equal("Mary Smith", Parser.GetString("  Mary Smith "));
             Assert.Equal("cba", Parser.strrev("abc"));
