@@ -504,26 +504,26 @@ namespace ACTFMFunctions
                     }
                     try
                     {
-                        // Every branch and retry makes the same call with status Open. The parsed
-                        // actStatus is used only in the last fallback.
+                        // Every branch makes the same call with the parsed actStatus. The retry
+                        // below passes status Open.
                         if (estCloseDate.Year > 1970)
                         {
                             if (actCloseDate.Year > 1970)
                             {
-                                ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, OpportunityStatus.Open, DefaultStage, estCloseDate, MakeItPrivate);
+                                ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
                             }
                             else
                             {
-                                ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, OpportunityStatus.Open, DefaultStage, estCloseDate, MakeItPrivate);
+                                ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
                             }
                         }
                         else if (actCloseDate.Year > 1970)
                         {
-                            ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, OpportunityStatus.Open, DefaultStage, estCloseDate, MakeItPrivate);
+                            ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
                         }
                         else
                         {
-                            ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, OpportunityStatus.Open, DefaultStage, estCloseDate, MakeItPrivate);
+                            ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
                         }
                     }
                     catch (Exception CreateOppWithStatusErr)
@@ -553,8 +553,8 @@ namespace ACTFMFunctions
                         catch (Exception CreateOppWithStatusErrWTF)
                         {
                             // The steps in this block run only when both earlier create attempts
-                            // threw. That is the only path that uses actStatus, adds the note and
-                            // sets the user fields by type.
+                            // threw. That is the only path that adds the note and sets the user
+                            // fields by type.
                             ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
 
                             try
@@ -640,7 +640,6 @@ namespace ACTFMFunctions
 
                             {
                                 ACTCreateOpportunity.OpenDate = OpenDate;
-                                ACTCreateOpportunity.Probability = Probability;
                                 // Conversions.ToDecimal throws OverflowException for values beyond
                                 // the decimal range, such as infinity.
                                 ACTCreateOpportunity.ProductTotal = Conversions.ToDecimal(OppTotal);
@@ -902,8 +901,7 @@ namespace ACTFMFunctions
                                             var d = ACTFM.Products.OpportunityProductManager.CreateCustomEntity();
                                             d.Name = OppProductName;
                                             // Guid.Parse throws for an item number that is not a
-                                            // GUID, and the next approach is then tried. Discount
-                                            // is set only on this approach.
+                                            // GUID, and the next approach is then tried.
                                             d.ProductID = Guid.Parse(OppProductItemNumber);
                                             d.Cost = OppProductCost;
                                             d.Price = OppProductPrice;
@@ -935,6 +933,7 @@ namespace ACTFMFunctions
                                             d.Quantity = OppProductQuantity;
                                             d.ItemNumber = OppProductItemNumber;
                                             d.Cost = OppProductCost;
+                                            d.Discount = OppProductDiscount;
                                             AddThisCustomEntity.Add(d);
                                             ACTCreateOpportunity.UpdateProducts(AddThisCustomEntity.Cast<OpportunityProduct>().ToArray(), null);
                                             blnProductCompleted = true;
@@ -958,6 +957,7 @@ namespace ACTFMFunctions
                                             d.Quantity = OppProductQuantity;
                                             d.ItemNumber = OppProductItemNumber;
                                             d.Cost = OppProductCost;
+                                            d.Discount = OppProductDiscount;
                                             try
                                             {
                                                 // The opportunity link is attached to the product
@@ -1080,6 +1080,22 @@ namespace ACTFMFunctions
                             ACTCreateOpportunity.OpenDate = OpenDate;
                         }
                         catch (Exception ErrorSettingOpenDate)
+                        {
+                        }
+
+                        try
+                        {
+                            ACTCreateOpportunity.Probability = Probability;
+                        }
+                        catch (Exception ErrorSettingProbability)
+                        {
+                        }
+
+                        try
+                        {
+                            ACTCreateOpportunity.OpportunityFields[StandardOpportunityField.Details] = FirstPartOfName + Details;
+                        }
+                        catch (Exception ErrorSettingDetails)
                         {
                         }
 

@@ -51,12 +51,13 @@ namespace ACTFMFunctions.Tests
             var widget = framework.Products.CreateProduct("Widget", "W-1", 5m, 12m);
 
             var opp = functions.ACTCreateOpportunity(contact, framework.Groups.GetGroupAsGroupList(group), new CompanyList(new[] { company }),
-                "Acme renewal", 60, "Open", new DateTime(2026, 1, 5), new DateTime(2026, 3, 31), false, "Renewal", "quote", 135,
+                "Acme renewal", 60, "Won", new DateTime(2026, 1, 5), new DateTime(2026, 3, 31), false, "Renewal", "quote", 135,
                 new[] { "Widget", "Service plan" }, new[] { widget.ID.ToString(), "SP-100" }, new[] { "3", "1" }, new[] { "5", "0" },
-                new[] { "12", "99" }, new[] { "10", "0" }, "Allison Mikola", "", "Blue", "", "", "", "", "", "", "", "Budget", "Trade show", "Globex");
+                new[] { "12", "99" }, new[] { "10", "15" }, "Allison Mikola", "Call in March", "Blue", "", "", "", "", "", "", "", "Budget", "Trade show", "Globex");
 
             Assert.Contains(opp, framework.Opportunities.GetOpportunities(null));
             Assert.Equal("Acme renewal", Stored(opp, "Opportunity Name"));
+            Assert.Equal((OpportunityStatus.Won, 60, "Call in March"), (opp.Status, opp.Probability, Stored(opp, "Details")));
             Assert.Equal(("Renewal", "Quote"), (opp.Stage.Process.Name, opp.Stage.Name));
             Assert.Equal(new DateTime(2026, 1, 5), Stored(opp, "Open Date"));
             Assert.Equal(new DateTime(2026, 3, 31), Stored(opp, "Estimated Close Date"));
@@ -73,7 +74,7 @@ namespace ACTFMFunctions.Tests
             var lines = opp.GetProducts(null);
             Assert.Equal(2, lines.Count);
             Assert.Equal((widget.ID, 3m, 12m, 10m), (lines[0].ProductID, lines[0].Quantity, lines[0].Price, lines[0].Discount));
-            Assert.Equal(("Service plan", "SP-100", 1m, 99m), (lines[1].Name, lines[1].ItemNumber, lines[1].Quantity, lines[1].Price));
+            Assert.Equal(("Service plan", "SP-100", 1m, 99m, 15m), (lines[1].Name, lines[1].ItemNumber, lines[1].Quantity, lines[1].Price, lines[1].Discount));
         }
 
         [Fact]
