@@ -444,19 +444,19 @@ namespace ACTFMFunctions {
                     try {
                         if (estCloseDate.Year > 1970) {
                             if (actCloseDate.Year > 1970) {
-                                // All four branches make the same call with status Open. The
-                                // mapped status_1 is passed only on the last retry.
-                                opp = ACTFM.Opportunities.CreateOpportunity(Name, Act.Framework.Opportunities.OpportunityStatus.Open, stage, estCloseDate, MakeItPrivate);
+                                // All four branches make the same call with the mapped status_1.
+                                // The retry below passes status Open.
+                                opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
                             }
                             else {
-                                opp = ACTFM.Opportunities.CreateOpportunity(Name, Act.Framework.Opportunities.OpportunityStatus.Open, stage, estCloseDate, MakeItPrivate);
+                                opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
                             }
                         }
                         else if (actCloseDate.Year > 1970) {
-                            opp = ACTFM.Opportunities.CreateOpportunity(Name, Act.Framework.Opportunities.OpportunityStatus.Open, stage, estCloseDate, MakeItPrivate);
+                            opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
                         }
                         else {
-                            opp = ACTFM.Opportunities.CreateOpportunity(Name, Act.Framework.Opportunities.OpportunityStatus.Open, stage, estCloseDate, MakeItPrivate);
+                            opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
                         }
                     }
                     catch (System.Exception eee) {
@@ -477,68 +477,10 @@ namespace ACTFMFunctions {
                             }
                         }
                         catch (System.Exception ex) {
-                            // This attempt uses the status mapped from the Status text. The
-                            // contact, company and group links, the note and the user fields that
-                            // follow are all inside this block.
+                            // This last attempt also uses the status mapped from the Status text.
+                            // The note and the typed user fields that follow are written only on
+                            // this path.
                             opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
-                            try {
-                                // Linking is tried first with LINQ and a null removal list. On
-                                // failure it is retried with a plain loop and an empty removal
-                                // array. The same pattern is repeated for companies and groups
-                                // below.
-                                opp.UpdateContacts(Contacts.Select(x => x.ID).ToArray(), null);
-                            }
-                            catch (System.Exception e18) {
-                                try {
-                                    List<Guid> forConts = new List<Guid>();
-                                    int stopExpr19 = (Contacts.Count - 1);
-                                    int i = 0;
-                                    while ((i <= stopExpr19)) {
-                                        forConts.Add(Contacts[i].ID);
-                                        i = (i + 1);
-                                    }
-                                    opp.UpdateContacts(forConts.ToArray(), new Guid[] {
-                                                        });
-                                }
-                                catch (System.Exception e20) {
-                                }
-                            }
-                            try {
-                                opp.UpdateCompanies(Companies.Select(x => x.ID).ToArray(), null);
-                            }
-                            catch (System.Exception e21) {
-                                try {
-                                    List<Guid> forCompanies = new List<Guid>();
-                                    int stopExpr22 = (Companies.Count - 1);
-                                    int i = 0;
-                                    while ((i <= stopExpr22)) {
-                                        forCompanies.Add(Companies[i].ID);
-                                        i = (i + 1);
-                                    }
-                                    opp.UpdateCompanies(forCompanies.ToArray(), new Guid[] {
-                                                        });
-                                }
-                                catch (System.Exception e23) {
-                                }
-                            }
-                            try {
-                                opp.UpdateGroups(Groups.Select(x => x.ID).ToArray(), null);
-                            }
-                            catch (System.Exception e24) {
-                                try {
-                                    List<Guid> forGroups = new List<Guid>();
-                                    int stopExpr25 = (Groups.Count - 1);
-                                    int i = 0;
-                                    while ((i <= stopExpr25)) {
-                                        forGroups.Add(Groups[i].ID);
-                                        i = (i + 1);
-                                    }
-                                    opp.UpdateGroups(forGroups.ToArray(), new Guid[] {
-                                                        });
-                                }
-                                catch (System.Exception e26) {
-                                }
-                            }
                             // A note is written only when descInfo or Details has visible text.
                             // Whitespace alone is skipped.
                             if ((0 < Parser.GetString((descInfo.Trim() + Details.Trim())).Trim().Length)) {
@@ -561,41 +503,7 @@ namespace ACTFMFunctions {
                                 ACTFM.Notes.CreateNote(noteType, (descInfo + Details), Microsoft.VisualBasic.DateAndTime.Now, MakeItPrivate, Contacts, Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(opp), null, RManager.ID, RManager.ID);
                             }
                             opp.OpenDate = OpenDate;
-                            opp.Probability = Probability;
                             opp.ProductTotal = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(OppTotal);
-                            try {
-                                // The typed property is tried first. If it throws, the value is
-                                // set through SetData by field name.
-                                opp.Reason = Reason;
-                            }
-                            catch (System.Exception e29) {
-                                try {
-                                    SetData(opp, "Reason", Reason, false, false, false);
-                                }
-                                catch (System.Exception e30) {
-                                }
-                            }
-                            try {
-                                opp.Competitor = Competitor;
-                            }
-                            catch (System.Exception e31) {
-                                try {
-                                    SetData(opp, "Competitor", Competitor, false, false, false);
-                                }
-                                catch (System.Exception e32) {
-                                }
-                            }
-                            try {
-                                // Referred By is stored in the Source property.
-                                opp.Source = ReferredBy;
-                            }
-                            catch (System.Exception e33) {
-                                try {
-                                    SetData(opp, "Referred By", ReferredBy, false, false, false);
-                                }
-                                catch (System.Exception e34) {
-                                }
-                            }
                             try {
                                 // The raw text is converted to the type of the underlying database
                                 // field before assignment. A conversion failure leaves the field
@@ -766,6 +674,7 @@ namespace ACTFMFunctions {
                                         temp.Quantity = ProdQty;
                                         temp.ItemNumber = ProdID;
                                         temp.Cost = ProdCost;
+                                        temp.Discount = ProdDisc;
                                         products.Add(temp);
                                         opp.UpdateProducts(products.ToArray(), null);
                                         serFound = true;
@@ -785,6 +694,7 @@ namespace ACTFMFunctions {
                                         temp.Quantity = ProdQty;
                                         temp.ItemNumber = ProdID;
                                         temp.Cost = ProdCost;
+                                        temp.Discount = ProdDisc;
                                         try {
                                             // This third method links the product from the
                                             // product's own side and saves it by itself. A failure
@@ -825,6 +735,118 @@ namespace ACTFMFunctions {
                 }
                 catch (System.Exception ex9) {
                     //Do Nothing
+                }
+                try {
+                    opp.Probability = Probability;
+                }
+                catch (System.Exception ex9) {
+                    //Do Nothing
+                }
+                try {
+                    // As in the Contact overload, the user fields are written as plain text on
+                    // every path, over any typed values set by the last create attempt.
+                    opp.User1 = User1;
+                    opp.User2 = User2;
+                    opp.User3 = User3;
+                    opp.User4 = User4;
+                    opp.User5 = User5;
+                    opp.User6 = User6;
+                    opp.User7 = User7;
+                    opp.User8 = User8;
+                }
+                catch (System.Exception ex9) {
+                    //Do Nothing
+                }
+                try {
+                    // The typed property is tried first. If it throws, the value is
+                    // set through SetData by field name.
+                    opp.Reason = Reason;
+                }
+                catch (System.Exception e29) {
+                    try {
+                        SetData(opp, "Reason", Reason, false, false, false);
+                    }
+                    catch (System.Exception e30) {
+                    }
+                }
+                try {
+                    opp.Competitor = Competitor;
+                }
+                catch (System.Exception e31) {
+                    try {
+                        SetData(opp, "Competitor", Competitor, false, false, false);
+                    }
+                    catch (System.Exception e32) {
+                    }
+                }
+                try {
+                    // Referred By is stored in the Source property.
+                    opp.Source = ReferredBy;
+                }
+                catch (System.Exception e33) {
+                    try {
+                        SetData(opp, "Referred By", ReferredBy, false, false, false);
+                    }
+                    catch (System.Exception e34) {
+                    }
+                }
+                try {
+                    // Linking is tried first with LINQ and a null removal list. On
+                    // failure it is retried with a plain loop and an empty removal
+                    // array. The same pattern is repeated for companies and groups
+                    // below.
+                    opp.UpdateContacts(Contacts.Select(x => x.ID).ToArray(), null);
+                }
+                catch (System.Exception e18) {
+                    try {
+                        List<Guid> forConts = new List<Guid>();
+                        int stopExpr19 = (Contacts.Count - 1);
+                        int i = 0;
+                        while ((i <= stopExpr19)) {
+                            forConts.Add(Contacts[i].ID);
+                            i = (i + 1);
+                        }
+                        opp.UpdateContacts(forConts.ToArray(), new Guid[] {
+                                            });
+                    }
+                    catch (System.Exception e20) {
+                    }
+                }
+                try {
+                    opp.UpdateCompanies(Companies.Select(x => x.ID).ToArray(), null);
+                }
+                catch (System.Exception e21) {
+                    try {
+                        List<Guid> forCompanies = new List<Guid>();
+                        int stopExpr22 = (Companies.Count - 1);
+                        int i = 0;
+                        while ((i <= stopExpr22)) {
+                            forCompanies.Add(Companies[i].ID);
+                            i = (i + 1);
+                        }
+                        opp.UpdateCompanies(forCompanies.ToArray(), new Guid[] {
+                                            });
+                    }
+                    catch (System.Exception e23) {
+                    }
+                }
+                try {
+                    opp.UpdateGroups(Groups.Select(x => x.ID).ToArray(), null);
+                }
+                catch (System.Exception e24) {
+                    try {
+                        List<Guid> forGroups = new List<Guid>();
+                        int stopExpr25 = (Groups.Count - 1);
+                        int i = 0;
+                        while ((i <= stopExpr25)) {
+                            forGroups.Add(Groups[i].ID);
+                            i = (i + 1);
+                        }
+                        opp.UpdateGroups(forGroups.ToArray(), new Guid[] {
+                                            });
+                    }
+                    catch (System.Exception e26) {
+                    }
                 }
                 try {
                     opp.SetRecordManager(RManager);

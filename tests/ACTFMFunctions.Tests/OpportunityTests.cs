@@ -80,13 +80,22 @@ namespace ACTFMFunctions.Tests
         [Fact]
         public void CreateOpportunityForAContactListSavesWhatItWasGiven()
         {
-            var opp = functions.ACTCreateOpportunity(framework.Contacts.GetContactAsContactList(contact), null, null,
-                "Acme expansion", 40, "Open", new DateTime(2026, 2, 1), new DateTime(2026, 6, 30), new DateTime(2026, 7, 2), false,
-                "standard sales", "PROPOSAL", 80, new[] { "Seat" }, new[] { "EXP-1" }, new[] { "2" }, new[] { "10" }, new[] { "40" }, new[] { "0" },
-                "Allison Mikola", "Two more seats", "", "", "", "", "", "", "", "", "", "", "");
+            var company = framework.Companies.CreateCompany();
+            company.Update();
+            var group = framework.Groups.CreateGroup();
+            group.Update();
+
+            var opp = functions.ACTCreateOpportunity(framework.Contacts.GetContactAsContactList(contact), framework.Groups.GetGroupAsGroupList(group),
+                new CompanyList(new[] { company }), "Acme expansion", 40, "Won", new DateTime(2026, 2, 1), new DateTime(2026, 6, 30), new DateTime(2026, 7, 2), false,
+                "standard sales", "PROPOSAL", 80, new[] { "Seat" }, new[] { "EXP-1" }, new[] { "2" }, new[] { "10" }, new[] { "40" }, new[] { "5" },
+                "Allison Mikola", "Two more seats", "Blue", "", "", "", "", "", "", "", "Budget", "Trade show", "Globex");
 
             Assert.Contains(opp, framework.Opportunities.GetOpportunities(null));
             Assert.Equal("Acme expansion", Stored(opp, "Opportunity Name"));
+            Assert.Equal((OpportunityStatus.Won, 40), (opp.Status, opp.Probability));
+            Assert.Equal(new object[] { "Blue", "Budget", "Trade show", "Globex" },
+                new[] { "User 1", "Reason", "Referred By", "Competitor" }.Select(f => Stored(opp, f)));
+            Assert.Equal((contact, company.ID, group.ID), (opp.GetContacts().Single(), opp.CompanyIDs.Single(), opp.GroupIDs.Single()));
             Assert.Equal(("Standard Sales", "Proposal"), (opp.Stage.Process.Name, opp.Stage.Name));
             Assert.Equal(new DateTime(2026, 2, 1), Stored(opp, "Open Date"));
             Assert.Equal(new DateTime(2026, 6, 30), Stored(opp, "Estimated Close Date"));
@@ -94,7 +103,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("Two more seats", Stored(opp, "Details"));
             Assert.Equal(Manager, opp.RecordManagerID);
             var line = opp.GetProducts(null).Single();
-            Assert.Equal(("Seat", "EXP-1", 2m, 40m), (line.Name, line.ItemNumber, line.Quantity, line.Price));
+            Assert.Equal(("Seat", "EXP-1", 2m, 40m, 5m), (line.Name, line.ItemNumber, line.Quantity, line.Price, line.Discount));
         }
 
         [Fact]
