@@ -80,9 +80,31 @@ namespace ACTFMFunctions
 
             try
             {
-                // Update runs before the products, record manager, total and open date are set.
-                // The values set after this point are not followed by another Update call in this
-                // method.
+                NewOpp.Probability = Probability;
+            }
+            catch (Exception ex1)
+            {
+            }
+
+            try
+            {
+                // LinkTo is linked by its type. Any object other than a contact, company or group
+                // is not linked.
+                if (LinkTo is Act.Framework.Contacts.Contact)
+                    NewOpp.UpdateContacts(new[] { ((Act.Framework.Contacts.Contact)LinkTo).ID }, new Guid[] { });
+                else if (LinkTo is Act.Framework.Companies.Company)
+                    NewOpp.UpdateCompanies(new[] { ((Act.Framework.Companies.Company)LinkTo).ID }, new Guid[] { });
+                else if (LinkTo is Act.Framework.Groups.Group)
+                    NewOpp.UpdateGroups(new[] { ((Act.Framework.Groups.Group)LinkTo).ID }, new Guid[] { });
+            }
+            catch (Exception ex1)
+            {
+            }
+
+            try
+            {
+                // This first Update saves the record before the products are added. The values set
+                // after this point are saved by the Update at the end.
                 NewOpp.Update();
             }
             catch (Exception ex1)
@@ -95,18 +117,20 @@ namespace ACTFMFunctions
                 // read.
                 if (!(Products is null))
                 {
-                    foreach (Product p in Products)
+                    for (int i = 0, loopTo = Products.Length - 1; i <= loopTo; i++)
                     {
+                        Product p = Products[i];
                         OpportunityProduct NewProduct1 = ACTFM.Products.OpportunityProductManager.CreateCustomEntity();
                         NewProduct1.Name = p.Name;
                         NewProduct1.ProductID = p.ID;
                         NewProduct1.Cost = p.Cost;
                         NewProduct1.Price = p.Price;
-                        // This path always adds each product with quantity 1 and no discount, and
-                        // ignores ProductQuantity. Each product goes in through its own
+                        // Each product is added with its quantity from ProductQuantity (1 when that
+                        // is null) and no discount. Each product goes in through its own
                         // UpdateProducts call.
-                        NewProduct1.Quantity = decimal.One;
+                        NewProduct1.Quantity = ProductQuantity is null ? decimal.One : (decimal)ProductQuantity[i];
                         NewProduct1.Discount = decimal.Zero;
+                        NewProduct1.ItemNumber = p.ItemNumber;
                         // this will add it to the opportunity
                         NewOpp.UpdateProducts(new OpportunityProduct[1] { NewProduct1 }, null);
                     }
@@ -177,6 +201,14 @@ namespace ACTFMFunctions
             try
             {
                 NewOpp.OpenDate = DateTime.Now;
+            }
+            catch (Exception ex1)
+            {
+            }
+
+            try
+            {
+                NewOpp.Update();
             }
             catch (Exception ex1)
             {

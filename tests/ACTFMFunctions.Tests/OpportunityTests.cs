@@ -117,15 +117,17 @@ namespace ACTFMFunctions.Tests
 
             Assert.Contains(opp, framework.Opportunities.GetOpportunities(null));
             Assert.Equal("Acme add-on", Stored(opp, "Opportunity Name"));
+            Assert.Equal(50, opp.Probability);
+            Assert.Equal(contact, opp.GetContacts().Single());
             Assert.Equal(("Renewal", "Signed"), (opp.Stage.Process.Name, opp.Stage.Name));
             Assert.Equal(new DateTime(2026, 4, 15), Stored(opp, "Estimated Close Date"));
             Assert.Equal(DateTime.Today, ((DateTime)Stored(opp, "Open Date")).Date);
             Assert.Equal(true, Stored(opp, "Private"));
             Assert.Equal(72m, Stored(opp, "Total"));
             Assert.Equal(Manager, opp.RecordManagerID);
-            // This overload adds each product once at its own price, with quantity 1.
-            Assert.Equal(new[] { (widget.ID, 12m, 1m), (gadget.ID, 30m, 1m) },
-                opp.GetProducts(null).Select(p => (p.ProductID, p.Price, p.Quantity)));
+            // This overload adds each product at its own price, with its item number and the quantity given.
+            Assert.Equal(new[] { (widget.ID, "W-1", 12m, 4m), (gadget.ID, "G-7", 30m, 2m) },
+                opp.GetProducts(null).Select(p => (p.ProductID, p.ItemNumber, p.Price, p.Quantity)));
         }
 
         [Fact]
