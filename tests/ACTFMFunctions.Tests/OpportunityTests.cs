@@ -51,12 +51,13 @@ namespace ACTFMFunctions.Tests
             var widget = framework.Products.CreateProduct("Widget", "W-1", 5m, 12m);
 
             var opp = functions.ACTCreateOpportunity(contact, framework.Groups.GetGroupAsGroupList(group), new CompanyList(new[] { company }),
-                "Acme renewal", 60, "Open", new DateTime(2026, 1, 5), new DateTime(2026, 3, 31), false, "Renewal", "quote", 135,
+                "Acme renewal", 60, "Won", new DateTime(2026, 1, 5), new DateTime(2026, 3, 31), false, "Renewal", "quote", 135,
                 new[] { "Widget", "Service plan" }, new[] { widget.ID.ToString(), "SP-100" }, new[] { "3", "1" }, new[] { "5", "0" },
-                new[] { "12", "99" }, new[] { "10", "0" }, "Allison Mikola", "", "Blue", "", "", "", "", "", "", "", "Budget", "Trade show", "Globex");
+                new[] { "12", "99" }, new[] { "10", "15" }, "Allison Mikola", "Call in March", "Blue", "", "", "", "", "", "", "", "Budget", "Trade show", "Globex");
 
             Assert.Contains(opp, framework.Opportunities.GetOpportunities(null));
             Assert.Equal("Acme renewal", Stored(opp, "Opportunity Name"));
+            Assert.Equal((OpportunityStatus.Won, 60, "Call in March"), (opp.Status, opp.Probability, Stored(opp, "Details")));
             Assert.Equal(("Renewal", "Quote"), (opp.Stage.Process.Name, opp.Stage.Name));
             Assert.Equal(new DateTime(2026, 1, 5), Stored(opp, "Open Date"));
             Assert.Equal(new DateTime(2026, 3, 31), Stored(opp, "Estimated Close Date"));
@@ -73,19 +74,28 @@ namespace ACTFMFunctions.Tests
             var lines = opp.GetProducts(null);
             Assert.Equal(2, lines.Count);
             Assert.Equal((widget.ID, 3m, 12m, 10m), (lines[0].ProductID, lines[0].Quantity, lines[0].Price, lines[0].Discount));
-            Assert.Equal(("Service plan", "SP-100", 1m, 99m), (lines[1].Name, lines[1].ItemNumber, lines[1].Quantity, lines[1].Price));
+            Assert.Equal(("Service plan", "SP-100", 1m, 99m, 15m), (lines[1].Name, lines[1].ItemNumber, lines[1].Quantity, lines[1].Price, lines[1].Discount));
         }
 
         [Fact]
         public void CreateOpportunityForAContactListSavesWhatItWasGiven()
         {
-            var opp = functions.ACTCreateOpportunity(framework.Contacts.GetContactAsContactList(contact), null, null,
-                "Acme expansion", 40, "Open", new DateTime(2026, 2, 1), new DateTime(2026, 6, 30), new DateTime(2026, 7, 2), false,
-                "standard sales", "PROPOSAL", 80, new[] { "Seat" }, new[] { "EXP-1" }, new[] { "2" }, new[] { "10" }, new[] { "40" }, new[] { "0" },
-                "Allison Mikola", "Two more seats", "", "", "", "", "", "", "", "", "", "", "");
+            var company = framework.Companies.CreateCompany();
+            company.Update();
+            var group = framework.Groups.CreateGroup();
+            group.Update();
+
+            var opp = functions.ACTCreateOpportunity(framework.Contacts.GetContactAsContactList(contact), framework.Groups.GetGroupAsGroupList(group),
+                new CompanyList(new[] { company }), "Acme expansion", 40, "Won", new DateTime(2026, 2, 1), new DateTime(2026, 6, 30), new DateTime(2026, 7, 2), false,
+                "standard sales", "PROPOSAL", 80, new[] { "Seat" }, new[] { "EXP-1" }, new[] { "2" }, new[] { "10" }, new[] { "40" }, new[] { "5" },
+                "Allison Mikola", "Two more seats", "Blue", "", "", "", "", "", "", "", "Budget", "Trade show", "Globex");
 
             Assert.Contains(opp, framework.Opportunities.GetOpportunities(null));
             Assert.Equal("Acme expansion", Stored(opp, "Opportunity Name"));
+            Assert.Equal((OpportunityStatus.Won, 40), (opp.Status, opp.Probability));
+            Assert.Equal(new object[] { "Blue", "Budget", "Trade show", "Globex" },
+                new[] { "User 1", "Reason", "Referred By", "Competitor" }.Select(f => Stored(opp, f)));
+            Assert.Equal((contact, company.ID, group.ID), (opp.GetContacts().Single(), opp.CompanyIDs.Single(), opp.GroupIDs.Single()));
             Assert.Equal(("Standard Sales", "Proposal"), (opp.Stage.Process.Name, opp.Stage.Name));
             Assert.Equal(new DateTime(2026, 2, 1), Stored(opp, "Open Date"));
             Assert.Equal(new DateTime(2026, 6, 30), Stored(opp, "Estimated Close Date"));
@@ -93,7 +103,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("Two more seats", Stored(opp, "Details"));
             Assert.Equal(Manager, opp.RecordManagerID);
             var line = opp.GetProducts(null).Single();
-            Assert.Equal(("Seat", "EXP-1", 2m, 40m), (line.Name, line.ItemNumber, line.Quantity, line.Price));
+            Assert.Equal(("Seat", "EXP-1", 2m, 40m, 5m), (line.Name, line.ItemNumber, line.Quantity, line.Price, line.Discount));
         }
 
         [Fact]
@@ -107,15 +117,17 @@ namespace ACTFMFunctions.Tests
 
             Assert.Contains(opp, framework.Opportunities.GetOpportunities(null));
             Assert.Equal("Acme add-on", Stored(opp, "Opportunity Name"));
+            Assert.Equal(50, opp.Probability);
+            Assert.Equal(contact, opp.GetContacts().Single());
             Assert.Equal(("Renewal", "Signed"), (opp.Stage.Process.Name, opp.Stage.Name));
             Assert.Equal(new DateTime(2026, 4, 15), Stored(opp, "Estimated Close Date"));
             Assert.Equal(DateTime.Today, ((DateTime)Stored(opp, "Open Date")).Date);
             Assert.Equal(true, Stored(opp, "Private"));
             Assert.Equal(72m, Stored(opp, "Total"));
             Assert.Equal(Manager, opp.RecordManagerID);
-            // This overload adds each product once at its own price, with quantity 1.
-            Assert.Equal(new[] { (widget.ID, 12m, 1m), (gadget.ID, 30m, 1m) },
-                opp.GetProducts(null).Select(p => (p.ProductID, p.Price, p.Quantity)));
+            // This overload adds each product at its own price, with its item number and the quantity given.
+            Assert.Equal(new[] { (widget.ID, "W-1", 12m, 4m), (gadget.ID, "G-7", 30m, 2m) },
+                opp.GetProducts(null).Select(p => (p.ProductID, p.ItemNumber, p.Price, p.Quantity)));
         }
 
         [Fact]
