@@ -40,15 +40,7 @@ namespace ACTFMFunctions
             {
                 return null;
             }
-            string cType = Strings.UCase(Entity);
-            if (cType == "SECONDARYCONTACT")
-            {
-                cType = "SECONDARY CONTACT";
-            }
-            else if (cType == "OPPPRODUCT")
-            {
-                cType = "OPPORTUNITYPRODUCT";
-            }
+            string cType = FieldListEntity(Entity);
 
             ACTField[] Fields;
             try
@@ -96,18 +88,29 @@ namespace ACTFMFunctions
             return null;
         }
 
+        // The entity's name as ACTGetFieldListAsActField knows it: record type names spell the
+        // secondary contact and the opportunity product otherwise.
+        private static string FieldListEntity(string Entity)
+        {
+            string cType = Strings.UCase(Entity);
+            if (cType == "SECONDARYCONTACT")
+            {
+                return "SECONDARY CONTACT";
+            }
+            if (cType == "OPPPRODUCT")
+            {
+                return "OPPORTUNITYPRODUCT";
+            }
+            return cType;
+        }
+
         /// <summary>
         /// Gets the entity's e-mail fields.
         /// </summary>
         public List<DBFieldDescriptor> ACTGetEmailFieldsForEntity(EntityType TheEntityType)
         {
             List<DBFieldDescriptor> output = new List<DBFieldDescriptor>();
-            string cType = Strings.UCase(Enum.GetName(typeof(EntityType), TheEntityType));
-            if (cType == "SECONDARYCONTACT")
-            {
-                cType = "SECONDARY CONTACT";
-            }
-            foreach (ACTField Field in ACTGetFieldListAsActField(cType, ReturnDataType.FieldObject))
+            foreach (ACTField Field in ACTGetFieldListAsActField(FieldListEntity(Enum.GetName(typeof(EntityType), TheEntityType)), ReturnDataType.FieldObject))
             {
                 if (Field.Field.ACTFieldType == FieldDataType.Email)
                 {
