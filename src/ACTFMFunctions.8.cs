@@ -95,97 +95,109 @@ namespace ACTFMFunctions
                 {
                     string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
                     SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
-                    if (sqlConnection.State != ConnectionState.Open)
+                    try
                     {
-                        sqlConnection.Open();
-                    }
-                    sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
-                    string type = ACTObject.GetType().ToString() ?? "";
-                    if (type == typeof(Contact).ToString())
-                    {
-                        SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEDATE = @CreateDate WHERE CONTACTID = @RecordID", sqlConnection);
-                        sqlCommand.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand.ExecuteNonQuery();
-                        sqlCommand.Dispose();
-                    }
-                    else if (type == typeof(Act.Framework.Groups.Group).ToString())
-                    {
-                        SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEDATE = @CreateDate WHERE GROUPID = @RecordID", sqlConnection);
-                        sqlCommand2.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand2.ExecuteNonQuery();
-                        sqlCommand2.Dispose();
-                    }
-                    else if (type == typeof(Company).ToString())
-                    {
-                        SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEDATE = @CreateDate WHERE COMPANYID = @RecordID", sqlConnection);
-                        sqlCommand3.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand3.ExecuteNonQuery();
-                        sqlCommand3.Dispose();
-                    }
-                    else if (type == typeof(Opportunity).ToString())
-                    {
-                        SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEDATE = @CreateDate WHERE OPPORTUNITYID = @RecordID", sqlConnection);
-                        sqlCommand4.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand4.ExecuteNonQuery();
-                        sqlCommand4.Dispose();
-                    }
-                    sqlConnection.Close();
-                    return;
-                }
-                // Record Creator
-                if (Strings.UCase(FieldName) == "RECORD CREATOR")
-                {
-                    string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
-                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
-                    if (sqlConnection.State != ConnectionState.Open)
-                    {
-                        sqlConnection.Open();
-                    }
-                    sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
-                    // Get the name
-                    DataTable dataTable = SqlGetDataTable(sqlConnection, "SELECT * FROM TBL_ACCESSOR WHERE NAME LIKE '%" + Parser.GetString(Data).Replace("'", "''") + "%'");
-                    if (dataTable.Rows.Count > 0)
-                    {
+                        if (sqlConnection.State != ConnectionState.Open)
+                        {
+                            sqlConnection.Open();
+                        }
+                        sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
                         string type = ACTObject.GetType().ToString() ?? "";
                         if (type == typeof(Contact).ToString())
                         {
-                            SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEUSERID = @CreateUserID WHERE CONTACTID = @RecordID", sqlConnection);
-                            sqlCommand.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEDATE = @CreateDate WHERE CONTACTID = @RecordID", sqlConnection);
+                            sqlCommand.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand.ExecuteNonQuery();
                             sqlCommand.Dispose();
                         }
                         else if (type == typeof(Act.Framework.Groups.Group).ToString())
                         {
-                            SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEUSERID = @CreateUserID WHERE GROUPID = @RecordID", sqlConnection);
-                            sqlCommand2.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEDATE = @CreateDate WHERE GROUPID = @RecordID", sqlConnection);
+                            sqlCommand2.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand2.ExecuteNonQuery();
                             sqlCommand2.Dispose();
                         }
                         else if (type == typeof(Company).ToString())
                         {
-                            SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEUSERID = @CreateUserID WHERE COMPANYID = @RecordID", sqlConnection);
-                            sqlCommand3.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEDATE = @CreateDate WHERE COMPANYID = @RecordID", sqlConnection);
+                            sqlCommand3.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand3.ExecuteNonQuery();
                             sqlCommand3.Dispose();
                         }
                         else if (type == typeof(Opportunity).ToString())
                         {
-                            SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEUSERID = @CreateUserID WHERE OPPORTUNITYID = @RecordID", sqlConnection);
-                            sqlCommand4.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEDATE = @CreateDate WHERE OPPORTUNITYID = @RecordID", sqlConnection);
+                            sqlCommand4.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand4.ExecuteNonQuery();
                             sqlCommand4.Dispose();
                         }
+                        return;
                     }
-                    sqlConnection.Close();
-                    return;
+                    finally
+                    {
+                        sqlConnection.Close();
+                    }
+                }
+                // Record Creator
+                if (Strings.UCase(FieldName) == "RECORD CREATOR")
+                {
+                    string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
+                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
+                    try
+                    {
+                        if (sqlConnection.State != ConnectionState.Open)
+                        {
+                            sqlConnection.Open();
+                        }
+                        sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
+                        // Get the name
+                        DataTable dataTable = SqlGetDataTable(sqlConnection, "SELECT * FROM TBL_ACCESSOR WHERE NAME LIKE '%" + Parser.GetString(Data).Replace("'", "''") + "%'");
+                        if (dataTable.Rows.Count > 0)
+                        {
+                            string type = ACTObject.GetType().ToString() ?? "";
+                            if (type == typeof(Contact).ToString())
+                            {
+                                SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEUSERID = @CreateUserID WHERE CONTACTID = @RecordID", sqlConnection);
+                                sqlCommand.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand.ExecuteNonQuery();
+                                sqlCommand.Dispose();
+                            }
+                            else if (type == typeof(Act.Framework.Groups.Group).ToString())
+                            {
+                                SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEUSERID = @CreateUserID WHERE GROUPID = @RecordID", sqlConnection);
+                                sqlCommand2.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand2.ExecuteNonQuery();
+                                sqlCommand2.Dispose();
+                            }
+                            else if (type == typeof(Company).ToString())
+                            {
+                                SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEUSERID = @CreateUserID WHERE COMPANYID = @RecordID", sqlConnection);
+                                sqlCommand3.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand3.ExecuteNonQuery();
+                                sqlCommand3.Dispose();
+                            }
+                            else if (type == typeof(Opportunity).ToString())
+                            {
+                                SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEUSERID = @CreateUserID WHERE OPPORTUNITYID = @RecordID", sqlConnection);
+                                sqlCommand4.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand4.ExecuteNonQuery();
+                                sqlCommand4.Dispose();
+                            }
+                        }
+                        return;
+                    }
+                    finally
+                    {
+                        sqlConnection.Close();
+                    }
                 }
                 // Special Functionality for Contacts
                 if (Strings.UCase(FieldName) == "FIRST NAME")
