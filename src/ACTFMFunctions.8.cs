@@ -227,13 +227,14 @@ namespace ACTFMFunctions
                         catch (Exception ex3)
                         {
                         }
-                        LeftString = LeftString.Replace(OldFirstName, "");
+                        // only where the first name stands as a word of its own, not inside the last name
+                        LeftString = Regex.Replace(LeftString, "(?<!\\S)" + Regex.Escape(OldFirstName) + "(?!\\S)", "");
                     }
                     if (OldLastName.Length > 0)
                     {
                         try
                         {
-                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1, Strings.Len(OldLastName)).Trim();
+                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
                         catch (Exception ex4)
@@ -255,7 +256,7 @@ namespace ACTFMFunctions
                     OldMiddleName = OldMiddleName.Trim();
                     try
                     {
-                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()), Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
+                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()) + 1, Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
                         {
                             OldMiddleName = Strings.Mid(OldMiddleName.Trim(), 1, Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()));
                         }
@@ -273,6 +274,7 @@ namespace ACTFMFunctions
                     }
                     catch (Exception ex7)
                     {
+                        throw;
                     }
                     return;
                 }
@@ -303,13 +305,14 @@ namespace ACTFMFunctions
                         catch (Exception ex10)
                         {
                         }
-                        LeftString = LeftString.Replace(OldFirstName, "");
+                        // only where the first name stands as a word of its own, not inside the last name
+                        LeftString = Regex.Replace(LeftString, "(?<!\\S)" + Regex.Escape(OldFirstName) + "(?!\\S)", "");
                     }
                     if (OldLastName.Length > 0)
                     {
                         try
                         {
-                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1, Strings.Len(OldLastName)).Trim();
+                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
                         catch (Exception ex11)
@@ -331,7 +334,7 @@ namespace ACTFMFunctions
                     OldMiddleName = OldMiddleName.Trim();
                     try
                     {
-                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()), Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
+                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()) + 1, Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
                         {
                             OldMiddleName = Strings.Mid(OldMiddleName.Trim(), 1, Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()));
                         }
@@ -349,6 +352,7 @@ namespace ACTFMFunctions
                     }
                     catch (Exception ex14)
                     {
+                        throw;
                     }
                     return;
                 }
@@ -380,13 +384,14 @@ namespace ACTFMFunctions
                         catch (Exception ex17)
                         {
                         }
-                        LeftString = LeftString.Replace(OldFirstName, "");
+                        // only where the first name stands as a word of its own, not inside the last name
+                        LeftString = Regex.Replace(LeftString, "(?<!\\S)" + Regex.Escape(OldFirstName) + "(?!\\S)", "");
                     }
                     if (OldLastName.Length > 0)
                     {
                         try
                         {
-                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1, Strings.Len(OldLastName)).Trim();
+                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
                         catch (Exception ex18)
@@ -403,6 +408,7 @@ namespace ACTFMFunctions
                     }
                     catch (Exception ex19)
                     {
+                        throw;
                     }
                     return;
                 }

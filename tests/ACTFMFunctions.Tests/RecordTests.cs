@@ -109,6 +109,13 @@ namespace ACTFMFunctions.Tests
             functions.SetData(contact, "First Name", "Maria");
             Assert.Equal("Maria Smith", contact.FullName);
 
+            // A last name that begins with the first name keeps all its letters.
+            var will = functions.ACTCreateContact(new ACTContact(framework) { FullName = "Will Williams" });
+            functions.SetData(will, "Last Name", "Williamson");
+            Assert.Equal("Will Williamson", will.FullName);
+            functions.SetData(will, "First Name", "Bill");
+            Assert.Equal("Bill Williamson", will.FullName);
+
             // After the contact's fields, a company value is cut to the company field's length.
             var company = functions.ACTCreateCompany(new ACTCompany(framework) { Name = "Smith & Co" });
             functions.SetData(company, "Industry", new string('x', 70));
