@@ -444,7 +444,8 @@ namespace ACTFMFunctions
 
                     if (version.Major >= 12)
                     {
-                        ((Opportunity)ACTObject).Stage = newStage;
+                        if (newStage != null)
+                            ((Opportunity)ACTObject).Stage = newStage;
                         return;
                     }
                 }
@@ -485,7 +486,7 @@ namespace ACTFMFunctions
                     }
                     // This class was only present in 12.x so if they are trying to run this against anything less it will fail.
                     Version version = new Version(this.ACTFM.ActDatabase.SchemaVersion);
-                    if (version.Major >= 12)
+                    if (version.Major >= 12 && newStage != null)
                     {
                         ((Opportunity)ACTObject).Stage = newStage;
                     }
