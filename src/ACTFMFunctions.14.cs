@@ -49,7 +49,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex)
             {
-                // not an entity with a field list
+                // the entity's field list cannot be read
                 return null;
             }
 

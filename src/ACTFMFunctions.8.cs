@@ -595,7 +595,7 @@ namespace ACTFMFunctions
                         try
                         {
                             if (oppProdDB == null)
-                                oppProdDB = this.ACTGetDBFieldObject(FieldName, FieldNameC, true, true);
+                                oppProdDB = this.ACTGetDBFieldObject(FieldName, RecType, true, true);
                         }
                         catch (Exception ex34)
                         {
@@ -607,7 +607,7 @@ namespace ACTFMFunctions
                         ContactFieldDescriptor secContactFD = (ContactFieldDescriptor)ColumnDescriptor;
                         if (secContactFD == null)
                         {
-                            secContactFD = (ContactFieldDescriptor)this.ACTGetDBFieldObject(FieldName, FieldNameC, true, true);
+                            secContactFD = (ContactFieldDescriptor)this.ACTGetDBFieldObject(FieldName, RecType, true, true);
                         }
                         this.SetDataWithField(ACTObject, secContactFD, ref Data, ThrowException);
                         break;
@@ -692,7 +692,7 @@ namespace ACTFMFunctions
             }
 
 
-            foreach (System.ComponentModel.MemberDescriptor field in fieldlist)
+            foreach (System.ComponentModel.MemberDescriptor field in fieldlist ?? new DBFieldDescriptor[0])
             {
                 if (ReturnData == ReturnDataType.FieldObject)
                 {
