@@ -95,97 +95,109 @@ namespace ACTFMFunctions
                 {
                     string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
                     SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
-                    if (sqlConnection.State != ConnectionState.Open)
+                    try
                     {
-                        sqlConnection.Open();
-                    }
-                    sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
-                    string type = ACTObject.GetType().ToString() ?? "";
-                    if (type == typeof(Contact).ToString())
-                    {
-                        SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEDATE = @CreateDate WHERE CONTACTID = @RecordID", sqlConnection);
-                        sqlCommand.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand.ExecuteNonQuery();
-                        sqlCommand.Dispose();
-                    }
-                    else if (type == typeof(Act.Framework.Groups.Group).ToString())
-                    {
-                        SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEDATE = @CreateDate WHERE GROUPID = @RecordID", sqlConnection);
-                        sqlCommand2.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand2.ExecuteNonQuery();
-                        sqlCommand2.Dispose();
-                    }
-                    else if (type == typeof(Company).ToString())
-                    {
-                        SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEDATE = @CreateDate WHERE COMPANYID = @RecordID", sqlConnection);
-                        sqlCommand3.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand3.ExecuteNonQuery();
-                        sqlCommand3.Dispose();
-                    }
-                    else if (type == typeof(Opportunity).ToString())
-                    {
-                        SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEDATE = @CreateDate WHERE OPPORTUNITYID = @RecordID", sqlConnection);
-                        sqlCommand4.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data).ToShortDateString() + " " + Parser.GDate(Data).ToShortTimeString());
-                        sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
-                        sqlCommand4.ExecuteNonQuery();
-                        sqlCommand4.Dispose();
-                    }
-                    sqlConnection.Close();
-                    return;
-                }
-                // Record Creator
-                if (Strings.UCase(FieldName) == "RECORD CREATOR")
-                {
-                    string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
-                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
-                    if (sqlConnection.State != ConnectionState.Open)
-                    {
-                        sqlConnection.Open();
-                    }
-                    sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
-                    // Get the name
-                    DataTable dataTable = SqlGetDataTable(sqlConnection, "SELECT * FROM TBL_ACCESSOR WHERE NAME LIKE '%" + Parser.GetString(Data).Replace("'", "''") + "%'");
-                    if (dataTable.Rows.Count > 0)
-                    {
+                        if (sqlConnection.State != ConnectionState.Open)
+                        {
+                            sqlConnection.Open();
+                        }
+                        sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
                         string type = ACTObject.GetType().ToString() ?? "";
                         if (type == typeof(Contact).ToString())
                         {
-                            SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEUSERID = @CreateUserID WHERE CONTACTID = @RecordID", sqlConnection);
-                            sqlCommand.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEDATE = @CreateDate WHERE CONTACTID = @RecordID", sqlConnection);
+                            sqlCommand.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand.ExecuteNonQuery();
                             sqlCommand.Dispose();
                         }
                         else if (type == typeof(Act.Framework.Groups.Group).ToString())
                         {
-                            SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEUSERID = @CreateUserID WHERE GROUPID = @RecordID", sqlConnection);
-                            sqlCommand2.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEDATE = @CreateDate WHERE GROUPID = @RecordID", sqlConnection);
+                            sqlCommand2.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand2.ExecuteNonQuery();
                             sqlCommand2.Dispose();
                         }
                         else if (type == typeof(Company).ToString())
                         {
-                            SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEUSERID = @CreateUserID WHERE COMPANYID = @RecordID", sqlConnection);
-                            sqlCommand3.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEDATE = @CreateDate WHERE COMPANYID = @RecordID", sqlConnection);
+                            sqlCommand3.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand3.ExecuteNonQuery();
                             sqlCommand3.Dispose();
                         }
                         else if (type == typeof(Opportunity).ToString())
                         {
-                            SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEUSERID = @CreateUserID WHERE OPPORTUNITYID = @RecordID", sqlConnection);
-                            sqlCommand4.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                            SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEDATE = @CreateDate WHERE OPPORTUNITYID = @RecordID", sqlConnection);
+                            sqlCommand4.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
                             sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
                             sqlCommand4.ExecuteNonQuery();
                             sqlCommand4.Dispose();
                         }
+                        return;
                     }
-                    sqlConnection.Close();
-                    return;
+                    finally
+                    {
+                        sqlConnection.Close();
+                    }
+                }
+                // Record Creator
+                if (Strings.UCase(FieldName) == "RECORD CREATOR")
+                {
+                    string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
+                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
+                    try
+                    {
+                        if (sqlConnection.State != ConnectionState.Open)
+                        {
+                            sqlConnection.Open();
+                        }
+                        sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
+                        // Get the name
+                        DataTable dataTable = SqlGetDataTable(sqlConnection, "SELECT * FROM TBL_ACCESSOR WHERE NAME LIKE '%" + Parser.GetString(Data).Replace("'", "''") + "%'");
+                        if (dataTable.Rows.Count > 0)
+                        {
+                            string type = ACTObject.GetType().ToString() ?? "";
+                            if (type == typeof(Contact).ToString())
+                            {
+                                SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEUSERID = @CreateUserID WHERE CONTACTID = @RecordID", sqlConnection);
+                                sqlCommand.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand.ExecuteNonQuery();
+                                sqlCommand.Dispose();
+                            }
+                            else if (type == typeof(Act.Framework.Groups.Group).ToString())
+                            {
+                                SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEUSERID = @CreateUserID WHERE GROUPID = @RecordID", sqlConnection);
+                                sqlCommand2.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand2.ExecuteNonQuery();
+                                sqlCommand2.Dispose();
+                            }
+                            else if (type == typeof(Company).ToString())
+                            {
+                                SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEUSERID = @CreateUserID WHERE COMPANYID = @RecordID", sqlConnection);
+                                sqlCommand3.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand3.ExecuteNonQuery();
+                                sqlCommand3.Dispose();
+                            }
+                            else if (type == typeof(Opportunity).ToString())
+                            {
+                                SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEUSERID = @CreateUserID WHERE OPPORTUNITYID = @RecordID", sqlConnection);
+                                sqlCommand4.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
+                                sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand4.ExecuteNonQuery();
+                                sqlCommand4.Dispose();
+                            }
+                        }
+                        return;
+                    }
+                    finally
+                    {
+                        sqlConnection.Close();
+                    }
                 }
                 // Special Functionality for Contacts
                 if (Strings.UCase(FieldName) == "FIRST NAME")
@@ -215,13 +227,14 @@ namespace ACTFMFunctions
                         catch (Exception ex3)
                         {
                         }
-                        LeftString = LeftString.Replace(OldFirstName, "");
+                        // only where the first name stands as a word of its own, not inside the last name
+                        LeftString = Regex.Replace(LeftString, "(?<!\\S)" + Regex.Escape(OldFirstName) + "(?!\\S)", "");
                     }
                     if (OldLastName.Length > 0)
                     {
                         try
                         {
-                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1, Strings.Len(OldLastName)).Trim();
+                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
                         catch (Exception ex4)
@@ -243,7 +256,7 @@ namespace ACTFMFunctions
                     OldMiddleName = OldMiddleName.Trim();
                     try
                     {
-                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()), Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
+                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()) + 1, Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
                         {
                             OldMiddleName = Strings.Mid(OldMiddleName.Trim(), 1, Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()));
                         }
@@ -261,6 +274,7 @@ namespace ACTFMFunctions
                     }
                     catch (Exception ex7)
                     {
+                        throw;
                     }
                     return;
                 }
@@ -291,13 +305,14 @@ namespace ACTFMFunctions
                         catch (Exception ex10)
                         {
                         }
-                        LeftString = LeftString.Replace(OldFirstName, "");
+                        // only where the first name stands as a word of its own, not inside the last name
+                        LeftString = Regex.Replace(LeftString, "(?<!\\S)" + Regex.Escape(OldFirstName) + "(?!\\S)", "");
                     }
                     if (OldLastName.Length > 0)
                     {
                         try
                         {
-                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1, Strings.Len(OldLastName)).Trim();
+                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
                         catch (Exception ex11)
@@ -319,7 +334,7 @@ namespace ACTFMFunctions
                     OldMiddleName = OldMiddleName.Trim();
                     try
                     {
-                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()), Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
+                        if (Strings.Mid(OldMiddleName.Trim(), Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()) + 1, Strings.Len(OldLastName.Trim())).ToUpper() == OldLastName.Trim().ToUpper())
                         {
                             OldMiddleName = Strings.Mid(OldMiddleName.Trim(), 1, Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()));
                         }
@@ -337,6 +352,7 @@ namespace ACTFMFunctions
                     }
                     catch (Exception ex14)
                     {
+                        throw;
                     }
                     return;
                 }
@@ -368,13 +384,14 @@ namespace ACTFMFunctions
                         catch (Exception ex17)
                         {
                         }
-                        LeftString = LeftString.Replace(OldFirstName, "");
+                        // only where the first name stands as a word of its own, not inside the last name
+                        LeftString = Regex.Replace(LeftString, "(?<!\\S)" + Regex.Escape(OldFirstName) + "(?!\\S)", "");
                     }
                     if (OldLastName.Length > 0)
                     {
                         try
                         {
-                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1, Strings.Len(OldLastName)).Trim();
+                            nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
                         catch (Exception ex18)
@@ -391,6 +408,7 @@ namespace ACTFMFunctions
                     }
                     catch (Exception ex19)
                     {
+                        throw;
                     }
                     return;
                 }
@@ -426,7 +444,8 @@ namespace ACTFMFunctions
 
                     if (version.Major >= 12)
                     {
-                        ((Opportunity)ACTObject).Stage = newStage;
+                        if (newStage != null)
+                            ((Opportunity)ACTObject).Stage = newStage;
                         return;
                     }
                 }
@@ -467,7 +486,7 @@ namespace ACTFMFunctions
                     }
                     // This class was only present in 12.x so if they are trying to run this against anything less it will fail.
                     Version version = new Version(this.ACTFM.ActDatabase.SchemaVersion);
-                    if (version.Major >= 12)
+                    if (version.Major >= 12 && newStage != null)
                     {
                         ((Opportunity)ACTObject).Stage = newStage;
                     }
@@ -576,7 +595,7 @@ namespace ACTFMFunctions
                         try
                         {
                             if (oppProdDB == null)
-                                oppProdDB = this.ACTGetDBFieldObject(FieldName, FieldNameC, true, true);
+                                oppProdDB = this.ACTGetDBFieldObject(FieldName, RecType, true, true);
                         }
                         catch (Exception ex34)
                         {
@@ -588,7 +607,7 @@ namespace ACTFMFunctions
                         ContactFieldDescriptor secContactFD = (ContactFieldDescriptor)ColumnDescriptor;
                         if (secContactFD == null)
                         {
-                            secContactFD = (ContactFieldDescriptor)this.ACTGetDBFieldObject(FieldName, FieldNameC, true, true);
+                            secContactFD = (ContactFieldDescriptor)this.ACTGetDBFieldObject(FieldName, RecType, true, true);
                         }
                         this.SetDataWithField(ACTObject, secContactFD, ref Data, ThrowException);
                         break;
@@ -673,7 +692,7 @@ namespace ACTFMFunctions
             }
 
 
-            foreach (System.ComponentModel.MemberDescriptor field in fieldlist)
+            foreach (System.ComponentModel.MemberDescriptor field in fieldlist ?? new DBFieldDescriptor[0])
             {
                 if (ReturnData == ReturnDataType.FieldObject)
                 {
