@@ -553,8 +553,7 @@ namespace ACTFMFunctions
                         catch (Exception CreateOppWithStatusErrWTF)
                         {
                             // The steps in this block run only when both earlier create attempts
-                            // threw. That is the only path that adds the note and sets the user
-                            // fields by type.
+                            // threw. That is the only path that sets the user fields by type.
                             ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
 
                             try
@@ -612,30 +611,6 @@ namespace ACTFMFunctions
                                 catch (Exception NOWAIT2)
                                 {
                                 }
-                            }
-
-                            // The note is created only when the carried-over name text plus
-                            // Details is non-blank after trimming.
-                            if (Parser.GetString(FirstPartOfName.Trim() + Details.Trim()).Trim().Length > 0)
-                            {
-                                NoteType TempNoteType = null;
-                                {
-                                    var withBlock2 = ACTFM.Notes.GetNoteTypes();
-                                    // If several note types are named "Note", the last one wins.
-                                    // If none are, TempNoteType stays null.
-                                    for (int i = 0, loopTo3 = withBlock2.Length - 1; i <= loopTo3; i++)
-                                    {
-                                        if (withBlock2[i].Name == "Note")
-                                        {
-                                            TempNoteType = withBlock2[i];
-                                        }
-                                    }
-                                }
-
-                                // This uses actRecordManager.ID. A null record manager throws here
-                                // and leaves this block through the outer catch, so the field
-                                // steps below are skipped.
-                                ACTFM.Notes.CreateNote(TempNoteType, FirstPartOfName + Details, DateAndTime.Now, MakeItPrivate, ACTFM.Contacts.GetContactAsContactList(Contact), Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(ACTCreateOpportunity), null, actRecordManager.ID, actRecordManager.ID);
                             }
 
                             {
@@ -1096,6 +1071,35 @@ namespace ACTFMFunctions
                             ACTCreateOpportunity.OpportunityFields[StandardOpportunityField.Details] = FirstPartOfName + Details;
                         }
                         catch (Exception ErrorSettingDetails)
+                        {
+                        }
+
+                        try
+                        {
+                            // The note is created only when the carried-over name text plus
+                            // Details is non-blank after trimming.
+                            if (Parser.GetString(FirstPartOfName.Trim() + Details.Trim()).Trim().Length > 0)
+                            {
+                                NoteType TempNoteType = null;
+                                {
+                                    var withBlock2 = ACTFM.Notes.GetNoteTypes();
+                                    // If several note types are named "Note", the last one wins.
+                                    // If none are, TempNoteType stays null.
+                                    for (int i = 0, loopTo3 = withBlock2.Length - 1; i <= loopTo3; i++)
+                                    {
+                                        if (withBlock2[i].Name == "Note")
+                                        {
+                                            TempNoteType = withBlock2[i];
+                                        }
+                                    }
+                                }
+
+                                // This uses actRecordManager.ID. A null record manager throws here,
+                                // and no note is made.
+                                ACTFM.Notes.CreateNote(TempNoteType, FirstPartOfName + Details, DateAndTime.Now, MakeItPrivate, ACTFM.Contacts.GetContactAsContactList(Contact), Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(ACTCreateOpportunity), null, actRecordManager.ID, actRecordManager.ID);
+                            }
+                        }
+                        catch (Exception ErrorCreatingNote)
                         {
                         }
 

@@ -478,30 +478,8 @@ namespace ACTFMFunctions {
                         }
                         catch (System.Exception ex) {
                             // This last attempt also uses the status mapped from the Status text.
-                            // The note and the typed user fields that follow are written only on
-                            // this path.
+                            // The typed user fields that follow are written only on this path.
                             opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
-                            // A note is written only when descInfo or Details has visible text.
-                            // Whitespace alone is skipped.
-                            if ((0 < Parser.GetString((descInfo.Trim() + Details.Trim())).Trim().Length)) {
-                                Act.Framework.Notes.NoteType noteType = null;
-                                Act.Framework.Notes.NoteType[] noteTypes = ACTFM.Notes.GetNoteTypes();
-                                int stopExpr27 = (noteTypes.Length - 1);
-                                int i = 0;
-                                while ((i <= stopExpr27)) {
-                                    // The note type is matched by the exact name "Note",
-                                    // case-sensitive. The last match wins. If nothing matches,
-                                    // noteType stays null.
-                                    if ((noteTypes[i].Name == "Note")) {
-                                        noteType = noteTypes[i];
-                                    }
-                                    i = (i + 1);
-                                }
-                                // The note is linked to the same contacts, groups and companies as
-                                // the record, and uses the record manager as both creator and
-                                // manager.
-                                ACTFM.Notes.CreateNote(noteType, (descInfo + Details), Microsoft.VisualBasic.DateAndTime.Now, MakeItPrivate, Contacts, Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(opp), null, RManager.ID, RManager.ID);
-                            }
                             opp.OpenDate = OpenDate;
                             opp.ProductTotal = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(OppTotal);
                             try {
@@ -732,6 +710,32 @@ namespace ACTFMFunctions {
                     // Details is stored with any text moved out of an over-long name placed in
                     // front of it.
                     opp.OpportunityFields[Act.Framework.Opportunities.StandardOpportunityField.Details] = descInfo + Details;
+                }
+                catch (System.Exception ex9) {
+                    //Do Nothing
+                }
+                try {
+                    // A note is written only when descInfo or Details has visible text.
+                    // Whitespace alone is skipped.
+                    if ((0 < Parser.GetString((descInfo.Trim() + Details.Trim())).Trim().Length)) {
+                        Act.Framework.Notes.NoteType noteType = null;
+                        Act.Framework.Notes.NoteType[] noteTypes = ACTFM.Notes.GetNoteTypes();
+                        int stopExpr27 = (noteTypes.Length - 1);
+                        int i = 0;
+                        while ((i <= stopExpr27)) {
+                            // The note type is matched by the exact name "Note",
+                            // case-sensitive. The last match wins. If nothing matches,
+                            // noteType stays null.
+                            if ((noteTypes[i].Name == "Note")) {
+                                noteType = noteTypes[i];
+                            }
+                            i = (i + 1);
+                        }
+                        // The note is linked to the same contacts, groups and companies as
+                        // the record, and uses the record manager as both creator and
+                        // manager.
+                        ACTFM.Notes.CreateNote(noteType, (descInfo + Details), Microsoft.VisualBasic.DateAndTime.Now, MakeItPrivate, Contacts, Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(opp), null, RManager.ID, RManager.ID);
+                    }
                 }
                 catch (System.Exception ex9) {
                     //Do Nothing

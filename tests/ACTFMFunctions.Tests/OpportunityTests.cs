@@ -5,6 +5,7 @@ using Act.Framework.Companies;
 using Act.Framework.Contacts;
 using Act.Framework.Database;
 using Act.Framework.Groups;
+using Act.Framework.Notes;
 using Act.Framework.Opportunities;
 using Xunit;
 
@@ -34,6 +35,13 @@ namespace ACTFMFunctions.Tests
 
         private Guid Manager => framework.Users.GetUser("Allison Mikola").ID;
 
+        // The one saved note: its text and the opportunity it is linked to.
+        private (string, Opportunity) SavedNote()
+        {
+            var note = Assert.Single(framework.Saved<Note>());
+            return ((string)framework.Notes.GetFieldDescriptors().First(f => f.DisplayName == "Regarding").GetValue(note), note.OpportunityList.Single());
+        }
+
         // The Contact overload with what the rule tests vary; no products, no links.
         private Opportunity ForContact(string name, string process, string stage, DateTime open, DateTime estClose, string user1 = "") =>
             functions.ACTCreateOpportunity(contact, null, null, name, 0, "Open", open, estClose, false, process, stage, 0,
@@ -58,6 +66,7 @@ namespace ACTFMFunctions.Tests
             Assert.Contains(opp, framework.Opportunities.GetOpportunities(null));
             Assert.Equal("Acme renewal", Stored(opp, "Opportunity Name"));
             Assert.Equal((OpportunityStatus.Won, 60, "Call in March"), (opp.Status, opp.Probability, Stored(opp, "Details")));
+            Assert.Equal(("Call in March", opp), SavedNote());
             Assert.Equal(("Renewal", "Quote"), (opp.Stage.Process.Name, opp.Stage.Name));
             Assert.Equal(new DateTime(2026, 1, 5), Stored(opp, "Open Date"));
             Assert.Equal(new DateTime(2026, 3, 31), Stored(opp, "Estimated Close Date"));
@@ -101,6 +110,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal(new DateTime(2026, 6, 30), Stored(opp, "Estimated Close Date"));
             Assert.Equal(new DateTime(2026, 7, 2), Stored(opp, "Actual Close Date"));
             Assert.Equal("Two more seats", Stored(opp, "Details"));
+            Assert.Equal(("Two more seats", opp), SavedNote());
             Assert.Equal(Manager, opp.RecordManagerID);
             var line = opp.GetProducts(null).Single();
             Assert.Equal(("Seat", "EXP-1", 2m, 40m, 5m), (line.Name, line.ItemNumber, line.Quantity, line.Price, line.Discount));
