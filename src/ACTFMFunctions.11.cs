@@ -1171,12 +1171,14 @@ namespace ACTFMFunctions
 
                         try
                         {
-                            // This final save commits everything set since creation. A failure is
-                            // swallowed, and the unsaved object is still returned.
+                            // This final save commits everything set since creation. If it
+                            // fails, the error goes on to the outer catch, and null is returned
+                            // rather than a record that was not saved.
                             ACTCreateOpportunity.Update();
                         }
                         catch (Exception ErrorUpdatingProductCompany)
                         {
+                            throw;
                         }
                     }
                 }

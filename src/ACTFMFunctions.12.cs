@@ -908,11 +908,12 @@ namespace ACTFMFunctions {
                 }
                 try {
                     // A final save commits the manager, total and dates set after the record was
-                    // created. Any failure is swallowed, and the record is still returned.
+                    // created. If it fails, the error goes on to the outer catch, and null is
+                    // returned rather than a record that was not saved.
                     opp.Update();
                 }
                 catch (System.Exception ex15) {
-                    //Do Nothing
+                    throw;
                 }
                 return opp;
             }
@@ -920,7 +921,7 @@ namespace ACTFMFunctions {
                 //Do Nothing
             }
             // null is returned only when something throws outside the inner catches, for example
-            // during the stage lookup.
+            // during the stage lookup, or when the final save fails.
             return null;
         }
     }

@@ -28,14 +28,14 @@ namespace ACTFMFunctions
             Stage objStage = ACTFM.StageManager.ActiveProcesses[Process].Stages[Stage];
             try
             {
-                // Each step has its own try so that one failing call does not stop the rest. A
-                // failed assignment leaves the value CreateOpportunity gave it. If
-                // CreateOpportunity itself fails, NewOpp stays null and every later step throws
-                // and is swallowed.
+                // Each step has its own try. A failure to create the opportunity or to set one of
+                // its values goes on to the caller, so no half-filled opportunity is returned.
+                // The links, products and record manager are left as they are when they fail.
                 NewOpp = ACTFM.Opportunities.CreateOpportunity();
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -44,6 +44,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -52,6 +53,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -60,6 +62,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -68,6 +71,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -76,6 +80,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -84,6 +89,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -196,6 +202,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -204,6 +211,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -212,10 +220,9 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
-            // This can return null, or an opportunity with only some values set, because every
-            // failure above is swallowed.
             return NewOpp;
         }
 
