@@ -265,8 +265,8 @@ namespace ACTFMFunctions
         /// <summary>
         /// Builds one lookup criterion per field name. All arrays are read by the same index and
         /// need at least FieldName.Length entries. FieldValue and SearchType are rewritten in
-        /// place, so the caller sees the converted values. Returns null when a field name is blank,
-        /// and also after any exception, once a message box has been shown.
+        /// place, so the caller sees the converted values. Returns null when a field name is blank.
+        /// Any exception is passed on to the caller with the step and criteria it was reached at.
         /// </summary>
         public OpportunityList ACTGetOpportunities(string[] FieldName, object[] FieldValue, LogicalOperator[] JoiningOperator, OperatorEnum[] SearchType, byte[] LeftParens, byte[] RightParens, SortCriteria[] SortCriteria = null)
         {
@@ -275,6 +275,8 @@ namespace ACTFMFunctions
             OpportunityLookup objOppLookup;
             CriteriaColumn ThisCriteriaColumn = null;
             var Criteria = new List<Criteria>();
+            // The position in the input arrays of each criterion, for the error text.
+            var CriteriaInput = new List<int>();
             string SQLFieldName;
             string SQLTableName;
             string SQLGen = "";
@@ -488,6 +490,7 @@ namespace ACTFMFunctions
                         }
 
                         Criteria.Add(new Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], ThisCriteriaColumn, SearchType[i], SQLValue));
+                        CriteriaInput.Add(i);
                     }
 
                     // Clearing the column here keeps the next field from reusing this field's
@@ -516,13 +519,14 @@ namespace ACTFMFunctions
             }
             catch (Exception e)
             {
-                // Rebuilds readable criteria text for the error box. It indexes the input arrays
-                // by criteria position, which lines up with them only if no field was skipped.
-                for (int i = 0, loopTo4 = Criteria.Count - 1; i <= loopTo4; i++)
+                // Rebuilds readable criteria text for the error. Each criterion is numbered by and
+                // read at its own position in the input arrays, so a skipped field does not shift
+                // the text.
+                foreach (int i in CriteriaInput)
                     SQLGen = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(SQLGen + "Criteria(" + i.ToString() + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + FieldName[i] + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), "\r\n"));
-                // Shows a modal message box, so the caller must run in an interactive session. The
-                // method then falls through to return null.
-                Interaction.MsgBox("ACTGetContacts:  " + e.Message + "\r\nError occurred while " + ErrorSpot + "\r\n" + SQLGen + "\r\nThere are " + Criteria.Count.ToString() + " criteria total.\r\n" + e.StackTrace, MsgBoxStyle.OkOnly);
+                // The error goes on to the caller with this text, so no message box stops a host
+                // that runs with no one at the screen.
+                throw new Exception("ACTGetContacts:  " + e.Message + "\r\nError occurred while " + ErrorSpot + "\r\n" + SQLGen + "\r\nThere are " + Criteria.Count.ToString() + " criteria total.\r\n" + e.StackTrace, e);
             }
 
             return null;

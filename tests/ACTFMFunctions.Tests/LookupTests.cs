@@ -213,6 +213,9 @@ namespace ACTFMFunctions.Tests
                 new[] { Equal, OperatorEnum.Contains }, new byte[2], new byte[2], functions.ACTGetSortCriteria("Total", "Opportunity"));
             Assert.Equal(new[] { "Small Deal", "Big Deal" }, Names(found));
             Assert.Equal(new[] { "Small Deal" }, Names(functions.ACTGetOpportunitiesXML(Xml("|Competitor|Equal To|Acme||And", "|Opportunity Name|Starts With|Small||End"))));
+            // A lookup that fails (here no parentheses arrays are passed) gives its error to the caller, with no message box.
+            var error = Assert.Throws<Exception>(() => functions.ACTGetOpportunities(new[] { "Competitor" }, new object[] { "Acme" }, new[] { End }, new[] { Equal }, null, null));
+            Assert.Contains("Error occurred while Setting lCriteria(0)", error.Message);
         }
 
         [Fact]
