@@ -238,28 +238,29 @@ namespace ACTFMFunctions
                     try
                     {
                         {
-                            if (Parser.IsInStr(Name, "-"))
+                            if (Parser.IsInStr(Strings.Mid(Name, 1, 66), "-"))
                             {
-                                // With a dash, everything after the first dash goes to the note
-                                // and everything before it stays as the name. For example, "Acme -
-                                // big renewal…" keeps "Acme " as the name. The kept part can still
-                                // be over 65 characters.
+                                // With a dash within the first 66 characters, everything after the
+                                // first dash goes to the note and everything before it stays as
+                                // the name. For example, "Acme - big renewal…" keeps "Acme " as
+                                // the name. A later dash is not used, so the kept part is never
+                                // over 65 characters.
                                 FirstPartOfName = Strings.Mid(Name, Strings.InStr(Name, "-", CompareMethod.Binary) + 1, Strings.Len(Name)) + "\r\n";
                                 // If the dash is the first character, Mid is asked for length 0
                                 // and returns an empty name.
                                 Name = Strings.Mid(Name, 1, Strings.InStr(Name, "-", CompareMethod.Binary) - 1);
                             }
-                            else if (Parser.IsInStr(Name, ":"))
+                            else if (Parser.IsInStr(Strings.Mid(Name, 1, 66), ":"))
                             {
                                 FirstPartOfName = Strings.Mid(Name, Strings.InStr(Name, ":", CompareMethod.Binary) + 1, Strings.Len(Name)) + "\r\n";
                                 Name = Strings.Mid(Name, 1, Strings.InStr(Name, ":", CompareMethod.Binary) - 1);
                             }
                             else
                             {
-                                // With no separator, the name is cut to 65 characters. The note
-                                // then repeats the kept part, not the text that was removed.
+                                // With no separator, the name is cut to 65 characters, and the
+                                // text removed goes to the note.
+                                FirstPartOfName = Strings.Mid(Name, 66) + "\r\n";
                                 Name = Strings.Mid(Name, 1, 65);
-                                FirstPartOfName = Name;
                             }
                         }
                     }

@@ -226,30 +226,29 @@ namespace ACTFMFunctions {
                 // detached text is kept in descInfo for the note and the Details field.
                 if ((Name.Length > 65)) {
                     try {
-                        if (Parser.IsInStr(Name, "-")) {
-                            // A long name is split at its first "-". Everything after the dash,
+                        if (Parser.IsInStr(Strings.Mid(Name, 1, 66), "-")) {
+                            // A long name is split at its first "-" when that dash is within the
+                            // first 66 characters. Everything after the dash,
                             // plus a line break, becomes descInfo, which is later put in front of
                             // Details. For example, "Big Deal - phase two..." keeps "Big Deal " as
                             // the name and moves " phase two...\r\n" into descInfo.
                             descInfo = (Strings.Mid(Name, (Strings.InStr(Name, "-", CompareMethod.Binary) + 1), Strings.Len(Name)) + "\r\n");
                             // InStr is 1-based, so InStr - 1 is the length of the text before the
-                            // dash. The name part may still be longer than 65 characters if the
-                            // dash comes late.
+                            // dash, at most 65 characters.
                             Name = Strings.Mid(Name, 1, (Strings.InStr(Name, "-", CompareMethod.Binary) - 1));
                         }
-                        else if (Parser.IsInStr(Name, ":")) {
+                        else if (Parser.IsInStr(Strings.Mid(Name, 1, 66), ":")) {
                             // This is the same split as for "-", used only when the name has no
-                            // dash at all. A colon is therefore never the split point when a dash
-                            // is also present.
+                            // dash within its first 66 characters. A colon is therefore never the
+                            // split point when such a dash is also present.
                             descInfo = (Strings.Mid(Name, (Strings.InStr(Name, ":", CompareMethod.Binary) + 1), Strings.Len(Name)) + "\r\n");
                             Name = Strings.Mid(Name, 1, (Strings.InStr(Name, ":", CompareMethod.Binary) - 1));
                         }
                         else {
-                            // With no separator the name is cut to 65 characters. descInfo is then
-                            // set from the already-shortened name, so the cut-off tail is not kept
-                            // anywhere.
+                            // With no separator the name is cut to 65 characters, and the
+                            // cut-off tail, plus a line break, becomes descInfo.
+                            descInfo = (Strings.Mid(Name, 66) + "\r\n");
                             Name = Strings.Mid(Name, 1, 65);
-                            descInfo = Name;
                         }
                     }
                     catch (System.Exception e11) {

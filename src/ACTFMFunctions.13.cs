@@ -117,6 +117,8 @@ namespace ACTFMFunctions
             {
             }
 
+            // The number of products added by the loop below, so the fallback adds only the rest.
+            int ProductsAdded = 0;
             try
             {
                 // When Products is null, product handling is skipped and ProductQuantity is never
@@ -139,13 +141,14 @@ namespace ACTFMFunctions
                         NewProduct1.ItemNumber = p.ItemNumber;
                         // this will add it to the opportunity
                         NewOpp.UpdateProducts(new OpportunityProduct[1] { NewProduct1 }, null);
+                        ProductsAdded = i + 1;
                     }
                 }
             }
             catch (Exception ex1)
             {
                 // This fallback runs only when the first loop throws. Products added before the
-                // throw stay on the opportunity, and here the whole array is added again in a
+                // throw stay on the opportunity, and here the rest of the array is added in a
                 // single call.
                 try
                 {
@@ -154,17 +157,15 @@ namespace ACTFMFunctions
                     // create them using CreateCustomEntity with the 
                     // OpportunityProduct SubEntity
                     var prodMgr = ACTFM.CustomEntities.GetSubEntityManager<OpportunityProduct>("OpportunityProduct");
-                    // ProductQuantity must have at least as many entries as Products. If it is
-                    // null or shorter, the index throws, the error is swallowed, and no fallback
-                    // products are added.
-                    for (int i = 0, loopTo = Products.Length - 1; i <= loopTo; i++)
+                    // A product with no entry in ProductQuantity (null or shorter) gets quantity 1.
+                    for (int i = ProductsAdded, loopTo = Products.Length - 1; i <= loopTo; i++)
                     {
                         OpportunityProduct op = prodMgr.CreateCustomEntity();
                         op.Name = Products[i].Name;
                         op.Price = Products[i].Price;
                         // Converting a double to decimal throws for NaN, infinity or values beyond
                         // the decimal range. That error lands in the swallowed catch.
-                        op.Quantity = (decimal)ProductQuantity[i];
+                        op.Quantity = ProductQuantity is null || i >= ProductQuantity.Length ? decimal.One : (decimal)ProductQuantity[i];
                         op.ItemNumber = Products[i].ItemNumber;
                         op.Cost = Products[i].Cost;
                         products.Add(op);
