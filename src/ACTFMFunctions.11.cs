@@ -238,28 +238,29 @@ namespace ACTFMFunctions
                     try
                     {
                         {
-                            if (Parser.IsInStr(Name, "-"))
+                            if (Parser.IsInStr(Strings.Mid(Name, 1, 66), "-"))
                             {
-                                // With a dash, everything after the first dash goes to the note
-                                // and everything before it stays as the name. For example, "Acme -
-                                // big renewal…" keeps "Acme " as the name. The kept part can still
-                                // be over 65 characters.
+                                // With a dash within the first 66 characters, everything after the
+                                // first dash goes to the note and everything before it stays as
+                                // the name. For example, "Acme - big renewal…" keeps "Acme " as
+                                // the name. A later dash is not used, so the kept part is never
+                                // over 65 characters.
                                 FirstPartOfName = Strings.Mid(Name, Strings.InStr(Name, "-", CompareMethod.Binary) + 1, Strings.Len(Name)) + "\r\n";
                                 // If the dash is the first character, Mid is asked for length 0
                                 // and returns an empty name.
                                 Name = Strings.Mid(Name, 1, Strings.InStr(Name, "-", CompareMethod.Binary) - 1);
                             }
-                            else if (Parser.IsInStr(Name, ":"))
+                            else if (Parser.IsInStr(Strings.Mid(Name, 1, 66), ":"))
                             {
                                 FirstPartOfName = Strings.Mid(Name, Strings.InStr(Name, ":", CompareMethod.Binary) + 1, Strings.Len(Name)) + "\r\n";
                                 Name = Strings.Mid(Name, 1, Strings.InStr(Name, ":", CompareMethod.Binary) - 1);
                             }
                             else
                             {
-                                // With no separator, the name is cut to 65 characters. The note
-                                // then repeats the kept part, not the text that was removed.
+                                // With no separator, the name is cut to 65 characters, and the
+                                // text removed goes to the note.
+                                FirstPartOfName = Strings.Mid(Name, 66) + "\r\n";
                                 Name = Strings.Mid(Name, 1, 65);
-                                FirstPartOfName = Name;
                             }
                         }
                     }
@@ -553,8 +554,7 @@ namespace ACTFMFunctions
                         catch (Exception CreateOppWithStatusErrWTF)
                         {
                             // The steps in this block run only when both earlier create attempts
-                            // threw. That is the only path that adds the note and sets the user
-                            // fields by type.
+                            // threw. That is the only path that sets the user fields by type.
                             ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
 
                             try
@@ -612,30 +612,6 @@ namespace ACTFMFunctions
                                 catch (Exception NOWAIT2)
                                 {
                                 }
-                            }
-
-                            // The note is created only when the carried-over name text plus
-                            // Details is non-blank after trimming.
-                            if (Parser.GetString(FirstPartOfName.Trim() + Details.Trim()).Trim().Length > 0)
-                            {
-                                NoteType TempNoteType = null;
-                                {
-                                    var withBlock2 = ACTFM.Notes.GetNoteTypes();
-                                    // If several note types are named "Note", the last one wins.
-                                    // If none are, TempNoteType stays null.
-                                    for (int i = 0, loopTo3 = withBlock2.Length - 1; i <= loopTo3; i++)
-                                    {
-                                        if (withBlock2[i].Name == "Note")
-                                        {
-                                            TempNoteType = withBlock2[i];
-                                        }
-                                    }
-                                }
-
-                                // This uses actRecordManager.ID. A null record manager throws here
-                                // and leaves this block through the outer catch, so the field
-                                // steps below are skipped.
-                                ACTFM.Notes.CreateNote(TempNoteType, FirstPartOfName + Details, DateAndTime.Now, MakeItPrivate, ACTFM.Contacts.GetContactAsContactList(Contact), Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(ACTCreateOpportunity), null, actRecordManager.ID, actRecordManager.ID);
                             }
 
                             {
@@ -1101,6 +1077,35 @@ namespace ACTFMFunctions
 
                         try
                         {
+                            // The note is created only when the carried-over name text plus
+                            // Details is non-blank after trimming.
+                            if (Parser.GetString(FirstPartOfName.Trim() + Details.Trim()).Trim().Length > 0)
+                            {
+                                NoteType TempNoteType = null;
+                                {
+                                    var withBlock2 = ACTFM.Notes.GetNoteTypes();
+                                    // If several note types are named "Note", the last one wins.
+                                    // If none are, TempNoteType stays null.
+                                    for (int i = 0, loopTo3 = withBlock2.Length - 1; i <= loopTo3; i++)
+                                    {
+                                        if (withBlock2[i].Name == "Note")
+                                        {
+                                            TempNoteType = withBlock2[i];
+                                        }
+                                    }
+                                }
+
+                                // This uses actRecordManager.ID. A null record manager throws here,
+                                // and no note is made.
+                                ACTFM.Notes.CreateNote(TempNoteType, FirstPartOfName + Details, DateAndTime.Now, MakeItPrivate, ACTFM.Contacts.GetContactAsContactList(Contact), Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(ACTCreateOpportunity), null, actRecordManager.ID, actRecordManager.ID);
+                            }
+                        }
+                        catch (Exception ErrorCreatingNote)
+                        {
+                        }
+
+                        try
+                        {
                             ACTCreateOpportunity.EstimatedCloseDate = estCloseDate;
                         }
                         catch (Exception ErrorSettingEstCloseDate)
@@ -1167,12 +1172,14 @@ namespace ACTFMFunctions
 
                         try
                         {
-                            // This final save commits everything set since creation. A failure is
-                            // swallowed, and the unsaved object is still returned.
+                            // This final save commits everything set since creation. If it
+                            // fails, the error goes on to the outer catch, and null is returned
+                            // rather than a record that was not saved.
                             ACTCreateOpportunity.Update();
                         }
                         catch (Exception ErrorUpdatingProductCompany)
                         {
+                            throw;
                         }
                     }
                 }

@@ -226,30 +226,29 @@ namespace ACTFMFunctions {
                 // detached text is kept in descInfo for the note and the Details field.
                 if ((Name.Length > 65)) {
                     try {
-                        if (Parser.IsInStr(Name, "-")) {
-                            // A long name is split at its first "-". Everything after the dash,
+                        if (Parser.IsInStr(Strings.Mid(Name, 1, 66), "-")) {
+                            // A long name is split at its first "-" when that dash is within the
+                            // first 66 characters. Everything after the dash,
                             // plus a line break, becomes descInfo, which is later put in front of
                             // Details. For example, "Big Deal - phase two..." keeps "Big Deal " as
                             // the name and moves " phase two...\r\n" into descInfo.
                             descInfo = (Strings.Mid(Name, (Strings.InStr(Name, "-", CompareMethod.Binary) + 1), Strings.Len(Name)) + "\r\n");
                             // InStr is 1-based, so InStr - 1 is the length of the text before the
-                            // dash. The name part may still be longer than 65 characters if the
-                            // dash comes late.
+                            // dash, at most 65 characters.
                             Name = Strings.Mid(Name, 1, (Strings.InStr(Name, "-", CompareMethod.Binary) - 1));
                         }
-                        else if (Parser.IsInStr(Name, ":")) {
+                        else if (Parser.IsInStr(Strings.Mid(Name, 1, 66), ":")) {
                             // This is the same split as for "-", used only when the name has no
-                            // dash at all. A colon is therefore never the split point when a dash
-                            // is also present.
+                            // dash within its first 66 characters. A colon is therefore never the
+                            // split point when such a dash is also present.
                             descInfo = (Strings.Mid(Name, (Strings.InStr(Name, ":", CompareMethod.Binary) + 1), Strings.Len(Name)) + "\r\n");
                             Name = Strings.Mid(Name, 1, (Strings.InStr(Name, ":", CompareMethod.Binary) - 1));
                         }
                         else {
-                            // With no separator the name is cut to 65 characters. descInfo is then
-                            // set from the already-shortened name, so the cut-off tail is not kept
-                            // anywhere.
+                            // With no separator the name is cut to 65 characters, and the
+                            // cut-off tail, plus a line break, becomes descInfo.
+                            descInfo = (Strings.Mid(Name, 66) + "\r\n");
                             Name = Strings.Mid(Name, 1, 65);
-                            descInfo = Name;
                         }
                     }
                     catch (System.Exception e11) {
@@ -478,30 +477,8 @@ namespace ACTFMFunctions {
                         }
                         catch (System.Exception ex) {
                             // This last attempt also uses the status mapped from the Status text.
-                            // The note and the typed user fields that follow are written only on
-                            // this path.
+                            // The typed user fields that follow are written only on this path.
                             opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
-                            // A note is written only when descInfo or Details has visible text.
-                            // Whitespace alone is skipped.
-                            if ((0 < Parser.GetString((descInfo.Trim() + Details.Trim())).Trim().Length)) {
-                                Act.Framework.Notes.NoteType noteType = null;
-                                Act.Framework.Notes.NoteType[] noteTypes = ACTFM.Notes.GetNoteTypes();
-                                int stopExpr27 = (noteTypes.Length - 1);
-                                int i = 0;
-                                while ((i <= stopExpr27)) {
-                                    // The note type is matched by the exact name "Note",
-                                    // case-sensitive. The last match wins. If nothing matches,
-                                    // noteType stays null.
-                                    if ((noteTypes[i].Name == "Note")) {
-                                        noteType = noteTypes[i];
-                                    }
-                                    i = (i + 1);
-                                }
-                                // The note is linked to the same contacts, groups and companies as
-                                // the record, and uses the record manager as both creator and
-                                // manager.
-                                ACTFM.Notes.CreateNote(noteType, (descInfo + Details), Microsoft.VisualBasic.DateAndTime.Now, MakeItPrivate, Contacts, Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(opp), null, RManager.ID, RManager.ID);
-                            }
                             opp.OpenDate = OpenDate;
                             opp.ProductTotal = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(OppTotal);
                             try {
@@ -737,6 +714,32 @@ namespace ACTFMFunctions {
                     //Do Nothing
                 }
                 try {
+                    // A note is written only when descInfo or Details has visible text.
+                    // Whitespace alone is skipped.
+                    if ((0 < Parser.GetString((descInfo.Trim() + Details.Trim())).Trim().Length)) {
+                        Act.Framework.Notes.NoteType noteType = null;
+                        Act.Framework.Notes.NoteType[] noteTypes = ACTFM.Notes.GetNoteTypes();
+                        int stopExpr27 = (noteTypes.Length - 1);
+                        int i = 0;
+                        while ((i <= stopExpr27)) {
+                            // The note type is matched by the exact name "Note",
+                            // case-sensitive. The last match wins. If nothing matches,
+                            // noteType stays null.
+                            if ((noteTypes[i].Name == "Note")) {
+                                noteType = noteTypes[i];
+                            }
+                            i = (i + 1);
+                        }
+                        // The note is linked to the same contacts, groups and companies as
+                        // the record, and uses the record manager as both creator and
+                        // manager.
+                        ACTFM.Notes.CreateNote(noteType, (descInfo + Details), Microsoft.VisualBasic.DateAndTime.Now, MakeItPrivate, Contacts, Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(opp), null, RManager.ID, RManager.ID);
+                    }
+                }
+                catch (System.Exception ex9) {
+                    //Do Nothing
+                }
+                try {
                     opp.Probability = Probability;
                 }
                 catch (System.Exception ex9) {
@@ -904,11 +907,12 @@ namespace ACTFMFunctions {
                 }
                 try {
                     // A final save commits the manager, total and dates set after the record was
-                    // created. Any failure is swallowed, and the record is still returned.
+                    // created. If it fails, the error goes on to the outer catch, and null is
+                    // returned rather than a record that was not saved.
                     opp.Update();
                 }
                 catch (System.Exception ex15) {
-                    //Do Nothing
+                    throw;
                 }
                 return opp;
             }
@@ -916,7 +920,7 @@ namespace ACTFMFunctions {
                 //Do Nothing
             }
             // null is returned only when something throws outside the inner catches, for example
-            // during the stage lookup.
+            // during the stage lookup, or when the final save fails.
             return null;
         }
     }

@@ -28,14 +28,14 @@ namespace ACTFMFunctions
             Stage objStage = ACTFM.StageManager.ActiveProcesses[Process].Stages[Stage];
             try
             {
-                // Each step has its own try so that one failing call does not stop the rest. A
-                // failed assignment leaves the value CreateOpportunity gave it. If
-                // CreateOpportunity itself fails, NewOpp stays null and every later step throws
-                // and is swallowed.
+                // Each step has its own try. A failure to create the opportunity or to set one of
+                // its values goes on to the caller, so no half-filled opportunity is returned.
+                // The links, products and record manager are left as they are when they fail.
                 NewOpp = ACTFM.Opportunities.CreateOpportunity();
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -44,6 +44,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -52,6 +53,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -60,6 +62,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -68,6 +71,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -76,6 +80,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -84,6 +89,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -111,6 +117,8 @@ namespace ACTFMFunctions
             {
             }
 
+            // The number of products added by the loop below, so the fallback adds only the rest.
+            int ProductsAdded = 0;
             try
             {
                 // When Products is null, product handling is skipped and ProductQuantity is never
@@ -133,13 +141,14 @@ namespace ACTFMFunctions
                         NewProduct1.ItemNumber = p.ItemNumber;
                         // this will add it to the opportunity
                         NewOpp.UpdateProducts(new OpportunityProduct[1] { NewProduct1 }, null);
+                        ProductsAdded = i + 1;
                     }
                 }
             }
             catch (Exception ex1)
             {
                 // This fallback runs only when the first loop throws. Products added before the
-                // throw stay on the opportunity, and here the whole array is added again in a
+                // throw stay on the opportunity, and here the rest of the array is added in a
                 // single call.
                 try
                 {
@@ -148,17 +157,15 @@ namespace ACTFMFunctions
                     // create them using CreateCustomEntity with the 
                     // OpportunityProduct SubEntity
                     var prodMgr = ACTFM.CustomEntities.GetSubEntityManager<OpportunityProduct>("OpportunityProduct");
-                    // ProductQuantity must have at least as many entries as Products. If it is
-                    // null or shorter, the index throws, the error is swallowed, and no fallback
-                    // products are added.
-                    for (int i = 0, loopTo = Products.Length - 1; i <= loopTo; i++)
+                    // A product with no entry in ProductQuantity (null or shorter) gets quantity 1.
+                    for (int i = ProductsAdded, loopTo = Products.Length - 1; i <= loopTo; i++)
                     {
                         OpportunityProduct op = prodMgr.CreateCustomEntity();
                         op.Name = Products[i].Name;
                         op.Price = Products[i].Price;
                         // Converting a double to decimal throws for NaN, infinity or values beyond
                         // the decimal range. That error lands in the swallowed catch.
-                        op.Quantity = (decimal)ProductQuantity[i];
+                        op.Quantity = ProductQuantity is null || i >= ProductQuantity.Length ? decimal.One : (decimal)ProductQuantity[i];
                         op.ItemNumber = Products[i].ItemNumber;
                         op.Cost = Products[i].Cost;
                         products.Add(op);
@@ -196,6 +203,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -204,6 +212,7 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
             try
@@ -212,10 +221,9 @@ namespace ACTFMFunctions
             }
             catch (Exception ex1)
             {
+                throw;
             }
 
-            // This can return null, or an opportunity with only some values set, because every
-            // failure above is swallowed.
             return NewOpp;
         }
 
@@ -258,8 +266,8 @@ namespace ACTFMFunctions
         /// <summary>
         /// Builds one lookup criterion per field name. All arrays are read by the same index and
         /// need at least FieldName.Length entries. FieldValue and SearchType are rewritten in
-        /// place, so the caller sees the converted values. Returns null when a field name is blank,
-        /// and also after any exception, once a message box has been shown.
+        /// place, so the caller sees the converted values. Returns null when a field name is blank.
+        /// Any exception is passed on to the caller with the step and criteria it was reached at.
         /// </summary>
         public OpportunityList ACTGetOpportunities(string[] FieldName, object[] FieldValue, LogicalOperator[] JoiningOperator, OperatorEnum[] SearchType, byte[] LeftParens, byte[] RightParens, SortCriteria[] SortCriteria = null)
         {
@@ -268,6 +276,8 @@ namespace ACTFMFunctions
             OpportunityLookup objOppLookup;
             CriteriaColumn ThisCriteriaColumn = null;
             var Criteria = new List<Criteria>();
+            // The position in the input arrays of each criterion, for the error text.
+            var CriteriaInput = new List<int>();
             string SQLFieldName;
             string SQLTableName;
             string SQLGen = "";
@@ -481,6 +491,7 @@ namespace ACTFMFunctions
                         }
 
                         Criteria.Add(new Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], ThisCriteriaColumn, SearchType[i], SQLValue));
+                        CriteriaInput.Add(i);
                     }
 
                     // Clearing the column here keeps the next field from reusing this field's
@@ -509,13 +520,14 @@ namespace ACTFMFunctions
             }
             catch (Exception e)
             {
-                // Rebuilds readable criteria text for the error box. It indexes the input arrays
-                // by criteria position, which lines up with them only if no field was skipped.
-                for (int i = 0, loopTo4 = Criteria.Count - 1; i <= loopTo4; i++)
+                // Rebuilds readable criteria text for the error. Each criterion is numbered by and
+                // read at its own position in the input arrays, so a skipped field does not shift
+                // the text.
+                foreach (int i in CriteriaInput)
                     SQLGen = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(SQLGen + "Criteria(" + i.ToString() + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + FieldName[i] + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), "\r\n"));
-                // Shows a modal message box, so the caller must run in an interactive session. The
-                // method then falls through to return null.
-                Interaction.MsgBox("ACTGetContacts:  " + e.Message + "\r\nError occurred while " + ErrorSpot + "\r\n" + SQLGen + "\r\nThere are " + Criteria.Count.ToString() + " criteria total.\r\n" + e.StackTrace, MsgBoxStyle.OkOnly);
+                // The error goes on to the caller with this text, so no message box stops a host
+                // that runs with no one at the screen.
+                throw new Exception("ACTGetContacts:  " + e.Message + "\r\nError occurred while " + ErrorSpot + "\r\n" + SQLGen + "\r\nThere are " + Criteria.Count.ToString() + " criteria total.\r\n" + e.StackTrace, e);
             }
 
             return null;
