@@ -271,9 +271,9 @@ public class Parser
                                 return tempdate.ToLocalTime();
                             }
 
-                            // Text of 15 to 17 digits is read as milliseconds since the Unix
-                            // epoch, with the same UTC to local shift.
-                            if (Strings.Len(inputstr) > 14 & Strings.Len(inputstr) < 18 && !Parser.IsInStr(inputstr, "-") && !Parser.IsInStr(inputstr, ":"))
+                            // Text of 13 digits is read as milliseconds since the Unix epoch,
+                            // with the same UTC to local shift.
+                            if (Strings.Len(inputstr) == 13 && !Parser.IsInStr(inputstr, "-") && !Parser.IsInStr(inputstr, ":"))
                             {
                                 DateTime tempdate = Conversions.ToDate("1970-01-01 00:00:00");
                                 tempdate = tempdate.AddMilliseconds(Conversions.ToDouble(numboef));
@@ -294,7 +294,7 @@ public class Parser
                                 if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
                                 {
                                     DateTime tempdate = Conversions.ToDate(xint + "-" + yint + "-" + zint);
-                                    return tempdate.ToLocalTime();
+                                    return tempdate;
                                 }
 
                                 xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
@@ -303,7 +303,7 @@ public class Parser
                                 if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
                                 {
                                     DateTime tempdate = Conversions.ToDate(xint + "-" + yint + "-" + zint);
-                                    return tempdate.ToLocalTime();
+                                    return tempdate;
                                 }
 
                                 xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
@@ -312,12 +312,11 @@ public class Parser
                                 if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
                                 {
                                     DateTime tempdate = Conversions.ToDate(xint + "-" + yint + "-" + zint);
-                                    return tempdate.ToLocalTime();
+                                    return tempdate;
                                 }
                             }
 
-                            // Twelve digits use the same three orders, followed by HHmm, and are
-                            // returned without a local-time shift.
+                            // Twelve digits use the same three orders, followed by HHmm.
                             if (Strings.Len(inputstr) == 12)
                             {
                                 int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
@@ -358,7 +357,7 @@ public class Parser
                     }
                     // Both letters are matched in any case and anywhere in the text. Only lengths
                     // 24 (yyyy-MM-ddTHH:mm:ss.fffZ) and 20 (the same without milliseconds) are
-                    // read. The Z is not applied, so the clock time is kept as written.
+                    // read. The Z marks UTC, so the time is shifted to local time.
                     if (Parser.IsInStr(inputstr, "T") && Parser.IsInStr(inputstr, "Z"))
                     {
                         try
@@ -372,7 +371,7 @@ public class Parser
                                 int bint = Conversions.ToInteger(Strings.Mid(inputstr, 15, 2));
                                 int cint = Conversions.ToInteger(Strings.Mid(inputstr, 18, 2));
                                 int dint = Conversions.ToInteger(Strings.Mid(inputstr, 21, 3));
-                                return Conversions.ToDate(xint.ToString("0000") + "-" + yint.ToString("00") + "-" + zint.ToString("00") + " " + aint.ToString("00") + ":" + bint.ToString("00") + ":" + cint.ToString("00") + "." + dint.ToString("000"));
+                                return Conversions.ToDate(xint.ToString("0000") + "-" + yint.ToString("00") + "-" + zint.ToString("00") + " " + aint.ToString("00") + ":" + bint.ToString("00") + ":" + cint.ToString("00") + "." + dint.ToString("000")).ToLocalTime();
                             }
 
                             if (inputstr.Length == 20)
@@ -383,7 +382,7 @@ public class Parser
                                 int aint = Conversions.ToInteger(Strings.Mid(inputstr, 12, 2));
                                 int bint = Conversions.ToInteger(Strings.Mid(inputstr, 15, 2));
                                 int cint = Conversions.ToInteger(Strings.Mid(inputstr, 18, 2));
-                                return Conversions.ToDate(xint.ToString("0000") + "-" + yint.ToString("00") + "-" + zint.ToString("00") + " " + aint.ToString("00") + ":" + bint.ToString("00") + ":" + cint.ToString("00"));
+                                return Conversions.ToDate(xint.ToString("0000") + "-" + yint.ToString("00") + "-" + zint.ToString("00") + " " + aint.ToString("00") + ":" + bint.ToString("00") + ":" + cint.ToString("00")).ToLocalTime();
                             }
                         }
                         catch (Exception)
@@ -587,7 +586,7 @@ public class Parser
         {
             returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(mytmod, "MINUTES")));
         }
-        else if (Parser.IsInStr(mytmod, "M"))
+        else if (Parser.IsInStr(mytmod, "M") & !Parser.IsInStr(mytmod, "MONTH"))
         {
             returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(mytmod, "M")));
         }
@@ -946,15 +945,15 @@ public class Parser
     }
 
     /// <summary>
-    /// Forward slashes are turned into backslashes first. For "C:/x/y.txt" (10 characters), the
-    /// last backslash is 6th from the end, so Mid starts at 6 and returns "y.txt".
+    /// Forward slashes are turned into backslashes first. For "C:/x/y.txt", the last backslash
+    /// is 5th, so Mid starts at 6 and returns "y.txt". A name with no slash is returned whole.
     /// </summary>
     internal static string JustTheFilename(string FullPath)
     {
         if (!string.IsNullOrEmpty(Strings.Trim(OnlyBackSlashes(FullPath))))
         {
             FullPath = OnlyBackSlashes(FullPath);
-            return Strings.Mid(FullPath, Strings.Len(FullPath) - Strings.InStr(strrev(FullPath), @"\") + 2, Strings.Len(FullPath));
+            return Strings.Mid(FullPath, Strings.InStrRev(FullPath, @"\") + 1, Strings.Len(FullPath));
         }
 
         return "";

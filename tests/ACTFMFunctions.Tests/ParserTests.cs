@@ -1,4 +1,10 @@
+using System;
+using System.Linq;
 using Act.Framework;
+using Act.Framework.Contacts;
+using Act.Framework.Histories;
+using Act.Framework.Lookups;
+using Act.Framework.Opportunities;
 using Xunit;
 
 namespace ACTFMFunctions.Tests
@@ -34,6 +40,58 @@ namespace ACTFMFunctions.Tests
             Assert.Equal(0d, Parser.GetDouble(null));
             Assert.Equal(0m, Parser.GetDecimal("12abc"));
             Assert.Equal(0m, Parser.GetDecimal(""));
+        }
+
+        [Fact]
+        public void DatesGivenAsDigitsFindTheDayTheyName()
+        {
+            var framework = new ActFramework("TestDB", "Chris Huffman");
+            var functions = new ACTFMFunctions(framework);
+            const long millis = 1709647200000; // 2024-03-05 14:00 UTC
+            var deal = framework.Opportunities.CreateOpportunity();
+            deal.Name = "Big Deal";
+            deal.EstimatedCloseDate = new DateTime(2024, 3, 5);
+            deal.ActualCloseDate = DateTimeOffset.FromUnixTimeMilliseconds(millis).LocalDateTime;
+            deal.OpenDate = new DateTime(2024, 3, 5, 14, 0, 0);
+            deal.Update();
+            string[] Closing(string field, string when) =>
+                functions.ACTGetOpportunities(new[] { field }, new object[] { when }, new[] { LogicalOperator.End }, new[] { OperatorEnum.EqualTo }, new byte[1], new byte[1])
+                    .Cast<Opportunity>().Select(o => o.Name).ToArray();
+
+            // A Unix time in milliseconds, as most systems give it, is 13 digits.
+            Assert.Equal(new[] { "Big Deal" }, Closing("Actual Close Date", millis.ToString()));
+
+            // An eight-digit date names a day, whatever the machine's time zone; a time marked Z
+            // is in UTC, seven hours ahead of Phoenix.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/Phoenix");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal(new[] { "Big Deal" }, Closing("Estimated Close Date", "20240305"));
+                Assert.Equal(new[] { "Big Deal" }, Closing("Estimated Close Date", "03052024"));
+                Assert.Equal(new[] { "Big Deal" }, Closing("Open Date", "2024-03-05T21:00:00Z"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
+        public void AnAttachmentGivenByABareFileNameKeepsItsName()
+        {
+            var framework = new ActFramework("TestDB", "Chris Huffman");
+            var functions = new ACTFMFunctions(framework);
+            var contact = framework.Contacts.CreateContact();
+            contact.FullName = "Mary Smith";
+            contact.Update();
+            var start = new DateTime(2026, 3, 2, 9, 0, 0);
+            Assert.True(functions.ACTCreateHistory(framework.Contacts.GetContactAsContactList(contact), framework.Histories.GetHistoryType("Call Completed"),
+                "Sent the quote", start, start.AddMinutes(20), "", Guid.Empty, false, null, null, "quote.pdf", true));
+            var history = Assert.Single(framework.Saved<History>(), h => h.Regarding == "Sent the quote");
+            Assert.Equal("quote.pdf", history.Attachment.DisplayName);
         }
     }
 }
