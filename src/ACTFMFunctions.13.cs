@@ -898,9 +898,10 @@ namespace ACTFMFunctions
 
         public string GetField(string FieldName)
         {
-            // Returns the position of the name as text, or "-1" when it is absent, and not the
-            // stored value.
-            return Array.IndexOf(Fields, FieldName).ToString();
+            // Returns the value last stored under the name, the one ACTCreateCompany writes, or
+            // null when the name is absent.
+            int i = Array.LastIndexOf(Fields, FieldName);
+            return i < 0 ? null : Values[i];
         }
 
         public int FieldCount()

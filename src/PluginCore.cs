@@ -110,9 +110,11 @@ namespace ACTFMFunctions
 		public string GetField(string FieldName)
 		{
 			
-			// This returns the position of FieldName in Fields as text, "-1" when absent. It
-			// throws while Fields is still null, before any SetField call.
-			return Array.IndexOf(Fields, FieldName).ToString();
+			// The name is translated as SetField translated it, and the value last stored under
+			// it is returned, null when absent. It throws while Fields is still null, before any
+			// SetField call.
+			int i = Array.LastIndexOf(Fields, actfmFunctions.ACTGetDBFieldName(FieldName, "Contact", false, true, true));
+			return i < 0 ? null : Values[i];
 			
 		}
 		
@@ -236,9 +238,10 @@ namespace ACTFMFunctions
 		public string GetField(string FieldName)
 		{
 			
-			// This returns the index as text, not the stored value, so the caller reads Values at
-			// that index. A name not found gives "-1".
-			return Array.IndexOf(Fields, FieldName).ToString();
+			// This returns the value last stored under the name, the one ACTCreateGroup writes. A
+			// name not found gives null.
+			int i = Array.LastIndexOf(Fields, FieldName);
+			return i < 0 ? null : Values[i];
 			
 		}
 		

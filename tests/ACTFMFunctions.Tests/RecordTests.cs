@@ -43,13 +43,22 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("Scottsdale", Stored(contact, fields, "City"));
             Assert.Equal("85251", Stored(contact, fields, "ZIP Code"));
             Assert.Equal("480-555-0199", Stored(contact, fields, "Mobile Phone"));
+
+            // The holder gives back a value by the name it was set under.
+            var holder = new ACTContact(framework);
+            holder.SetField("Zip", "85251");
+            holder.SetField("Mobile", "480-555-0199");
+            Assert.Equal("85251", holder.GetField("Zip"));
+            Assert.Equal("480-555-0199", holder.GetField("Mobile"));
         }
 
         [Fact]
         public void CreateCompanySavesTheFieldsGiven()
         {
             var company = new ACTCompany(framework) { Name = "Smith & Co", City = "Tempe", Fax = "480-555-0100", Website = "smith.example" };
+            company.SetField("Industry", "Retail");
             company.SetField("Industry", "Software");
+            Assert.Equal("Software", company.GetField("Industry"));
             var saved = functions.ACTCreateCompany(company);
             var fields = framework.Companies.GetCompanyFieldDescriptors();
             Assert.Equal("Smith & Co", saved.Name);
@@ -64,6 +73,7 @@ namespace ACTFMFunctions.Tests
         {
             var group = new ACTGroup(framework) { Name = "West Region", Description = "Customers west of the Rockies" };
             group.SetField("Region", "West");
+            Assert.Equal("West", group.GetField("Region"));
             var saved = functions.ACTCreateGroup(group);
             var fields = framework.Groups.GetGroupFieldDescriptors();
             Assert.Equal("West Region", saved.Name);
