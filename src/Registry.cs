@@ -20,6 +20,7 @@ namespace ACTFMFunctions
                 key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regPath);
             }
 
+            using (key)
             try
             {
                 // A missing value makes GetValue return null, so ToString throws and the catch
@@ -42,6 +43,7 @@ namespace ACTFMFunctions
             if (key == null)
                 return defaultValue;
 
+            using (key)
             try
             {
                 object value = key.GetValue(keyName);
@@ -64,6 +66,7 @@ namespace ACTFMFunctions
         {
             RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regPath, true);
 
+            using (key)
             try
             {
                 key.SetValue(defString, defValue.ToString());
@@ -77,6 +80,7 @@ namespace ACTFMFunctions
         {
             RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath, true);
 
+            using (key)
             try
             {
                 key.SetValue(defString, defValue.ToString());
@@ -95,7 +99,8 @@ namespace ACTFMFunctions
             if (key == null)
                 return null;
 
-            return key.GetSubKeyNames();
+            using (key)
+                return key.GetSubKeyNames();
         }
     }
 }
