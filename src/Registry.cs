@@ -59,12 +59,11 @@ namespace ACTFMFunctions
 
 
         /// <summary>
-        /// Failures, including a key that does not exist (null key), are silently ignored, so
-        /// nothing is written.
+        /// Creates the key when missing. Failures are silently ignored, so nothing is written.
         /// </summary>
         public static void SetRegistry(string regPath, string defString, string defValue)
         {
-            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regPath, true);
+            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regPath);
 
             using (key)
             try

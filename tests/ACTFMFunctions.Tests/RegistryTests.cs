@@ -23,6 +23,13 @@ namespace ACTFMFunctions.Tests
         }
 
         [Fact]
+        public void PerUserSettingWrittenWithoutAFirstReadIsKept()
+        {
+            Registry.SetRegistry(userKey, "Theme", "Dark");
+            Assert.Equal("Dark", Registry.GetRegistry(userKey, "Theme", "Blue"));
+        }
+
+        [Fact]
         public void MachineSettingsAreReadFromTheHostsInstallKey()
         {
             var framework = new ActFramework("TestDB", "Chris Huffman");
