@@ -20,6 +20,7 @@ namespace ACTFMFunctions
                 key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regPath);
             }
 
+            using (key)
             try
             {
                 // A missing value makes GetValue return null, so ToString throws and the catch
@@ -42,6 +43,7 @@ namespace ACTFMFunctions
             if (key == null)
                 return defaultValue;
 
+            using (key)
             try
             {
                 object value = key.GetValue(keyName);
@@ -57,13 +59,13 @@ namespace ACTFMFunctions
 
 
         /// <summary>
-        /// Failures, including a key that does not exist (null key), are silently ignored, so
-        /// nothing is written.
+        /// Creates the key when missing. Failures are silently ignored, so nothing is written.
         /// </summary>
         public static void SetRegistry(string regPath, string defString, string defValue)
         {
-            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regPath, true);
+            RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regPath);
 
+            using (key)
             try
             {
                 key.SetValue(defString, defValue.ToString());
@@ -77,6 +79,7 @@ namespace ACTFMFunctions
         {
             RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regPath, true);
 
+            using (key)
             try
             {
                 key.SetValue(defString, defValue.ToString());
@@ -95,7 +98,8 @@ namespace ACTFMFunctions
             if (key == null)
                 return null;
 
-            return key.GetSubKeyNames();
+            using (key)
+                return key.GetSubKeyNames();
         }
     }
 }
