@@ -508,19 +508,19 @@ namespace ACTFMFunctions
 			//  get the calendar delegate for this user to use when scheduling the activity
 			foreach (Act.Framework.Users.User lUser in MyUsers)
 			{
-				if (lUser.DisplayName == Username)
+				if (string.Equals(lUser.DisplayName, Username, StringComparison.OrdinalIgnoreCase))
 				{
 					StepStr = "Setting MyCDG";
-					MyCDG = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(lUser.MyRecord);
+					MyCDG = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(lUser.ID);
 					break;
 				}
 			}
 
 
 			StepStr = "Calling CreateActivity";
-			// MyCDG stays null when no user's DisplayName matches Username exactly, and then
-			// MyCDG.Key throws; the match is case-sensitive here.
-			Act.Framework.Activities.ActivityTemplate ac = ACTFM.Activities.CreateActivity(ActivityType, StartDateTime, EndDateTime, MyCDG.Key);
+			// Username is matched to a display name ignoring case; when no user or grantor is
+			// found, the activity is scheduled for the current user.
+			Act.Framework.Activities.ActivityTemplate ac = ACTFM.Activities.CreateActivity(ActivityType, StartDateTime, EndDateTime, MyCDG == null ? ACTFM.CurrentUser.ID : MyCDG.Key);
 			StepStr = "Adding the contacts";
 			foreach (Act.Framework.Contacts.Contact c in (ContactList)Contacts)
 			{

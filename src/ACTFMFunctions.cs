@@ -63,7 +63,7 @@ namespace ACTFMFunctions
                     // case, is used; a null RecordManager throws and the call returns false.
                     if ((CurrentUsr.DisplayName.ToUpper() ?? "") == (RecordManager.ToUpper() ?? "") || (CurrentUsr.UserLogOn.ToUpper() ?? "") == (RecordManager.ToUpper() ?? ""))
                     {
-                        MyGrantor = this.ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.MyRecord);
+                        MyGrantor = this.ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.ID);
                         break;
                     }
                 }
@@ -147,7 +147,7 @@ namespace ACTFMFunctions
                     CurrentUsr = tmpUser;
                     if ((CurrentUsr.DisplayName.ToUpper() ?? "") == (RecordManager.ToUpper() ?? "") || (CurrentUsr.UserLogOn.ToUpper() ?? "") == (RecordManager.ToUpper() ?? ""))
                     {
-                        MyGrantor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.MyRecord);
+                        MyGrantor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.ID);
                         break;
                     }
                 }
@@ -530,12 +530,11 @@ namespace ACTFMFunctions
 
                 foreach (global::Act.Framework.Users.User CurrentUsr in MyUsers)
                 {
-                    // This exact, case-sensitive match on display name only looks up the grantor,
-                    // and the result is never used, so RecordManager does not affect who the
-                    // activity is scheduled for.
+                    // An exact, case-sensitive match on display name makes that user's grantor the
+                    // organizer, so the activity is scheduled for RecordManager.
                     if ((CurrentUsr.DisplayName ?? "") == (RecordManager ?? ""))
                     {
-                        ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.MyRecord);
+                        Act.Organizer = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.ID);
                         break;
                     }
                 }
@@ -738,12 +737,14 @@ namespace ACTFMFunctions
 
 
                             List<Guid> FinalContactList = new List<Guid>();
-                            // This indexes Contacts directly, so a list of extra users given
-                            // together with a null Contacts throws and the whole call fails with
-                            // the error box.
-                            for (int ctr = 0, loopTo2 = Contacts.Count - 1; ctr <= loopTo2; ctr++)
+                            // A null Contacts adds nothing here, so the extra attendees are the
+                            // only contacts.
+                            if (Contacts != null)
                             {
-                                FinalContactList.Add(Contacts[ctr].ID);
+                                for (int ctr = 0, loopTo2 = Contacts.Count - 1; ctr <= loopTo2; ctr++)
+                                {
+                                    FinalContactList.Add(Contacts[ctr].ID);
+                                }
                             }
 
                             for (int ctr = 0, loopTo3 = tmpContactList.Count - 1; ctr <= loopTo3; ctr++)
@@ -812,10 +813,12 @@ namespace ACTFMFunctions
                 }
                 else
                 {
-                    // With a RecordManagerUser given, that user also becomes the organizer below,
-                    // and ScheduledFor and ScheduledForUser have no effect on the organizer.
+                    // With a RecordManagerUser given, that user is the record manager and, unless a
+                    // ScheduledForUser is given, also the organizer; ScheduledFor text has no
+                    // effect on the organizer.
                     RecordManagerID = RecordManagerUser.ID;
-                    MyGrantor2 = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(RecordManagerUser.ID);
+                    MyGrantor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(RecordManagerUser.ID);
+                    MyGrantor2 = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId((ScheduledForUser ?? RecordManagerUser).ID);
                 }
 
                 if ((MyGrantor2 != null))

@@ -22,10 +22,10 @@ namespace Act.Framework
         internal CalendarDelegates(ActFramework framework) { Framework = framework; }
 
         // Every user of the database shares their calendar with the logged-on user, who also has
-        // their own. A user is named by their ID or by their own contact's ID.
+        // their own. A user is named by their user ID.
         public CalendarDelegateGrantor GetCalendarDelegateGrantorByAccessorId(Guid accessorId)
         {
-            var user = Framework.Users.Users.FirstOrDefault(u => u.ID == accessorId || u.MyRecord == accessorId);
+            var user = Framework.Users.Users.FirstOrDefault(u => u.ID == accessorId);
             if (user == null) return null;
             return new CalendarDelegateGrantor(user.ID, user.MyRecord);
         }

@@ -106,12 +106,20 @@ namespace ACTFMFunctions.Tests
             var c7 = NewContact("Gus Seven");
             Assert.True(functions.ACTCreateActivityWithUser(ListOf(c7), start, end, call, "Call Gus"));
             Assert.Equal(chris.ID, Scheduled(c7, "Call Gus").OrganizeUserId);
+            var c14 = NewContact("Nan Fourteen");
+            Assert.True(functions.ACTCreateActivityWithUser(ListOf(c14), start, end, call, "Call Nan", RecordManager: "Allison Mikola"));
+            Assert.Equal(allison.ID, Scheduled(c14, "Call Nan").OrganizeUserId);
 
             var c8 = NewContact("Hal Eight");
             Assert.True(functions.ACTCreateActivity(ListOf(c8), null, null, start, end, call, "Call Hal", RecordManager: "Allison Mikola", ScheduledFor: "Allison Mikola"));
             var a8 = Scheduled(c8, "Call Hal");
             Assert.Equal(allison.ID, a8.OrganizeUserId);
             Assert.Equal(allison.ID, a8.Template.RecordManagerID);
+            var c15 = NewContact("Ola Fifteen");
+            Assert.True(functions.ACTCreateActivity(ListOf(c15), null, null, start, end, call, "Call Ola", ScheduledForUser: chris, RecordManagerUser: allison));
+            var a15 = Scheduled(c15, "Call Ola");
+            Assert.Equal(chris.ID, a15.OrganizeUserId);
+            Assert.Equal(allison.ID, a15.Template.RecordManagerID);
 
             var c9 = NewContact("Ida Nine");
             var a9 = functions.ACTCreateActivityReturnActivity(ListOf(c9), null, null, start, end, call, "Call Ida", ScheduledFor: "Allison Mikola");
@@ -128,6 +136,9 @@ namespace ACTFMFunctions.Tests
             var c13 = NewContact("Mo Thirteen");
             Assert.True(functions.ACTCreateActivity(ListOf(c13), start, end, call, "Call Mo", "Chris Huffman"));
             Assert.Equal(chris.ID, Scheduled(c13, "Call Mo").OrganizeUserId);
+            var c16 = NewContact("Pia Sixteen");
+            Assert.True(functions.ACTCreateActivity(ListOf(c16), start, end, call, "Call Pia", "allison mikola"));
+            Assert.Equal(allison.ID, Scheduled(c16, "Call Pia").OrganizeUserId);
 
             var c12 = NewContact("Lou Twelve");
             Assert.True(functions.ACTCreateActivity(c12, start, end, StandardActivityType.Meeting, "Meet Lou", RecordManager: "Allison Mikola"));
@@ -146,6 +157,10 @@ namespace ACTFMFunctions.Tests
             var second = NewContact("Nia Unknown");
             Assert.True(functions.ACTCreateActivity(ListOf(second), start, end, call, "Call Nia", RecordManager: "Nobody Here"));
             Assert.Equal(chris.ID, Scheduled(second, "Call Nia").OrganizeUserId);
+
+            var third = NewContact("Ned Unknown");
+            Assert.True(functions.ACTCreateActivity(ListOf(third), start, end, call, "Call Ned", "Nobody Here"));
+            Assert.Equal(chris.ID, Scheduled(third, "Call Ned").OrganizeUserId);
         }
 
         [Fact]
@@ -192,6 +207,11 @@ namespace ACTFMFunctions.Tests
             var hers = framework.Contacts.GetContactsByID(null, allison.MyRecord)[0];
             functions.ACTCreateActivityReturnActivity(null, null, null, start, end, call, "Plan her week", ScheduledFor: "Allison Mikola");
             Assert.Equal(allison.ID, Scheduled(hers, "Plan her week").OrganizeUserId);
+
+            // Extra attendees named after the scheduled-for user are the only contacts.
+            var guest = NewContact("Ann Extra");
+            Assert.True(functions.ACTCreateActivity(null, null, null, start, end, call, "Plan with Ann", ScheduledFor: "Allison Mikola;Ann Extra"));
+            Assert.Equal(allison.ID, Scheduled(guest, "Plan with Ann").OrganizeUserId);
         }
 
         [Fact]
