@@ -616,11 +616,11 @@ namespace ACTFMFunctions
                         }
 
                         // Sanity check - if a value has more chars than the given field length, truncate it
-                        if (ColumnLength > -1)
+                        if (ColumnLength > -1 & CurrentValue is string)
                         {
                             // Values longer than the column are cut to the column length. For a
                             // 10-character column, "ABCDEFGHIJKLM" is searched as "ABCDEFGHIJ".
-                            // ValueEnum.Nothing is turned into text here too.
+                            // ValueEnum.Nothing is passed on as it is.
                             lCriteria[i] = new Act.Framework.Lookups.Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], CriteriaField, SearchType[i], Strings.Mid(Parser.GetString(CurrentValue), 1, ColumnLength));
                         }
                         else
@@ -676,7 +676,7 @@ namespace ACTFMFunctions
 
                     // A modal message box is shown. The method then returns null, so callers
                     // cannot tell an error from having no results unless they check for null.
-                    Interaction.MsgBox("ACTGetCompanies:  " + Information.Err().Description + '\r' + '\n' + "Error occurred while " + DebugInfo + '\r' + '\n' + lCriteriaDebugInfo + '\r' + '\n' + "There are " + lCriteria.Length.ToString() + " criteria total.");
+                    Interaction.MsgBox("ACTGetCompanies:  " + ex.Message + '\r' + '\n' + "Error occurred while " + DebugInfo + '\r' + '\n' + lCriteriaDebugInfo + '\r' + '\n' + "There are " + lCriteria.Length.ToString() + " criteria total.");
                 }
 
                 CompanyList returnValue2 = null;
@@ -875,8 +875,8 @@ namespace ACTFMFunctions
                 for (i = 0; i <= loopTo; i++)
                 {
                     // Field names containing "Secondary" are matched by display name against the
-                    // secondary lookup columns; if none matches, CriteriaField keeps the previous
-                    // field's column.
+                    // secondary lookup columns; if none matches, CriteriaField is null.
+                    CriteriaField = null;
                     if (!Parser.IsInStr(FieldName[i], "Secondary"))
                     {
                         // This is not a secondary Field
@@ -930,7 +930,7 @@ namespace ACTFMFunctions
 
                     // An empty value turns into a data-presence test. ContainsData is kept; every
                     // other operator becomes DoesNotContainData.
-                    if (Conversions.ToBoolean(Operators.ConditionalCompareObjectEqual(FieldValue[i], "", false)))
+                    if (FieldValue[i] is null || FieldValue[i] as string == "")
                     {
                         if (SearchType != OperatorEnum.ContainsData)
                         {

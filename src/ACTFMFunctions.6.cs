@@ -125,6 +125,7 @@ namespace ACTFMFunctions
 					for (loopTo = FieldName.Length - 1, i = 0; i <= loopTo; i++)
 					{
 						sMessage = "Getting MyFieldName and MyTableName for passed value:  " + Parser.GetString(FieldName[i]);
+						ACTVersion = null;
 						// A blank field name aborts the search and returns null.
 						if (string.IsNullOrEmpty(Strings.Trim(Parser.GetString(FieldName[i]))))
 						{
@@ -350,6 +351,7 @@ namespace ACTFMFunctions
 					for (i = 0; i <= loopTo; i++)
 					{
 						sMessage = "Getting MyFieldName and MyTableName for passed value:  " + Parser.GetString(FieldName[i]);
+						ACTVersion = null;
 						// A blank field name makes the whole call return null rather than building
 						// partial criteria.
 						if (string.IsNullOrEmpty(Strings.Trim(Parser.GetString(FieldName[i]))))
@@ -825,7 +827,7 @@ namespace ACTFMFunctions
 					int loopTo3 = EmailAddresses.Count - 1;
 					for (i = 0; i <= loopTo3; i++)
 					{
-						int ii = n - (EmailAddresses.Count - i);
+						int ii = n - (EmailAddresses.Count - 1 - i);
 						FieldNames.Add(SecField.DisplayName.ToString());
 						Values.Add(Conversions.ToString(EmailAddresses[i]));
 						jOps[ii] = Act.Framework.Lookups.LogicalOperator.Or;

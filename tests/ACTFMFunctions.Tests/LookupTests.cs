@@ -62,6 +62,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("John Jones", functions.ACTGetContact("City", "Phoenix").FullName);
             Assert.Equal("Ann Lee", functions.ACTGetContact(new[] { "City", "State" }, new object[] { "Tempe", "CA" }).FullName);
             Assert.Equal("Bob Brown", functions.ACTGetContact(new[] { "Secondary E-mail" }, new object[] { "pat@example.com" }).FullName);
+            Assert.Equal("Mary Smith", functions.ACTGetContact(new[] { "City", "Opt Out" }, new object[] { "Tempe", true }).FullName);
             Assert.Null(functions.ACTGetContact("City", "Mesa"));
         }
 
@@ -149,9 +150,14 @@ namespace ACTFMFunctions.Tests
         {
             // ACTGetContacts leaves out a criterion whose field is unknown.
             Assert.Equal(new[] { "John Jones" }, Names(Contacts(new[] { "City", "No Such Field" }, new object[] { "Phoenix", "x" }, new[] { And, End })));
+            Assert.Equal(new[] { "John Jones" }, Names(Contacts(new[] { "City", "No Such Field" }, new object[] { "Phoenix", "" }, new[] { And, End })));
+            Assert.Equal(new[] { "John Jones" }, Names(Contacts(new[] { "City", "Secondary Fax" }, new object[] { "Phoenix", "x" }, new[] { And, End })));
             Assert.Null(functions.ACTGetContacts("No Such Field", "x"));
             // A criterion without a column fails when the lookup runs.
             Assert.ThrowsAny<Exception>(() => functions.ACTGetGroups("No Such Field", "x"));
+            var criteria = functions.ACTGetContactsCriteria(new[] { "State", "No Such Field" }, new object[] { "AZ", "" }, new[] { And, End },
+                new[] { Equal, Equal }, new byte[2], new byte[2]);
+            Assert.ThrowsAny<Exception>(() => framework.Lookups.LookupContactsReplace(criteria, true, true).GetContacts());
         }
 
         private void SaveCompanies()
