@@ -995,6 +995,7 @@ namespace ACTFMFunctions
                 }
                 else if(has_supersets)
                 {
+                    HistoryCreated.Update();
                     return true;
                 }
 
@@ -1158,15 +1159,15 @@ namespace ACTFMFunctions
                 }
                 else if (has_supersets)
                 {
-                    // Here the history from the combined call is saved. An Update failure is
-                    // ignored, and the object is still returned.
+                    // Here the history from the combined call is saved. An Update failure goes
+                    // to the handler below, which returns null or throws as ThrowError says.
                     try
                     {
                         HistoryCreated.Update();
                     }
                     catch (Exception ex)
                     {
-                        //do nothing
+                        throw;
                     }
                     return HistoryCreated;
                 }
