@@ -33,8 +33,8 @@ namespace ACTFMFunctions
         /// <returns></returns>
         public bool CheckField(string entityName)
         {
-            // Names other than these four leave AllFields as it was, so the dictionary is rebuilt
-            // from the earlier list. If AllFields was never set, this throws.
+            // Activities, histories, notes and products take their own field lists too. Any other
+            // name has no field list, so it gets no fields rather than the earlier entity's.
             switch(entityName)
             {
                 case "CONTACT":
@@ -48,6 +48,16 @@ namespace ACTFMFunctions
                     break;
                 case "OPPORTUNITY":
                     AllFields = ACTGetFieldListAsActField("OPPORTUNITY", ReturnDataType.FieldObject, true, false);
+                    break;
+                case "ACTIVITY":
+                case "HISTORY":
+                case "NOTE":
+                case "PRODUCT":
+                case "OPPORTUNITYPRODUCT":
+                    AllFields = ACTGetFieldListAsActField(entityName, ReturnDataType.FieldObject, true, false);
+                    break;
+                default:
+                    AllFields = new ACTField[0];
                     break;
             }
             AllFieldsEntity = entityName;
@@ -107,6 +117,16 @@ namespace ACTFMFunctions
                         break;
                     case "OPPORTUNITY":
                         AllFields = ACTGetFieldListAsActField("OPPORTUNITY", ReturnDataType.FieldObject, true, false);
+                        break;
+                    case "ACTIVITY":
+                    case "HISTORY":
+                    case "NOTE":
+                    case "PRODUCT":
+                    case "OPPORTUNITYPRODUCT":
+                        AllFields = ACTGetFieldListAsActField(afMyField.RequestedObjectType, ReturnDataType.FieldObject, true, false);
+                        break;
+                    default:
+                        AllFields = new ACTField[0];
                         break;
                 }
                 AllFieldsEntity = afMyField.RequestedObjectType;

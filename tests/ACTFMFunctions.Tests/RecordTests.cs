@@ -92,6 +92,16 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("West", functions.GetData(savedGroup, "Region"));
             Assert.Equal("Smith & Co", functions.GetData(savedCompany, "Company"));
             Assert.Equal("West", functions.GetDataNow(savedGroup, "Region"));
+
+            // A note's and an activity's own fields, on this instance and as the first read of a new one.
+            var start = new DateTime(2026, 3, 2, 9, 0, 0);
+            var contacts = framework.Contacts.GetContactAsContactList(contact);
+            var note = functions.ACTCreateNoteReturnNote(contacts, null, null, null, start, "Sent the brochure", framework.CurrentUser.ID);
+            var activity = functions.ACTCreateActivityReturnActivity(contacts, null, null, start, start.AddHours(1),
+                framework.Activities.GetActivityType(Act.Framework.Activities.StandardActivityType.Call), "Call Mary", Location: "Phoenix");
+            Assert.Equal("Sent the brochure", functions.GetDataNow(note, "Regarding"));
+            Assert.Equal("Phoenix", functions.GetData(activity, "Location"));
+            Assert.Equal("Call Mary", new ACTFMFunctions(framework).GetDataNow(activity, "Regarding", Silent: true));
         }
 
         [Fact]
