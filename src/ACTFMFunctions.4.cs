@@ -447,7 +447,7 @@ namespace ACTFMFunctions
                     {
                         // Errors that are not read-only errors get one retry with the value cut to
                         // the field's length. A read-only error instead clears the field's
-                        // read-only flag in the schema and writes again.
+                        // read-only flag in the schema while it writes again.
                         if (!Parser.IsInStr(ex.Message, "read-only field"))
                         {
                             try
@@ -560,9 +560,16 @@ namespace ACTFMFunctions
                             }
                             // This changes the field definition in the database, not just this
                             // record, and locks the database for customization while it runs. The
-                            // field stays writable after the write.
+                            // field is made read-only again after the write.
                             SetIsReadOnly(Field.DisplayName.ToString(), TheEntity, false);
-                            Field.SetValue(ACTObject, Data);
+                            try
+                            {
+                                Field.SetValue(ACTObject, Data);
+                            }
+                            finally
+                            {
+                                SetIsReadOnly(Field.DisplayName.ToString(), TheEntity, true);
+                            }
                         }
                     }
                     catch (Exception outerEx)

@@ -126,14 +126,14 @@ namespace ACTFMFunctions.Tests
         }
 
         [Fact]
-        public void SetDataMakesAReadOnlyFieldWritableAndWrites()
+        public void SetDataWritesAReadOnlyFieldAndLeavesItReadOnly()
         {
             var contact = NewContact();
             var fields = framework.Contacts.GetContactFieldDescriptors();
             functions.SetIsReadOnly("City", EntityType.Contact, true);
             functions.SetData(contact, "City", "Mesa");
             Assert.Equal("Mesa", Stored(contact, fields, "City"));
-            Assert.False(fields.First(f => f.DisplayName == "City").IsReadOnly);
+            Assert.True(fields.First(f => f.DisplayName == "City").IsReadOnly);
         }
 
         [Fact]
