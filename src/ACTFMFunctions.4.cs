@@ -762,7 +762,8 @@ namespace ACTFMFunctions
         public void SetRecordManager(object ACTObject, string Username)
         {
             // The record type is chosen by its runtime class name. Any other type is ignored
-            // without an error.
+            // without an error. A name that matches no user leaves a note's or history's manager
+            // as it was.
             string t = Strings.UCase(ACTObject.GetType().Name.ToString());
 
             Act.Framework.Users.User newUser = ACTGetUser(Username);
@@ -779,10 +780,12 @@ namespace ACTFMFunctions
                     ((Act.Framework.Groups.Group)ACTObject).SetRecordManager(newUser);
                     break;
                 case "NOTE":
-                    ((Note)ACTObject).ManageUserID = newUser.ID;
+                    if (newUser != null)
+                        ((Note)ACTObject).ManageUserID = newUser.ID;
                     break;
                 case "HISTORY":
-                    ((History)ACTObject).ManageUserID = newUser.ID;
+                    if (newUser != null)
+                        ((History)ACTObject).ManageUserID = newUser.ID;
                     break;
                 case "OPPORTUNITY":
                     Opportunity opp = (Opportunity)ACTObject;

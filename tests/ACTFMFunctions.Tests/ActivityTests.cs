@@ -217,6 +217,11 @@ namespace ACTFMFunctions.Tests
             Assert.Null(functions.ACTGetUser("Nobody Here"));
             Assert.Equal(chris.ID, functions.ACTGetRecordManagerID("Current User"));
             Assert.Equal(Guid.Empty, functions.ACTGetRecordManagerID("allison mikola"));
+
+            // A note keeps its record manager when the name given matches no user.
+            var note = functions.ACTCreateNoteReturnNote(ListOf(NewContact("Sue Noted")), null, null, null, start, "Sent the brochure", allison.ID);
+            functions.SetRecordManager(note, "Nobody Here");
+            Assert.Equal(allison.ID, note.ManageUserID);
         }
     }
 }
