@@ -282,6 +282,8 @@ namespace ACTFMFunctions
                             case "PRODUCT":
                             case "OPPORTUNITYPRODUCT":
                                 return ((OpportunityProduct)ACTObject).ID.ToString();
+                            case "CUSTOMSUBENTITY":
+                                return ((Act.Framework.CustomEntities.CustomSubEntity)ACTObject).ID.ToString();
                             default:
                                 return Guid.Empty.ToString();
                         }

@@ -39,10 +39,11 @@ namespace ACTFMFunctions
                     CurrentVar = "Checking if we want the ID";
                     // Both "ID" and the type-prefixed form, such as "CONTACTID", count as an ID
                     // request. An unknown type returns an all-zero Guid string rather than
-                    // throwing.
+                    // throwing. A custom sub-entity, whose ObjectType is its entity name, is
+                    // matched by its class.
                     if (FieldName.ToUpper() == "ID" | FieldName.ToUpper() == ObjectType.ToUpper() + "ID")
                     {
-                        switch (ObjectType ?? "")
+                        switch (ACTObject is Act.Framework.CustomEntities.CustomSubEntity ? "CUSTOMENTITY" : ObjectType ?? "")
                         {
                             case "CONTACT":
                                 return ((Act.Framework.Contacts.Contact)ACTObject).ID.ToString();

@@ -256,10 +256,13 @@ namespace Act.Framework.CustomEntities
 
         internal CustomEntityManager(ActFramework framework) { Framework = framework; }
 
-        // The manager of a sub-entity by name; the database has only the opportunity products.
+        // The manager of a sub-entity by name; the database has the opportunity products and one
+        // custom sub-entity, Vehicle.
         public CustomSubEntityManager<T> GetSubEntityManager<T>(string name) where T : MutableEntity =>
             string.Equals(name, "OpportunityProduct", StringComparison.OrdinalIgnoreCase) && Framework.Products.OpportunityProductManager is CustomSubEntityManager<T> manager
                 ? manager
-                : throw new ArgumentException("The sub-entity " + name + " was not found.");
+                : string.Equals(name, "Vehicle", StringComparison.OrdinalIgnoreCase) && new CustomSubEntityManager<CustomSubEntity>(Framework, "Vehicle", f => new CustomSubEntity(f, "Vehicle")) is CustomSubEntityManager<T> vehicles
+                    ? vehicles
+                    : throw new ArgumentException("The sub-entity " + name + " was not found.");
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using Act.Framework;
 using Act.Framework.ComponentModel;
 using Act.Framework.Contacts;
+using Act.Framework.CustomEntities;
 using Act.Framework.MutableEntities;
 using Xunit;
 
@@ -102,6 +103,12 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("Sent the brochure", functions.GetDataNow(note, "Regarding"));
             Assert.Equal("Phoenix", functions.GetData(activity, "Location"));
             Assert.Equal("Call Mary", new ACTFMFunctions(framework).GetDataNow(activity, "Regarding", Silent: true));
+
+            // A custom sub-entity's own ID.
+            var vehicle = framework.CustomEntities.GetSubEntityManager<CustomSubEntity>("Vehicle").CreateCustomEntity();
+            vehicle.Update();
+            Assert.Equal(vehicle.ID.ToString(), functions.GetData(vehicle, "ID"));
+            Assert.Equal(vehicle.ID.ToString(), functions.GetDataNow(vehicle, "ID"));
         }
 
         [Fact]
