@@ -818,7 +818,8 @@ namespace ACTFMFunctions
 
                 // A connection that is not open is rebuilt from its saved connection string and
                 // database. The replacement is a local object, so the caller's variable still
-                // refers to the disposed original.
+                // refers to the disposed original; the replacement is closed before this returns.
+                SqlConnection GivenConnection = Connection;
                 if (Connection.State != System.Data.ConnectionState.Open)
                 {
                     // If the database has been opened or closed, it closes the connection and opens a new one. This is so that it remembers the pre-opened connection.
@@ -882,6 +883,12 @@ namespace ACTFMFunctions
                         catch (Exception e)
                         {
                             attemptcount += 1;
+                            // Every kind of error throws at the latest on the thirtieth attempt.
+                            if (attemptcount >= 30)
+                            {
+                                // quit if this has tried >=30 times
+                                throw (new Exception("Error performing query.  Query used was:\r\n" + Query, e));
+                            }
                             // generic deadlock errors
                             if (Parser.IsInStr(e.Message, "lock") | Parser.IsInStr(e.Message, "already open datareader"))
                             {
@@ -916,24 +923,17 @@ namespace ACTFMFunctions
                             }
                             else if (!Parser.IsInStr(e.Message, "ConnectionString property"))
                             {
-                                // Any other error throws at the latest on the thirtieth attempt.
-                                // In the code as written, the immediate throw below fires on the
-                                // first such error unless the inner error says "Cannot find table
-                                // 0".
-                                if (attemptcount >= 30)
-                                {
-                                    // quit if this has tried >=30 times
-                                    throw (new Exception("Error performing query.  Query used was:\r\n" + Query, e));
-                                }
+                                // Any other error throws at once unless the inner error says
+                                // "Cannot find table 0".
                                 bool canimmediatelyquit = false;
                                 // A missing result table gives an empty table named "Nothing"
-                                // instead of an error. Because the loop flag stays false, the
-                                // query then runs again.
+                                // instead of an error, and the loop ends with it.
                                 if (e.InnerException != null && Parser.IsInStr(e.InnerException.Message, "Cannot find table 0"))
                                 {
                                     canimmediatelyquit = true;
                                     sqldt = new DataTable();
                                     sqldt.TableName = "Nothing";
+                                    DataTableFilled = true;
                                 }
 
                                 if (!canimmediatelyquit)
@@ -954,6 +954,11 @@ namespace ACTFMFunctions
                 catch (SqlException ex)
                 {
                     throw ex;
+                }
+                finally
+                {
+                    if (Connection != GivenConnection && Connection != null)
+                        Connection.Dispose();
                 }
 
                 // A copy is returned so the original table can be disposed here.
