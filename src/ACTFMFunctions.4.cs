@@ -637,10 +637,8 @@ namespace ACTFMFunctions
                         if (Environment.UserInteractive)
 
                         {
-                            // NewData.GetType() throws if NewData was null. That exception leaves
-                            // this catch block and reaches the caller even though ThrowException
-                            // is false.
-                            System.Windows.Forms.MessageBox.Show(String.Format("Error setting field value while '{0}'.\r\nActObject: {1}\r\nField: {2}.{3}\r\nNewData Type: {4}\r\nNewData Val: {5}\r\nError: {6}", LastStep, ACTObject.GetType().Name, Field.TableName, Field.ColumnName, NewData.GetType().Name, NewData, ex.Message));
+                            // A null NewData shows an empty type name.
+                            System.Windows.Forms.MessageBox.Show(String.Format("Error setting field value while '{0}'.\r\nActObject: {1}\r\nField: {2}.{3}\r\nNewData Type: {4}\r\nNewData Val: {5}\r\nError: {6}", LastStep, ACTObject.GetType().Name, Field.TableName, Field.ColumnName, NewData?.GetType().Name, NewData, ex.Message));
                         }
                     }
                 }
