@@ -472,6 +472,7 @@ namespace ACTFMFunctions
                     }
                     catch(Exception ex)
                     {
+                        SqlConn.Dispose();
                         // Any SQL failure falls back to the framework's own field accessor. Errors
                         // from that accessor are swallowed, so the result can still be null.
                         DBValue = null;

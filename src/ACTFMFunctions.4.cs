@@ -97,11 +97,12 @@ namespace ACTFMFunctions
                     { }
                     if (theLength == 0)
                     {
+                        SqlConnection conn = null;
                         try
                         {
-                            // The connection is closed only when every step succeeds. If the query
-                            // throws, the catch below leaves the connection open.
-                            SqlConnection conn = new SqlConnection(GetConnectionString());
+                            // The connection is closed when every step succeeds, and disposed by
+                            // the catch below when one throws.
+                            conn = new SqlConnection(GetConnectionString());
                             conn.Open();
                             string TableName = Enum.GetName(typeof(EntityType), TheEntityType);
 
@@ -118,6 +119,8 @@ namespace ACTFMFunctions
                         catch (Exception Caught)
                         {
                             // attempt to use the sys tables failed
+                            if (conn != null)
+                                conn.Dispose();
                         }
                     }
                     return theLength;

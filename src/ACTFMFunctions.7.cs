@@ -111,6 +111,7 @@ namespace ACTFMFunctions
                     // through reflection, and the value is queried straight from the database.
                     if (ThrowError == true)
                     {
+                        System.Data.SqlClient.SqlConnection cn = null;
                         try
                         {
                             var field = (Act.Framework.MutableEntities.MutableEntityFieldDescriptor)(object)ACTGetDBFieldObject(FieldName, MyField.RequestedObjectType);
@@ -148,7 +149,7 @@ namespace ACTFMFunctions
                             // name plus "ID", e.g. "CONTACT" gives "CONTACTID".
                             string ThisObjectID = MyField.RequestedObjectType.ToUpper() + "ID";
                             var ApplicationPassword = Keystroke.SQLFunctions.SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "<APPLICATION_KEY>", "<APPLICATION_SECRET>");
-                            var cn = new Keystroke.SQLFunctions.SQLFunctions(this.ACTFM, this.ACTFM.CurrentDatabase, ApplicationPassword).sqlConnection;
+                            cn = new Keystroke.SQLFunctions.SQLFunctions(this.ACTFM, this.ACTFM.CurrentDatabase, ApplicationPassword).sqlConnection;
                             if (cn.State != System.Data.ConnectionState.Open)
                             {
                                 cn.Open();
@@ -178,7 +179,10 @@ namespace ACTFMFunctions
 
                         }
                         catch (Exception ex)
-                        { }
+                        {
+                            if (cn != null)
+                                cn.Dispose();
+                        }
                     }
                     CurrentVar = "Checking if it's a date and we need to do special stuff";
                     // A date-named field that reads as empty becomes 1/1/1900 midnight, so callers
