@@ -133,10 +133,12 @@ namespace ACTFMFunctions
 
                 // Fill the Dictionary
                 dictAllFields = new Dictionary<string, ACTField>();
-                // Unlike the string overload, this uses Add directly, so a duplicate display name
-                // throws ArgumentException.
+                // As in the string overload, duplicate display names keep the first field.
                 foreach (ACTField Item in AllFields)
-                    dictAllFields.Add(Item.DisplayName, Item);
+                {
+                    if (!dictAllFields.ContainsKey(Item.DisplayName))
+                        dictAllFields.Add(Item.DisplayName, Item);
+                }
             }
 
             // With no requested name, the display name is used. This sets RequestedName on the
