@@ -507,10 +507,9 @@ namespace ACTFMFunctions
                     }
 
                     object Sample = DBValue;
-                    // Any field whose name contains "DATE" (case-insensitive) has an empty value
-                    // replaced with 1/1/1900 midnight. The date branch below can then give "" for
-                    // it.
-                    if (Sample != null && Microsoft.VisualBasic.Strings.InStr(FieldName.ToUpper(), "DATE") > 0)
+                    // For the object result, any field whose name contains "DATE" (case-insensitive)
+                    // has an empty value replaced with 1/1/1900 midnight. The string result stays "".
+                    if (!ReturnString && Sample != null && Microsoft.VisualBasic.Strings.InStr(FieldName.ToUpper(), "DATE") > 0)
                     {
                         if (string.IsNullOrEmpty(Parser.GetString(Sample)))
                             Sample = Microsoft.VisualBasic.CompilerServices.Conversions.ToDate("1/1/1900 12:00:00 AM");
