@@ -33,8 +33,8 @@ namespace ACTFMFunctions
         /// <returns></returns>
         public bool CheckField(string entityName)
         {
-            // Names other than these four leave AllFields as it was, so the dictionary is rebuilt
-            // from the earlier list. If AllFields was never set, this throws.
+            // Activities, histories, notes and products take their own field lists too. Any other
+            // name has no field list, so it gets no fields rather than the earlier entity's.
             switch(entityName)
             {
                 case "CONTACT":
@@ -48,6 +48,16 @@ namespace ACTFMFunctions
                     break;
                 case "OPPORTUNITY":
                     AllFields = ACTGetFieldListAsActField("OPPORTUNITY", ReturnDataType.FieldObject, true, false);
+                    break;
+                case "ACTIVITY":
+                case "HISTORY":
+                case "NOTE":
+                case "PRODUCT":
+                case "OPPORTUNITYPRODUCT":
+                    AllFields = ACTGetFieldListAsActField(entityName, ReturnDataType.FieldObject, true, false);
+                    break;
+                default:
+                    AllFields = new ACTField[0];
                     break;
             }
             AllFieldsEntity = entityName;
@@ -108,15 +118,27 @@ namespace ACTFMFunctions
                     case "OPPORTUNITY":
                         AllFields = ACTGetFieldListAsActField("OPPORTUNITY", ReturnDataType.FieldObject, true, false);
                         break;
+                    case "ACTIVITY":
+                    case "HISTORY":
+                    case "NOTE":
+                    case "PRODUCT":
+                    case "OPPORTUNITYPRODUCT":
+                        AllFields = ACTGetFieldListAsActField(afMyField.RequestedObjectType, ReturnDataType.FieldObject, true, false);
+                        break;
+                    default:
+                        AllFields = new ACTField[0];
+                        break;
                 }
                 AllFieldsEntity = afMyField.RequestedObjectType;
 
                 // Fill the Dictionary
                 dictAllFields = new Dictionary<string, ACTField>();
-                // Unlike the string overload, this uses Add directly, so a duplicate display name
-                // throws ArgumentException.
+                // As in the string overload, duplicate display names keep the first field.
                 foreach (ACTField Item in AllFields)
-                    dictAllFields.Add(Item.DisplayName, Item);
+                {
+                    if (!dictAllFields.ContainsKey(Item.DisplayName))
+                        dictAllFields.Add(Item.DisplayName, Item);
+                }
             }
 
             // With no requested name, the display name is used. This sets RequestedName on the
@@ -262,6 +284,8 @@ namespace ACTFMFunctions
                             case "PRODUCT":
                             case "OPPORTUNITYPRODUCT":
                                 return ((OpportunityProduct)ACTObject).ID.ToString();
+                            case "CUSTOMSUBENTITY":
+                                return ((Act.Framework.CustomEntities.CustomSubEntity)ACTObject).ID.ToString();
                             default:
                                 return Guid.Empty.ToString();
                         }
@@ -450,6 +474,7 @@ namespace ACTFMFunctions
                     }
                     catch(Exception ex)
                     {
+                        SqlConn.Dispose();
                         // Any SQL failure falls back to the framework's own field accessor. Errors
                         // from that accessor are swallowed, so the result can still be null.
                         DBValue = null;
@@ -482,10 +507,9 @@ namespace ACTFMFunctions
                     }
 
                     object Sample = DBValue;
-                    // Any field whose name contains "DATE" (case-insensitive) has an empty value
-                    // replaced with 1/1/1900 midnight. The date branch below can then give "" for
-                    // it.
-                    if (Sample != null && Microsoft.VisualBasic.Strings.InStr(FieldName.ToUpper(), "DATE") > 0)
+                    // For the object result, any field whose name contains "DATE" (case-insensitive)
+                    // has an empty value replaced with 1/1/1900 midnight. The string result stays "".
+                    if (!ReturnString && Sample != null && Microsoft.VisualBasic.Strings.InStr(FieldName.ToUpper(), "DATE") > 0)
                     {
                         if (string.IsNullOrEmpty(Parser.GetString(Sample)))
                             Sample = Microsoft.VisualBasic.CompilerServices.Conversions.ToDate("1/1/1900 12:00:00 AM");

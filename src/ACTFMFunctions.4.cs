@@ -97,11 +97,12 @@ namespace ACTFMFunctions
                     { }
                     if (theLength == 0)
                     {
+                        SqlConnection conn = null;
                         try
                         {
-                            // The connection is closed only when every step succeeds. If the query
-                            // throws, the catch below leaves the connection open.
-                            SqlConnection conn = new SqlConnection(GetConnectionString());
+                            // The connection is closed when every step succeeds, and disposed by
+                            // the catch below when one throws.
+                            conn = new SqlConnection(GetConnectionString());
                             conn.Open();
                             string TableName = Enum.GetName(typeof(EntityType), TheEntityType);
 
@@ -118,6 +119,8 @@ namespace ACTFMFunctions
                         catch (Exception Caught)
                         {
                             // attempt to use the sys tables failed
+                            if (conn != null)
+                                conn.Dispose();
                         }
                     }
                     return theLength;
@@ -447,7 +450,7 @@ namespace ACTFMFunctions
                     {
                         // Errors that are not read-only errors get one retry with the value cut to
                         // the field's length. A read-only error instead clears the field's
-                        // read-only flag in the schema and writes again.
+                        // read-only flag in the schema while it writes again.
                         if (!Parser.IsInStr(ex.Message, "read-only field"))
                         {
                             try
@@ -560,9 +563,16 @@ namespace ACTFMFunctions
                             }
                             // This changes the field definition in the database, not just this
                             // record, and locks the database for customization while it runs. The
-                            // field stays writable after the write.
+                            // field is made read-only again after the write.
                             SetIsReadOnly(Field.DisplayName.ToString(), TheEntity, false);
-                            Field.SetValue(ACTObject, Data);
+                            try
+                            {
+                                Field.SetValue(ACTObject, Data);
+                            }
+                            finally
+                            {
+                                SetIsReadOnly(Field.DisplayName.ToString(), TheEntity, true);
+                            }
                         }
                     }
                     catch (Exception outerEx)
@@ -630,10 +640,8 @@ namespace ACTFMFunctions
                         if (Environment.UserInteractive)
 
                         {
-                            // NewData.GetType() throws if NewData was null. That exception leaves
-                            // this catch block and reaches the caller even though ThrowException
-                            // is false.
-                            System.Windows.Forms.MessageBox.Show(String.Format("Error setting field value while '{0}'.\r\nActObject: {1}\r\nField: {2}.{3}\r\nNewData Type: {4}\r\nNewData Val: {5}\r\nError: {6}", LastStep, ACTObject.GetType().Name, Field.TableName, Field.ColumnName, NewData.GetType().Name, NewData, ex.Message));
+                            // A null NewData shows an empty type name.
+                            System.Windows.Forms.MessageBox.Show(String.Format("Error setting field value while '{0}'.\r\nActObject: {1}\r\nField: {2}.{3}\r\nNewData Type: {4}\r\nNewData Val: {5}\r\nError: {6}", LastStep, ACTObject.GetType().Name, Field.TableName, Field.ColumnName, NewData?.GetType().Name, NewData, ex.Message));
                         }
                     }
                 }
@@ -755,7 +763,8 @@ namespace ACTFMFunctions
         public void SetRecordManager(object ACTObject, string Username)
         {
             // The record type is chosen by its runtime class name. Any other type is ignored
-            // without an error.
+            // without an error. A name that matches no user leaves a note's or history's manager
+            // as it was.
             string t = Strings.UCase(ACTObject.GetType().Name.ToString());
 
             Act.Framework.Users.User newUser = ACTGetUser(Username);
@@ -772,10 +781,12 @@ namespace ACTFMFunctions
                     ((Act.Framework.Groups.Group)ACTObject).SetRecordManager(newUser);
                     break;
                 case "NOTE":
-                    ((Note)ACTObject).ManageUserID = newUser.ID;
+                    if (newUser != null)
+                        ((Note)ACTObject).ManageUserID = newUser.ID;
                     break;
                 case "HISTORY":
-                    ((History)ACTObject).ManageUserID = newUser.ID;
+                    if (newUser != null)
+                        ((History)ACTObject).ManageUserID = newUser.ID;
                     break;
                 case "OPPORTUNITY":
                     Opportunity opp = (Opportunity)ACTObject;
@@ -808,7 +819,8 @@ namespace ACTFMFunctions
 
                 // A connection that is not open is rebuilt from its saved connection string and
                 // database. The replacement is a local object, so the caller's variable still
-                // refers to the disposed original.
+                // refers to the disposed original; the replacement is closed before this returns.
+                SqlConnection GivenConnection = Connection;
                 if (Connection.State != System.Data.ConnectionState.Open)
                 {
                     // If the database has been opened or closed, it closes the connection and opens a new one. This is so that it remembers the pre-opened connection.
@@ -872,6 +884,12 @@ namespace ACTFMFunctions
                         catch (Exception e)
                         {
                             attemptcount += 1;
+                            // Every kind of error throws at the latest on the thirtieth attempt.
+                            if (attemptcount >= 30)
+                            {
+                                // quit if this has tried >=30 times
+                                throw (new Exception("Error performing query.  Query used was:\r\n" + Query, e));
+                            }
                             // generic deadlock errors
                             if (Parser.IsInStr(e.Message, "lock") | Parser.IsInStr(e.Message, "already open datareader"))
                             {
@@ -906,24 +924,17 @@ namespace ACTFMFunctions
                             }
                             else if (!Parser.IsInStr(e.Message, "ConnectionString property"))
                             {
-                                // Any other error throws at the latest on the thirtieth attempt.
-                                // In the code as written, the immediate throw below fires on the
-                                // first such error unless the inner error says "Cannot find table
-                                // 0".
-                                if (attemptcount >= 30)
-                                {
-                                    // quit if this has tried >=30 times
-                                    throw (new Exception("Error performing query.  Query used was:\r\n" + Query, e));
-                                }
+                                // Any other error throws at once unless the inner error says
+                                // "Cannot find table 0".
                                 bool canimmediatelyquit = false;
                                 // A missing result table gives an empty table named "Nothing"
-                                // instead of an error. Because the loop flag stays false, the
-                                // query then runs again.
+                                // instead of an error, and the loop ends with it.
                                 if (e.InnerException != null && Parser.IsInStr(e.InnerException.Message, "Cannot find table 0"))
                                 {
                                     canimmediatelyquit = true;
                                     sqldt = new DataTable();
                                     sqldt.TableName = "Nothing";
+                                    DataTableFilled = true;
                                 }
 
                                 if (!canimmediatelyquit)
@@ -944,6 +955,11 @@ namespace ACTFMFunctions
                 catch (SqlException ex)
                 {
                     throw ex;
+                }
+                finally
+                {
+                    if (Connection != GivenConnection && Connection != null)
+                        Connection.Dispose();
                 }
 
                 // A copy is returned so the original table can be disposed here.

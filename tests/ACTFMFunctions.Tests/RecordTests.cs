@@ -3,6 +3,7 @@ using System.Linq;
 using Act.Framework;
 using Act.Framework.ComponentModel;
 using Act.Framework.Contacts;
+using Act.Framework.CustomEntities;
 using Act.Framework.MutableEntities;
 using Xunit;
 
@@ -102,6 +103,22 @@ namespace ACTFMFunctions.Tests
             Assert.Equal("West", functions.GetData(savedGroup, "Region"));
             Assert.Equal("Smith & Co", functions.GetData(savedCompany, "Company"));
             Assert.Equal("West", functions.GetDataNow(savedGroup, "Region"));
+
+            // A note's and an activity's own fields, on this instance and as the first read of a new one.
+            var start = new DateTime(2026, 3, 2, 9, 0, 0);
+            var contacts = framework.Contacts.GetContactAsContactList(contact);
+            var note = functions.ACTCreateNoteReturnNote(contacts, null, null, null, start, "Sent the brochure", framework.CurrentUser.ID);
+            var activity = functions.ACTCreateActivityReturnActivity(contacts, null, null, start, start.AddHours(1),
+                framework.Activities.GetActivityType(Act.Framework.Activities.StandardActivityType.Call), "Call Mary", Location: "Phoenix");
+            Assert.Equal("Sent the brochure", functions.GetDataNow(note, "Regarding"));
+            Assert.Equal("Phoenix", functions.GetData(activity, "Location"));
+            Assert.Equal("Call Mary", new ACTFMFunctions(framework).GetDataNow(activity, "Regarding", Silent: true));
+
+            // A custom sub-entity's own ID.
+            var vehicle = framework.CustomEntities.GetSubEntityManager<CustomSubEntity>("Vehicle").CreateCustomEntity();
+            vehicle.Update();
+            Assert.Equal(vehicle.ID.ToString(), functions.GetData(vehicle, "ID"));
+            Assert.Equal(vehicle.ID.ToString(), functions.GetDataNow(vehicle, "ID"));
         }
 
         [Fact]
@@ -133,14 +150,14 @@ namespace ACTFMFunctions.Tests
         }
 
         [Fact]
-        public void SetDataMakesAReadOnlyFieldWritableAndWrites()
+        public void SetDataWritesAReadOnlyFieldAndLeavesItReadOnly()
         {
             var contact = NewContact();
             var fields = framework.Contacts.GetContactFieldDescriptors();
             functions.SetIsReadOnly("City", EntityType.Contact, true);
             functions.SetData(contact, "City", "Mesa");
             Assert.Equal("Mesa", Stored(contact, fields, "City"));
-            Assert.False(fields.First(f => f.DisplayName == "City").IsReadOnly);
+            Assert.True(fields.First(f => f.DisplayName == "City").IsReadOnly);
         }
 
         [Fact]
