@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J11 (schedule an activity) and J16 (users and record managers), and the rules they rest on.
+    // Scheduling activities, users and record managers, and the rules they rest on.
     public class ActivityTests
     {
         private readonly ActFramework framework = new ActFramework("TestDB", "Chris Huffman", "Allison Mikola");

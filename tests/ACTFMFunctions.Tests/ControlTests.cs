@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J18: find the control that shows a field in the host's window.
+    // Find the control that shows a field in the host's window.
     public class ControlTests : IDisposable
     {
         private const string Panel = "Act.UI.Designer.Controls.Panel, Act.UI.Designer.Controls";

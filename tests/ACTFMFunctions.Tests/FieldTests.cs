@@ -7,7 +7,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J15: field metadata; J17: the database connection string.
+    // Field metadata and the database connection string.
     public class FieldTests
     {
         private readonly ActFramework framework = new ActFramework("TestDB", "Chris Huffman");

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J12 (record a history) and J13 (add a note), and the rules they rest on.
+    // Recording histories and adding notes, and the rules they rest on.
     public class HistoryNoteTests
     {
         private readonly ActFramework framework = new ActFramework("TestDB", "Chris Huffman", "Allison Mikola");

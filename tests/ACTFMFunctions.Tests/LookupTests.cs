@@ -14,7 +14,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J6-J10: find contacts, companies, groups and opportunities by criteria, and sort what is found.
+    // Find contacts, companies, groups and opportunities by criteria, and sort what is found.
     public class LookupTests
     {
         private readonly ActFramework framework = new ActFramework("TestDB", "Chris Huffman");

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J14: create opportunities through every ACTCreateOpportunity overload.
+    // Create opportunities through every ACTCreateOpportunity overload.
     public class OpportunityTests
     {
         private readonly ActFramework framework = new ActFramework("TestDB", "Chris Huffman", "Allison Mikola");
@@ -172,8 +172,7 @@ namespace ACTFMFunctions.Tests
             Assert.Equal(name.Substring(0, FieldLength("Opportunity Name")), Stored(opp, "Opportunity Name"));
         }
 
-        // The library reads the length through ACTGetFieldLength, that is ActFramework.Fields.GetFields:
-        // this passes once the stand-in's FieldManager reports the opportunity fields.
+        // The library reads the length through ACTGetFieldLength, that is ActFramework.Fields.GetFields.
         [Fact]
         public void UserFieldLongerThanItsFieldIsCut()
         {

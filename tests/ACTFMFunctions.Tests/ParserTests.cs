@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J19: text and parsing helpers.
+    // Text and parsing helpers.
     public class ParserTests
     {
         [Fact]
@@ -54,12 +54,12 @@ namespace ACTFMFunctions.Tests
             deal.ActualCloseDate = DateTimeOffset.FromUnixTimeMilliseconds(millis).LocalDateTime;
             deal.OpenDate = new DateTime(2024, 3, 5, 14, 0, 0);
             deal.Update();
-            string[] Closing(string field, string when) =>
+            string[] NamesWhere(string field, string when) =>
                 functions.ACTGetOpportunities(new[] { field }, new object[] { when }, new[] { LogicalOperator.End }, new[] { OperatorEnum.EqualTo }, new byte[1], new byte[1])
                     .Cast<Opportunity>().Select(o => o.Name).ToArray();
 
             // A Unix time in milliseconds, as most systems give it, is 13 digits.
-            Assert.Equal(new[] { "Big Deal" }, Closing("Actual Close Date", millis.ToString()));
+            Assert.Equal(new[] { "Big Deal" }, NamesWhere("Actual Close Date", millis.ToString()));
 
             // An eight-digit date names a day, whatever the machine's time zone; a time marked Z
             // is in UTC, seven hours ahead of Phoenix.
@@ -68,9 +68,9 @@ namespace ACTFMFunctions.Tests
             TimeZoneInfo.ClearCachedData();
             try
             {
-                Assert.Equal(new[] { "Big Deal" }, Closing("Estimated Close Date", "20240305"));
-                Assert.Equal(new[] { "Big Deal" }, Closing("Estimated Close Date", "03052024"));
-                Assert.Equal(new[] { "Big Deal" }, Closing("Open Date", "2024-03-05T21:00:00Z"));
+                Assert.Equal(new[] { "Big Deal" }, NamesWhere("Estimated Close Date", "20240305"));
+                Assert.Equal(new[] { "Big Deal" }, NamesWhere("Estimated Close Date", "03052024"));
+                Assert.Equal(new[] { "Big Deal" }, NamesWhere("Open Date", "2024-03-05T21:00:00Z"));
             }
             finally
             {

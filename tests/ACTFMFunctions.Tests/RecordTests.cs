@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J1-J5: create contacts, companies and groups, read and write their fields.
+    // Create contacts, companies and groups, read and write their fields.
     public class RecordTests
     {
         private readonly ActFramework framework = new ActFramework("TestDB", "Chris Huffman", "Allison Mikola");

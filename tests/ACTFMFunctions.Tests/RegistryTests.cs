@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ACTFMFunctions.Tests
 {
-    // J20: per-user and machine settings, in the registry Mono keeps in files.
+    // Per-user and machine settings, in the registry Mono keeps in files.
     public class RegistryTests : IDisposable
     {
         // A key of this run's own, removed afterwards.
