@@ -88,12 +88,12 @@ namespace Keystroke.SQLFunctions
     {
         public SQLFunctions(ActFramework framework, string database, string password)
         {
-            var connection = new SqlConnectionStringBuilder(((Act.Data.SessionManager)framework.SessionManager).Loader.ConnectionString.Replace("provider=Sql;", ""))
+            var builder = new SqlConnectionStringBuilder(((Act.Data.SessionManager)framework.SessionManager).Loader.ConnectionString.Replace("provider=Sql;", ""))
             {
                 InitialCatalog = database,
                 Password = password
             };
-            sqlConnection = new SqlConnection(connection.ConnectionString);
+            sqlConnection = new SqlConnection(builder.ConnectionString);
         }
 
         public SqlConnection sqlConnection;

@@ -34,7 +34,7 @@ namespace Act.Shared.Collections
 namespace Act.Framework.MetaData
 {
     // Numbered as FieldDataType, so a column's data type is its field's type (EmailAddress = Email).
-    public enum DataTypeEnum { EmailAddress = 16 }
+    public enum DataTypeEnum { EmailAddress = (int)FieldDataType.Email }
 
     // An entity of the database schema (not a record): its criteria columns are the fields of
     // the schema entities named here (the contact entity also has the secondary-contact fields).
@@ -151,7 +151,7 @@ namespace Act.Framework.Lookups
         {
             Field = field;
             Table = new MetaTable(field.TableName);
-            Column = new MetaColumn(field.ColumnName, field.Length, new MetaDataType((DataTypeEnum)(byte)field.ACTFieldType));
+            Column = new MetaColumn(field.ColumnName, field.Length, new MetaDataType((DataTypeEnum)field.ACTFieldType));
             DisplayName = field.DisplayName;
         }
 
@@ -391,7 +391,7 @@ namespace Act.Framework.Lookups
             }
             string text = Text(value), wantedText = Text(wanted);
             DateTime? date = Date(value), wantedDate = Date(wanted);
-            decimal days = Number(wanted) ?? 0;
+            decimal number = Number(wanted) ?? 0;
             switch (op)
             {
                 case OperatorEnum.EqualTo: return Blank(wanted) ? Blank(value) : Compare(field, value, wanted) == 0;
@@ -410,13 +410,13 @@ namespace Act.Framework.Lookups
                     var range = wantedText.Split(';');
                     return range.Length == 2 && Compare(field, value, range[0].Trim()) >= 0 && Compare(field, value, range[1].Trim()) <= 0;
                 // The day counts go back or forward from today.
-                case OperatorEnum.WithinLast: return date.HasValue && date.Value.Date <= DateTime.Today && date.Value.Date >= DateTime.Today.AddDays(-(double)days);
-                case OperatorEnum.WithinNext: return date.HasValue && date.Value.Date >= DateTime.Today && date.Value.Date <= DateTime.Today.AddDays((double)days);
-                case OperatorEnum.OlderThan: return date.HasValue && date.Value.Date < DateTime.Today.AddDays(-(double)days);
-                case OperatorEnum.AfterNext: return date.HasValue && date.Value.Date > DateTime.Today.AddDays((double)days);
-                case OperatorEnum.MonthEquals: return date.HasValue && date.Value.Month == days;
-                case OperatorEnum.DayEquals: return date.HasValue && date.Value.Day == days;
-                case OperatorEnum.YearEquals: return date.HasValue && date.Value.Year == days;
+                case OperatorEnum.WithinLast: return date.HasValue && date.Value.Date <= DateTime.Today && date.Value.Date >= DateTime.Today.AddDays(-(double)number);
+                case OperatorEnum.WithinNext: return date.HasValue && date.Value.Date >= DateTime.Today && date.Value.Date <= DateTime.Today.AddDays((double)number);
+                case OperatorEnum.OlderThan: return date.HasValue && date.Value.Date < DateTime.Today.AddDays(-(double)number);
+                case OperatorEnum.AfterNext: return date.HasValue && date.Value.Date > DateTime.Today.AddDays((double)number);
+                case OperatorEnum.MonthEquals: return date.HasValue && date.Value.Month == number;
+                case OperatorEnum.DayEquals: return date.HasValue && date.Value.Day == number;
+                case OperatorEnum.YearEquals: return date.HasValue && date.Value.Year == number;
                 default: return false;
             }
         }
