@@ -99,17 +99,17 @@ namespace ACTFMFunctions
 
 				// ========== ADD ATTACHMENT
 
-				Attachment ATU = null;
+				Attachment Att = null;
 
 				if (AttachmentPath.Length > 0)
 				{
 					if (System.IO.File.Exists(AttachmentPath))
 					{
-						ATU = ACTFM.SupplementalFileManager.CreateAttachment(AttachmentMate.Activity, AttachmentPath, Parser.JustTheFilename(AttachmentPath), false);
+						Att = ACTFM.SupplementalFileManager.CreateAttachment(AttachmentMate.Activity, AttachmentPath, Parser.JustTheFilename(AttachmentPath), false);
 					}
-					if (ATU != null)
+					if (Att != null)
 					{
-						ac.Attachment = ATU;
+						ac.Attachment = Att;
 					}
 				}
 
@@ -135,7 +135,7 @@ namespace ACTFMFunctions
 					ac.LeadMinutes = AlarmLeadMinutes;
 				}
 
-				Act.Framework.CalendarDelegates.CalendarDelegateGrantor delegateForScheduledFor = null;
+				Act.Framework.CalendarDelegates.CalendarDelegateGrantor recordManagerGrantor = null;
 				Act.Framework.CalendarDelegates.CalendarDelegateGrantor organizer = null;
 				try
 				{
@@ -230,7 +230,7 @@ namespace ACTFMFunctions
 					// case-insensitive and trimmed.
 					for (int x = 1; x <= AssignTo.Length - 1; x++)
 					{
-						bool ContinueAdd = false;
+						bool IsUser = false;
 						for (int u = 0; u <= MyUsers.Length - 1; u++)
 						{
 							// Assumes every user's MyRecord resolves to a contact; an empty result
@@ -240,13 +240,13 @@ namespace ACTFMFunctions
 							if (MyUsers[u].UserLogOn.Trim().ToUpper() == AssignTo[x].Trim().ToUpper() || MyUsers[u].ID.ToString().ToUpper() == AssignTo[x].Trim().ToUpper() || c.FullName.Trim().ToUpper() == AssignTo[x].Trim().ToUpper())
 							{
 								Additional.Add(c);
-								ContinueAdd = true;
+								IsUser = true;
 								break;
 							}
 						}
 						// When no user matches, the entry is tried as a contact name, then as a
 						// contact Guid; anything else is dropped without a message.
-						if (ContinueAdd == false)
+						if (IsUser == false)
 						{
 							Contact c = ACTGetContact("Contact", AssignTo[x].Trim());
 							if (c == null)
@@ -312,7 +312,7 @@ namespace ACTFMFunctions
 					ap = ACTFM.Activities.GetActivityPriority(StandardActivityPriority.Medium);
 				}
 
-				Guid MyUserID = new Guid();
+				Guid RecordManagerID = new Guid();
 
 				if (MyUsers == null)
 				{
@@ -326,12 +326,12 @@ namespace ACTFMFunctions
 				{
 					for (int u = 0; u <= MyUsers.Length - 1; u++)
 					{
-						// MyUserID is still an empty Guid here, so the last comparison matches a
+						// RecordManagerID is still an empty Guid here, so the last comparison matches a
 						// user only if their ID string equals the empty Guid's text.
-						if (MyUsers[u].DisplayName.Trim().ToUpper() == RecordManager.Trim().ToUpper() || MyUsers[u].UserLogOn.Trim().ToUpper() == RecordManager.Trim().ToUpper() || MyUsers[u].ID.ToString().ToUpper() == RecordManager.ToUpper() || MyUsers[u].ID.ToString().ToUpper() == Parser.GetString(MyUserID).ToUpper())
+						if (MyUsers[u].DisplayName.Trim().ToUpper() == RecordManager.Trim().ToUpper() || MyUsers[u].UserLogOn.Trim().ToUpper() == RecordManager.Trim().ToUpper() || MyUsers[u].ID.ToString().ToUpper() == RecordManager.ToUpper() || MyUsers[u].ID.ToString().ToUpper() == Parser.GetString(RecordManagerID).ToUpper())
 						{
-							delegateForScheduledFor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(MyUsers[u].ID);
-							MyUserID = MyUsers[u].ID;
+							recordManagerGrantor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(MyUsers[u].ID);
+							RecordManagerID = MyUsers[u].ID;
 							break;
 						}
 					}
@@ -348,14 +348,14 @@ namespace ACTFMFunctions
 				else
 				{
 					// Assigned to someone
-					MyUserID = RecordManagerUser.ID;
+					RecordManagerID = RecordManagerUser.ID;
 					// organizer is always null at this point, so it is set to the record manager's
 					// grantor, and then replaced below if ScheduledFor names a known user.
 					if (organizer == null)
 					{
-						organizer = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(MyUserID);
+						organizer = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(RecordManagerID);
 					}
-					delegateForScheduledFor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(MyUserID);
+					recordManagerGrantor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(RecordManagerID);
 				}
 
 				// A matched scheduled-for user overrides any organizer chosen from the record
@@ -379,13 +379,13 @@ namespace ACTFMFunctions
 
 				// in some cases, the RS120.ocx control (used for web) was causing this pointer to not be properly assigned.  However using this "try" still
 				// achieves the same results on the "client" side
-				if (delegateForScheduledFor != null)
+				if (recordManagerGrantor != null)
 				{
 					// SetRecordManagerID failures are swallowed so the activity is still saved
 					// with the default record manager.
 					try
 					{
-						ac.SetRecordManagerID(MyUserID);
+						ac.SetRecordManagerID(RecordManagerID);
 					}
 					catch (Exception)
 					{
@@ -692,25 +692,25 @@ namespace ACTFMFunctions
 
 					string s = Strings.Mid(MyText, 1, x + sSearchKey.Length);
 
-					System.Text.RegularExpressions.Regex FindControlForFi = null;
+					System.Text.RegularExpressions.Regex rePickListControl = null;
 					switch (eEntityType)
 					{
 						case EntityType.Contact:
-							FindControlForFi= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.NuPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+							rePickListControl= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.NuPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 							break;
 						case EntityType.Company:
-							FindControlForFi= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.CompanyPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+							rePickListControl= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.CompanyPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 							break;
 						case EntityType.Group:
-							FindControlForFi= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.GroupPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+							rePickListControl= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.GroupPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 							break;
 						case EntityType.Opportunity:
-							FindControlForFi= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.OpportunityPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+							rePickListControl= new System.Text.RegularExpressions.Regex("\\<Object type=\"Act.UI.PickList.OpportunityPickListControl, Act.UI.PickList\" name=\".*?\"\\>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 							break;
 					}
 
 					// This finds all matches for the full path
-					System.Text.RegularExpressions.MatchCollection matChildControl = FindControlForFi.Matches(s);
+					System.Text.RegularExpressions.MatchCollection matChildControl = rePickListControl.Matches(s);
 
 					string sCode = matChildControl[matChildControl.Count - 1].Value;
 					System.Text.RegularExpressions.Regex reName = new System.Text.RegularExpressions.Regex("name=\".*?\"", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
