@@ -522,7 +522,7 @@ namespace ACTFMFunctions
 			// found, the activity is scheduled for the current user.
 			Act.Framework.Activities.ActivityTemplate ac = ACTFM.Activities.CreateActivity(ActivityType, StartDateTime, EndDateTime, MyCDG == null ? ACTFM.CurrentUser.ID : MyCDG.Key);
 			StepStr = "Adding the contacts";
-			foreach (Act.Framework.Contacts.Contact c in (ContactList)Contacts)
+			foreach (Act.Framework.Contacts.Contact c in Contacts)
 			{
 				ac.ActivityContacts.Add(c);
 			}

@@ -61,7 +61,7 @@ namespace ACTFMFunctions
                     CurrentUsr = tmpUser;
                     // The first user whose display name or log-on matches RecordManager, ignoring
                     // case, is used; a null RecordManager throws and the call returns false.
-                    if ((CurrentUsr.DisplayName.ToUpper() ?? "") == (RecordManager.ToUpper() ?? "") || (CurrentUsr.UserLogOn.ToUpper() ?? "") == (RecordManager.ToUpper() ?? ""))
+                    if (CurrentUsr.DisplayName.ToUpper() == RecordManager.ToUpper() || CurrentUsr.UserLogOn.ToUpper() == RecordManager.ToUpper())
                     {
                         MyGrantor = this.ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.ID);
                         break;
@@ -93,7 +93,7 @@ namespace ACTFMFunctions
                 Act.Details = Details;
                 // Any priority other than low, medium or high leaves the activity at its default
                 // priority.
-                switch (Priority.ToUpper() ?? "")
+                switch (Priority.ToUpper())
                 {
                     case "LOW":
                         {
@@ -145,7 +145,7 @@ namespace ACTFMFunctions
                 foreach (global::Act.Framework.Users.User tmpUser in this.MyUsers)
                 {
                     CurrentUsr = tmpUser;
-                    if ((CurrentUsr.DisplayName.ToUpper() ?? "") == (RecordManager.ToUpper() ?? "") || (CurrentUsr.UserLogOn.ToUpper() ?? "") == (RecordManager.ToUpper() ?? ""))
+                    if (CurrentUsr.DisplayName.ToUpper() == RecordManager.ToUpper() || CurrentUsr.UserLogOn.ToUpper() == RecordManager.ToUpper())
                     {
                         MyGrantor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(CurrentUsr.ID);
                         break;
@@ -223,7 +223,7 @@ namespace ACTFMFunctions
             for (i = 0; i <= loopTo; i++)
             {
                 // With no break, the last matching entry in the list is the one kept.
-                if ((tmpData[i].ActivityId.ToString() ?? "") == (Act.ActivityId.ToString() ?? ""))
+                if (tmpData[i].ActivityId.ToString() == Act.ActivityId.ToString())
                 {
                     temp = tmpData[i];
                 }
@@ -279,7 +279,7 @@ namespace ACTFMFunctions
                     int loopTo = ACTFM.Users.Users.Length - 1;
                     for (i = 0; i <= loopTo; i++)
                     {
-                        if ((ACTFM.Users.Users[i].DisplayName.ToUpper() ?? "") == (RecordManager.ToUpper() ?? ""))
+                        if (ACTFM.Users.Users[i].DisplayName.ToUpper() == RecordManager.ToUpper())
                         {
                             CurrentUsr = ACTFM.Users.Users[i];
                             break;
@@ -314,7 +314,7 @@ namespace ACTFMFunctions
                     // The file name has characters Windows does not allow stripped and is put in
                     // the temp folder; the separator joined on is the system's, and doubled
                     // separators from it are collapsed.
-                    string OriginalFilePath = (Path.GetTempPath() + Path.DirectorySeparatorChar + FileName.ToString().Replace(":", "").Replace("*", "").Replace("?", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "").Replace("/", "")).Replace(new string(Path.DirectorySeparatorChar, 2), Path.DirectorySeparatorChar.ToString());
+                    string OriginalFilePath = (Path.GetTempPath() + Path.DirectorySeparatorChar + FileName.Replace(":", "").Replace("*", "").Replace("?", "").Replace("\"", "").Replace("<", "").Replace(">", "").Replace("|", "").Replace("/", "")).Replace(new string(Path.DirectorySeparatorChar, 2), Path.DirectorySeparatorChar.ToString());
                     // Base and extension assume a three-letter extension: "report.pdf" gives
                     // "report" and ".pdf", while "data.xlsx" would give "data." and "xlsx".
                     string FileBase = Strings.Mid(OriginalFilePath, 1, Strings.Len(OriginalFilePath) - 4);
@@ -397,7 +397,7 @@ namespace ACTFMFunctions
                     int loopTo = ACTFM.Users.Users.Length - 1;
                     for (i = 0; i <= loopTo; i++)
                     {
-                        if ((ACTFM.Users.Users[i].DisplayName.ToUpper() ?? "") == (RecordManager.ToUpper() ?? ""))
+                        if (ACTFM.Users.Users[i].DisplayName.ToUpper() == RecordManager.ToUpper())
                         {
                             CurrentUsr = ACTFM.Users.Users[i];
                             break;
@@ -420,7 +420,7 @@ namespace ACTFMFunctions
                 {
                     try
                     {
-                        Act.ActivityContacts.Add((Contact)ACTFM.Contacts.GetContactsByID(null, new Guid[] { ACTFM.CurrentUser.MyRecord })[0]);
+                        Act.ActivityContacts.Add(ACTFM.Contacts.GetContactsByID(null, new Guid[] { ACTFM.CurrentUser.MyRecord })[0]);
                     }
                     catch (System.Exception)
                     {
@@ -541,7 +541,7 @@ namespace ACTFMFunctions
             }
 
             Act.Details = Details;
-            switch (Priority.ToUpper() ?? "")
+            switch (Priority.ToUpper())
             {
                 case "LOW":
                     {
@@ -695,11 +695,11 @@ namespace ACTFMFunctions
                                     // This looks up the contact record for every user before
                                     // comparing, so each extra entry costs one contact query per
                                     // user in the database.
-                                    Contact tmpContact = (Contact)ACTFM.Contacts.GetContactsByID(null, new Guid[] { ACTFM.Users.Users[j].MyRecord })[0];
+                                    Contact tmpContact = ACTFM.Contacts.GetContactsByID(null, new Guid[] { ACTFM.Users.Users[j].MyRecord })[0];
                                     // An entry counts as a user when it matches the log-on name,
                                     // the user ID as text or the user's contact full name,
                                     // ignoring case and surrounding spaces.
-                                    if ((ACTFM.Users.Users[j].UserLogOn.Trim().ToUpper() ?? "") == (UserArray[i].Trim().ToUpper() ?? "") || (ACTFM.Users.Users[j].ID.ToString().ToUpper() ?? "") == (UserArray[i].Trim().ToUpper() ?? "") || (tmpContact.FullName.Trim().ToUpper() ?? "") == (UserArray[i].Trim().ToUpper() ?? ""))
+                                    if (ACTFM.Users.Users[j].UserLogOn.Trim().ToUpper() == UserArray[i].Trim().ToUpper() || ACTFM.Users.Users[j].ID.ToString().ToUpper() == UserArray[i].Trim().ToUpper() || tmpContact.FullName.Trim().ToUpper() == UserArray[i].Trim().ToUpper())
                                     {
                                         tmpContactList.Add(tmpContact);
                                         IsUser = true;
@@ -719,7 +719,7 @@ namespace ACTFMFunctions
                                             // The raw entry is parsed with new Guid, so any text
                                             // that is neither a known name nor a valid GUID throws
                                             // here and is dropped.
-                                            tmpContact = (Contact)ACTFM.Contacts.GetContactsByID(null, new Guid[] { new Guid(UserArray[i]) })[0];
+                                            tmpContact = ACTFM.Contacts.GetContactsByID(null, new Guid[] { new Guid(UserArray[i]) })[0];
                                         }
                                         catch (System.Exception)
                                         {
@@ -794,7 +794,7 @@ namespace ACTFMFunctions
                         // A blank RecordManager trims to "" and so only matches a user whose
                         // display name or log-on is also blank, which usually leaves
                         // RecordManagerID as Guid.Empty.
-                        if ((MyUsers[i].DisplayName.Trim().ToUpper() ?? "") == (RecordManager.Trim().ToUpper() ?? "") || (MyUsers[i].UserLogOn.Trim().ToUpper() ?? "") == (RecordManager.Trim().ToUpper() ?? ""))
+                        if (MyUsers[i].DisplayName.Trim().ToUpper() == RecordManager.Trim().ToUpper() || MyUsers[i].UserLogOn.Trim().ToUpper() == RecordManager.Trim().ToUpper())
                         {
                             MyGrantor = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(MyUsers[i].ID);
                             RecordManagerID = MyUsers[i].ID;
@@ -804,7 +804,7 @@ namespace ACTFMFunctions
                     var loopTo6 = MyUsers.Length - 1;
                     for (i = 0; i <= loopTo6; i++)
                     {
-                        if ((MyUsers[i].DisplayName.Trim().ToUpper() ?? "") == (UserName.Trim().ToUpper() ?? "") || (MyUsers[i].UserLogOn.Trim().ToUpper() ?? "") == (UserName.Trim().ToUpper() ?? ""))
+                        if (MyUsers[i].DisplayName.Trim().ToUpper() == UserName.Trim().ToUpper() || MyUsers[i].UserLogOn.Trim().ToUpper() == UserName.Trim().ToUpper())
                         {
                             MyGrantor2 = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(MyUsers[i].ID);
                             break;
@@ -875,9 +875,9 @@ namespace ACTFMFunctions
 
                 {
                     if ((MyGrantor2 != null))
-                        Act.ActivityContacts.Add((Contact)ACTFM.Contacts.GetContactsByID(null, new Guid[] { MyGrantor2.ContactId })[0]);
+                        Act.ActivityContacts.Add(ACTFM.Contacts.GetContactsByID(null, new Guid[] { MyGrantor2.ContactId })[0]);
                     else
-                        Act.ActivityContacts.Add((Contact)ACTFM.Contacts.GetContactsByID(null, new Guid[] { ACTFM.CurrentUser.MyRecord })[0]);
+                        Act.ActivityContacts.Add(ACTFM.Contacts.GetContactsByID(null, new Guid[] { ACTFM.CurrentUser.MyRecord })[0]);
                 }
 
                 Act.Update();
