@@ -204,7 +204,6 @@ namespace ACTFMFunctions
 							}
 							catch (Exception)
 							{
-								var us = ACTFM.CurrentUser;
 								lScheduledFor = ACTFM.CurrentUser.DisplayName;
 							}
 						}
@@ -497,8 +496,6 @@ namespace ACTFMFunctions
 		/// </summary>
 		public bool ACTCreateActivity(Act.Framework.Contacts.ContactList Contacts, DateTime StartDateTime, DateTime EndDateTime, Act.Framework.Activities.ActivityType ActivityType, string Regarding, string Username, bool IsTimeless = false, bool IsAlarmed = false, int AlarmLeadMinutes = 0, string Details = "", string Priority = "Medium", int Color = -16777216)
 		{
-			// StepStr records the current step, but it is never read in this method.
-			string StepStr = "Getting the CDG";
 			Act.Framework.CalendarDelegates.CalendarDelegateGrantor MyCDG = null;
 			if (MyUsers == null)
 			{
@@ -510,39 +507,32 @@ namespace ACTFMFunctions
 			{
 				if (string.Equals(lUser.DisplayName, Username, StringComparison.OrdinalIgnoreCase))
 				{
-					StepStr = "Setting MyCDG";
 					MyCDG = ACTFM.CalendarDelegates.GetCalendarDelegateGrantorByAccessorId(lUser.ID);
 					break;
 				}
 			}
 
 
-			StepStr = "Calling CreateActivity";
 			// Username is matched to a display name ignoring case; when no user or grantor is
 			// found, the activity is scheduled for the current user.
 			Act.Framework.Activities.ActivityTemplate ac = ACTFM.Activities.CreateActivity(ActivityType, StartDateTime, EndDateTime, MyCDG == null ? ACTFM.CurrentUser.ID : MyCDG.Key);
-			StepStr = "Adding the contacts";
 			foreach (Act.Framework.Contacts.Contact c in Contacts)
 			{
 				ac.ActivityContacts.Add(c);
 			}
 
 			//  note that if no "Regarding" is specified, it will default to the first contact associated with the activity for display/scoreboard purposes
-			StepStr = "Setting Regarding";
 			ac.Regarding = Parser.GetString(Regarding);
 
-			StepStr = "Setting IsTimeless";
 			ac.IsTimeless = IsTimeless;
 
 			//  create an alarm for this activity
-			StepStr = "Setting Alarm";
 			if (IsAlarmed)
 			{
 				ac.IsAlarmed = true;
 				ac.LeadMinutes = AlarmLeadMinutes;
 			}
 
-			StepStr = "Setting Details";
 			ac.Details = Details;
 
 			// Only Low, Medium and High, in any case, set a priority; other text leaves the

@@ -71,8 +71,6 @@ namespace ACTFMFunctions
                 Act.Framework.SupplementalFiles.Attachment NewAttachment = ACTFM.SupplementalFileManager.CreateAttachment(Act.Framework.SupplementalFiles.AttachmentMate.None, AttachmentFilePath, AttachmentFileDisplayName, false);
                 Act.Framework.Notes.NoteType SelectedNoteType = new Act.Framework.Notes.NoteType(Act.Framework.Notes.SystemNoteType.Call);
 
-                var MainContact = ACTFM.Contacts;
-
                 NewNote = ACTFM.Notes.CreateNote(SelectedNoteType, NoteText, NoteDateTime, PrivateNote, Opportunity.GetContacts(), NewAttachment);
 
                 NewNote.OpportunityList = ACTFM.Opportunities.GetOpportunityAsOpportunityList(Opportunity);

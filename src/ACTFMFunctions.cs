@@ -329,8 +329,7 @@ namespace ACTFMFunctions
                     }
 
                     File.WriteAllBytes(OriginalFilePath, FileBytes);
-                    Attachment Attachment = ACTFM.SupplementalFileManager.CreateAttachment(AttachmentMate.Attachment, OriginalFilePath, FileName, false);
-                    Act.Attachment = Attachment;
+                    Act.Attachment = ACTFM.SupplementalFileManager.CreateAttachment(AttachmentMate.Attachment, OriginalFilePath, FileName, false);
                 }
 
                 if ((ComList != null))
