@@ -33,7 +33,7 @@ namespace ACTFMFunctions
             Act.Framework.Notes.Note NewNote;
             Act.Framework.Notes.NoteType SelectedNoteType = new Act.Framework.Notes.NoteType(Act.Framework.Notes.SystemNoteType.Call);
 
-            /// Create Note //
+            // Create Note //
             NewNote = ACTFM.Notes.CreateNote(SelectedNoteType, NoteText, NoteDateTime, false, Contacts);
 
             // Set the owner of the note
