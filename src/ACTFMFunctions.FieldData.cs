@@ -472,7 +472,7 @@ namespace ACTFMFunctions
                         if (DBValue == DBNull.Value)
                             DBValue = null;
                     }
-                    catch(Exception ex)
+                    catch(Exception)
                     {
                         SqlConn.Dispose();
                         // Any SQL failure falls back to the framework's own field accessor. Errors
@@ -636,7 +636,7 @@ namespace ACTFMFunctions
                     {
                         Microsoft.VisualBasic.CompilerServices.Conversions.ToDate(Data);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         return null;
                     }
@@ -649,7 +649,7 @@ namespace ACTFMFunctions
                         // reached from this path. An unparsable value gives false.
                         return Parser.GetBool(Data);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         return false;
                     }
@@ -680,7 +680,7 @@ namespace ACTFMFunctions
                         return null;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
             }
@@ -718,7 +718,7 @@ namespace ACTFMFunctions
                                 }
                                 return Parser.GetString(Data);
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 return Parser.GetString(Data);
                             }
@@ -778,7 +778,7 @@ namespace ACTFMFunctions
                                     return Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(Data);
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 return Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(Data);
                             }
@@ -797,7 +797,7 @@ namespace ACTFMFunctions
                         return Parser.GetString(Data);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }

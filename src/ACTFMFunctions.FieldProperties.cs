@@ -65,7 +65,7 @@ namespace ACTFMFunctions
                 // entity other than Contact returns 0.
                 colf = ACTFM.Fields.GetFields(TheRecType, FieldDescriptorAccess.Read);
             }
-            catch (Exception Caught)
+            catch (Exception)
             {
 
             }
@@ -93,7 +93,7 @@ namespace ACTFMFunctions
                         // which sends the method on to the system table query below.
                         theLength = (int)(theField.GetSize() / 2d);
                     }
-                    catch (Exception Caught)
+                    catch (Exception)
                     { }
                     if (theLength == 0)
                     {
@@ -116,7 +116,7 @@ namespace ACTFMFunctions
                             theLength = Conversions.ToInteger(LengthCommand.ExecuteScalar());
                             conn.Close();
                         }
-                        catch (Exception Caught)
+                        catch (Exception)
                         {
                             // attempt to use the sys tables failed
                             if (conn != null)
@@ -184,7 +184,7 @@ namespace ACTFMFunctions
                             }
 
                         }
-                        catch (Exception Caught)
+                        catch (Exception)
                         { }
                         if (theLength == 0)
                         {
@@ -197,7 +197,7 @@ namespace ACTFMFunctions
                                     theLength = strsizeatt.Size;
                                 }
                             }
-                            catch (Exception Caught)
+                            catch (Exception)
                             {
 
                             }
@@ -359,7 +359,7 @@ namespace ACTFMFunctions
                         {
                             ((MutableEntity)ACTObject).Update();
                         }
-                        catch (Exception Ex)
+                        catch (Exception)
                         {
                         }
                         // After the field is cleared, the method returns and skips type conversion
@@ -433,7 +433,7 @@ namespace ACTFMFunctions
                             }
 
                         }
-                        catch (Exception Ex)
+                        catch (Exception)
                         {
                             // The flag is set before the fallback write, so the collection path
                             // stays turned off even if this SetValue also throws.
@@ -467,7 +467,7 @@ namespace ACTFMFunctions
                                 // otherwise it is whatever the new ACTField holds.
                                 Field.SetValue(ACTObject, Strings.Mid(Conversions.ToString(Data), 1, ACTTheField.Length));
                             }
-                            catch (Exception TryLengthAgain)
+                            catch (Exception)
                             {
                                 // tried again to set the length
 
@@ -485,7 +485,7 @@ namespace ACTFMFunctions
                                         NumericSavingSuccessful = true;
 
                                     }
-                                    catch (Exception Caught)
+                                    catch (Exception)
                                     {
 
                                     }
@@ -498,7 +498,7 @@ namespace ACTFMFunctions
                                         NumericSavingSuccessful = true;
 
                                     }
-                                    catch (Exception Caught)
+                                    catch (Exception)
                                     {
 
                                     }
@@ -514,7 +514,7 @@ namespace ACTFMFunctions
                                         NumericSavingSuccessful = true;
 
                                     }
-                                    catch (Exception Caught)
+                                    catch (Exception)
                                     {
 
                                     }
@@ -533,7 +533,7 @@ namespace ACTFMFunctions
                                             Interaction.MsgBox("Error setting value of field \"" + Field.DisplayName.ToString() + "\" to \"" + Data + "\".\r\n" + ex.Message);
                                         }
                                     }
-                                    catch (Exception Caught)
+                                    catch (Exception)
                                     {
 
                                     }
@@ -680,7 +680,7 @@ namespace ACTFMFunctions
             {
                 ACTFM.Fields.Save(ctDescriptor);
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -795,14 +795,14 @@ namespace ACTFMFunctions
                     {
                         opp.SetRecordManager(newUser);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         // Try to save again
                         try
                         {
                             opp.SetRecordManager(newUser);
                         }
-                        catch (Exception e2)
+                        catch (Exception)
                         {
                         }
                     }
@@ -832,7 +832,7 @@ namespace ACTFMFunctions
                         Connection.Dispose();
                         Connection = null;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                     try
@@ -841,7 +841,7 @@ namespace ACTFMFunctions
                         Connection.Open();
                         Connection.ChangeDatabase(save2);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                 }
@@ -872,7 +872,7 @@ namespace ACTFMFunctions
                                 SQLDataAdapterObject.Dispose();
                                 SQLDataAdapterObject = null;
                             }
-                            catch (Exception e2)
+                            catch (Exception)
                             {
                             }
 
@@ -907,7 +907,7 @@ namespace ACTFMFunctions
                                     Connection.Dispose();
                                     Connection = null;
                                 }
-                                catch (Exception e3)
+                                catch (Exception)
                                 {
                                 }
                                 try
@@ -918,7 +918,7 @@ namespace ACTFMFunctions
                                     Connection.ChangeDatabase(save2);
 
                                 }
-                                catch (Exception e4)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -973,7 +973,7 @@ namespace ACTFMFunctions
                     sqldt.Dispose();
                     sqldt = null;
                 }
-                catch (Exception e3)
+                catch (Exception)
                 {
                 }
 
@@ -1079,7 +1079,7 @@ namespace ACTFMFunctions
                 ctDescriptor = ctCollection[FieldName];
                 allowBlank = ctDescriptor.AllowEmpty;
             }
-            catch (Exception Caught)
+            catch (Exception)
             {
 
                 // A field that cannot be found reports that blanks are allowed.
