@@ -382,14 +382,14 @@ namespace ACTFMFunctions
                 {
                     var fdResults = ACTGetDBFieldObject(MyField.DisplayName, EntityType, false, false);
 
-                    var TableDisplayName = "";
-                    var ColumnDisplayName = "";
+                    var TableName = "";
+                    var ColumnName = "";
                     var TableID = "";
-                    var ReferenceTableDisplayName = "";
-                    var ReferenceColumnDisplayName = "";
+                    var ReferenceTableName = "";
+                    var ReferenceColumnName = "";
                     var ReferenceTypeID = "";
-                    var ReferenceTypeColumnDisplayName = "";
-                    var JoinColumnDisplayName = "";
+                    var ReferenceTypeColumnName = "";
+                    var JoinColumnName = "";
 
                     // The connection built here is opened, closed and disposed inside this call
                     // only. It is never kept between calls.
@@ -406,63 +406,63 @@ namespace ACTFMFunctions
                         // The display name and entity name go in as parameters @p0 and @p1. Table
                         // and column names cannot be parameters, so the later queries wrap them
                         // with QuoteIdentifier.
-                        TableDisplayName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT TABLENAME FROM TBL_SYSTABLE WHERE TABLEID IN (SELECT TABLEID FROM TBL_SYSCOLUMN WHERE DISPLAYNAME = @p0"
+                        TableName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT TABLENAME FROM TBL_SYSTABLE WHERE TABLEID IN (SELECT TABLEID FROM TBL_SYSCOLUMN WHERE DISPLAYNAME = @p0"
                         + " AND TABLEID IN (SELECT TABLEID FROM TBL_SYSENTITY_SYSTABLE INNER JOIN TBL_SYSENTITY ON "
                         + "TBL_SYSENTITY_SYSTABLE.ENTITYID = TBL_SYSENTITY.ENTITYID WHERE TBL_SYSENTITY.NAME = @p1))", MyField.DisplayName, EntityType));
-                        ColumnDisplayName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT COLUMNNAME FROM TBL_SYSCOLUMN WHERE DISPLAYNAME = @p0"
+                        ColumnName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT COLUMNNAME FROM TBL_SYSCOLUMN WHERE DISPLAYNAME = @p0"
                             + " AND TABLEID IN (SELECT TABLEID FROM TBL_SYSENTITY_SYSTABLE INNER JOIN TBL_SYSENTITY ON TBL_SYSENTITY_SYSTABLE.ENTITYID = "
                             + "TBL_SYSENTITY.ENTITYID WHERE TBL_SYSENTITY.NAME = @p1)", MyField.DisplayName, EntityType));
 
                         // Fallback when the system catalog has no match for this display name and
                         // entity. The descriptor's own table and column are used instead, without
                         // the "DBO." prefix and brackets, so they can be quoted again later.
-                        if (TableDisplayName.Trim().Length == 0 && ColumnDisplayName.Trim().Length == 0
+                        if (TableName.Trim().Length == 0 && ColumnName.Trim().Length == 0
                             && Parser.GetString(MyField.TableName).Trim().Length > 0 && Parser.GetString(MyField.ColumnName).Trim().Length > 0)
                         {
-                            TableDisplayName = MyField.TableName.Replace("DBO.", "").Replace("[", "").Replace("]", "");
-                            ColumnDisplayName = MyField.ColumnName.Replace("[", "").Replace("]", "");
+                            TableName = MyField.TableName.Replace("DBO.", "").Replace("[", "").Replace("]", "");
+                            ColumnName = MyField.ColumnName.Replace("[", "").Replace("]", "");
                         }
 
-                        TableID = Parser.GetString(ExecuteScalar(SqlConn, "SELECT TABLEID FROM TBL_SYSTABLE WHERE TABLENAME = @p0", TableDisplayName));
-                        ReferenceTableDisplayName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_REALCOLUMN FROM TBL_SYSCOLUMN WHERE TABLEID = @p0"
-                            + " AND COLUMNNAME = @p1", TableID, ColumnDisplayName));
+                        TableID = Parser.GetString(ExecuteScalar(SqlConn, "SELECT TABLEID FROM TBL_SYSTABLE WHERE TABLENAME = @p0", TableName));
+                        ReferenceTableName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_REALCOLUMN FROM TBL_SYSCOLUMN WHERE TABLEID = @p0"
+                            + " AND COLUMNNAME = @p1", TableID, ColumnName));
 
-                        ReferenceTableDisplayName = ReferenceTableDisplayName.Replace("dbo.", "");
+                        ReferenceTableName = ReferenceTableName.Replace("dbo.", "");
                         // REF_REALCOLUMN holds "table.column" once "dbo." is removed. The text
                         // after the first dot becomes the column and the text before it becomes
                         // the table. For "TBL_ADDRESS.CITY" this gives table "TBL_ADDRESS" and
                         // column "CITY". With no dot, InStr returns 0, so the column is the whole
                         // string and the table is empty.
-                        ReferenceColumnDisplayName = Microsoft.VisualBasic.Strings.Mid(ReferenceTableDisplayName, Microsoft.VisualBasic.Strings.InStr(ReferenceTableDisplayName, ".") + 1, Microsoft.VisualBasic.Strings.Len(ReferenceTableDisplayName));
+                        ReferenceColumnName = Microsoft.VisualBasic.Strings.Mid(ReferenceTableName, Microsoft.VisualBasic.Strings.InStr(ReferenceTableName, ".") + 1, Microsoft.VisualBasic.Strings.Len(ReferenceTableName));
                         // Mid up to and including the dot, then the dot is removed. This line must
                         // run after the column is taken, because it overwrites the combined value.
-                        ReferenceTableDisplayName = Microsoft.VisualBasic.Strings.Mid(ReferenceTableDisplayName, 1, Microsoft.VisualBasic.Strings.InStr(ReferenceTableDisplayName, ".")).Replace(".", "");
+                        ReferenceTableName = Microsoft.VisualBasic.Strings.Mid(ReferenceTableName, 1, Microsoft.VisualBasic.Strings.InStr(ReferenceTableName, ".")).Replace(".", "");
 
-                        ReferenceTypeID = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_TYPEID FROM TBL_SYSCOLUMN WHERE TABLEID = @p0 AND COLUMNNAME = @p1", TableID, ColumnDisplayName));
-                        ReferenceTypeColumnDisplayName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_TYPECOLUMN FROM TBL_SYSCOLUMN WHERE TABLEID = @p0 AND COLUMNNAME = @p1", TableID, ColumnDisplayName));
+                        ReferenceTypeID = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_TYPEID FROM TBL_SYSCOLUMN WHERE TABLEID = @p0 AND COLUMNNAME = @p1", TableID, ColumnName));
+                        ReferenceTypeColumnName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_TYPECOLUMN FROM TBL_SYSCOLUMN WHERE TABLEID = @p0 AND COLUMNNAME = @p1", TableID, ColumnName));
                         // The type column and join column may be stored fully qualified as
                         // "dbo.<reference table>.<column>". Removing that prefix leaves a bare
                         // column name for QuoteIdentifier.
-                        ReferenceTypeColumnDisplayName = ReferenceTypeColumnDisplayName.Replace("dbo." + ReferenceTableDisplayName + ".", "");
+                        ReferenceTypeColumnName = ReferenceTypeColumnName.Replace("dbo." + ReferenceTableName + ".", "");
 
-                        JoinColumnDisplayName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_JOINCOLUMN FROM TBL_SYSCOLUMN WHERE TABLEID = @p0 AND COLUMNNAME = @p1", TableID, ColumnDisplayName));
-                        JoinColumnDisplayName = JoinColumnDisplayName.Replace("dbo." + ReferenceTableDisplayName + ".", "");
+                        JoinColumnName = Parser.GetString(ExecuteScalar(SqlConn, "SELECT REF_JOINCOLUMN FROM TBL_SYSCOLUMN WHERE TABLEID = @p0 AND COLUMNNAME = @p1", TableID, ColumnName));
+                        JoinColumnName = JoinColumnName.Replace("dbo." + ReferenceTableName + ".", "");
                         // With no join column on record, the join uses the entity's own ID column,
                         // such as CONTACTID.
-                        if (JoinColumnDisplayName.Trim().Length == 0)
-                            JoinColumnDisplayName = IDColumn;
+                        if (JoinColumnName.Trim().Length == 0)
+                            JoinColumnName = IDColumn;
 
                         // Lookup order: a reference type ID means a typed row in the reference
                         // table, found by the record ID plus the type column. Otherwise a
                         // different, non-empty reference table is joined on the join column.
                         // Otherwise the column is read straight from the field's own table.
                         if (ReferenceTypeID.Length > 0)
-                            DBValue = ExecuteScalar(SqlConn, "SELECT " + QuoteIdentifier(ReferenceColumnDisplayName) + " FROM " + QuoteIdentifier(ReferenceTableDisplayName) + " WHERE " + QuoteIdentifier(IDColumn) + " = @p0"
-                                + " AND " + QuoteIdentifier(ReferenceTypeColumnDisplayName) + " = @p1", IDValue, ReferenceTypeID);
-                        else if (ReferenceTableDisplayName != TableDisplayName && ReferenceTableDisplayName.Length > 0)
-                            DBValue = ExecuteScalar(SqlConn, "SELECT " + QuoteIdentifier(ReferenceColumnDisplayName) + " FROM " + QuoteIdentifier(ReferenceTableDisplayName) + " WHERE " + QuoteIdentifier(JoinColumnDisplayName) + " = @p0", IDValue);
+                            DBValue = ExecuteScalar(SqlConn, "SELECT " + QuoteIdentifier(ReferenceColumnName) + " FROM " + QuoteIdentifier(ReferenceTableName) + " WHERE " + QuoteIdentifier(IDColumn) + " = @p0"
+                                + " AND " + QuoteIdentifier(ReferenceTypeColumnName) + " = @p1", IDValue, ReferenceTypeID);
+                        else if (ReferenceTableName != TableName && ReferenceTableName.Length > 0)
+                            DBValue = ExecuteScalar(SqlConn, "SELECT " + QuoteIdentifier(ReferenceColumnName) + " FROM " + QuoteIdentifier(ReferenceTableName) + " WHERE " + QuoteIdentifier(JoinColumnName) + " = @p0", IDValue);
                         else
-                            DBValue = ExecuteScalar(SqlConn, "SELECT " + QuoteIdentifier(ColumnDisplayName) + " FROM " + QuoteIdentifier(TableDisplayName) + " WHERE " + QuoteIdentifier(IDColumn) + " = @p0", IDValue);
+                            DBValue = ExecuteScalar(SqlConn, "SELECT " + QuoteIdentifier(ColumnName) + " FROM " + QuoteIdentifier(TableName) + " WHERE " + QuoteIdentifier(IDColumn) + " = @p0", IDValue);
 
                         SqlConn.Close();
                         SqlConn.Dispose();

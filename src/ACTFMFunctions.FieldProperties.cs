@@ -104,14 +104,14 @@ namespace ACTFMFunctions
                             // the catch below when one throws.
                             conn = new SqlConnection(GetConnectionString());
                             conn.Open();
-                            string TableName = Enum.GetName(typeof(EntityType), TheEntityType);
+                            string EntityName = Enum.GetName(typeof(EntityType), TheEntityType);
 
                             // The system tables link an entity display name to a column display
                             // name. The entity name is the EntityType enum name, so
                             // EntityType.Contact looks for "Contact". If the query returns no row,
                             // ExecuteScalar gives null and ToInteger turns it into 0.
                             SqlCommand LengthCommand = new SqlCommand("SELECT LENGTH FROM TBL_SYSCOLUMN AS SC LEFT JOIN TBL_SYSTABLE AS ST ON SC.TABLEID = ST.TABLEID LEFT JOIN TBL_SYSENTITY_SYSTABLE AS SEST ON ST.TABLEID = SEST.TABLEID LEFT JOIN TBL_SYSENTITY AS SE ON SEST.ENTITYID = SE.ENTITYID WHERE SE.DISPLAYNAME = @TableName AND SC.DISPLAYNAME = @FieldName", conn);
-                            LengthCommand.Parameters.AddWithValue("@TableName", (object)TableName ?? DBNull.Value);
+                            LengthCommand.Parameters.AddWithValue("@TableName", (object)EntityName ?? DBNull.Value);
                             LengthCommand.Parameters.AddWithValue("@FieldName", FieldName);
                             theLength = Conversions.ToInteger(LengthCommand.ExecuteScalar());
                             conn.Close();
@@ -543,10 +543,10 @@ namespace ACTFMFunctions
                         else
                         {
                             EntityType TheEntity = EntityType.Contact;
-                            string field = Strings.UCase(ACTObject.GetType().Name.ToString());
+                            string typeName = Strings.UCase(ACTObject.GetType().Name.ToString());
                             // The runtime class name decides which entity's schema gets changed.
                             // Any other class name falls back to Contact.
-                            switch (field.ToUpper())
+                            switch (typeName.ToUpper())
                             {
                                 case "CONTACT":
                                     TheEntity = EntityType.Contact;
@@ -611,18 +611,18 @@ namespace ACTFMFunctions
                                     throw ex3;
                                 }
                             }
-                            catch (Exception data)
+                            catch (Exception ex4)
                             {
                                 if (!ThrowException)
                                 {
                                     if (Environment.UserInteractive)
                                     {
-                                        Interaction.MsgBox("Error reading either the field or the data.\r\n" + data.Message);
+                                        Interaction.MsgBox("Error reading either the field or the data.\r\n" + ex4.Message);
                                     }
                                 }
                                 else
                                 {
-                                    throw data;
+                                    throw ex4;
                                 }
                             }
                         }
@@ -731,12 +731,12 @@ namespace ACTFMFunctions
             {
                 for (int i = 0; i <= (ACTFM.Users.Users.Length - 1); i++)
                 {
-                    bool isfounded = false;
+                    bool isCached = false;
                     for (int j = 0; j <= AllUsers.Count - 1; j++)
                     {
-                        if (ACTFM.Users.Users[i].ID == AllUsers[j].UserID) { isfounded = true; }
+                        if (ACTFM.Users.Users[i].ID == AllUsers[j].UserID) { isCached = true; }
                     }
-                    if (!isfounded)
+                    if (!isCached)
                     {
                         updated = true;
                         AllUsers.Add(new ACTUser(ACTFM, ACTFM.Users.Users[i], ACTFM.Users.Users[i].ID, ACTFM.Users.Users[i].UserLogOn, ACTFM.Users.Users[i].DisplayName));
@@ -765,11 +765,11 @@ namespace ACTFMFunctions
             // The record type is chosen by its runtime class name. Any other type is ignored
             // without an error. A name that matches no user leaves a note's or history's manager
             // as it was.
-            string t = Strings.UCase(ACTObject.GetType().Name.ToString());
+            string typeName = Strings.UCase(ACTObject.GetType().Name.ToString());
 
             Act.Framework.Users.User newUser = ACTGetUser(Username);
 
-            switch (t)
+            switch (typeName)
             {
                 case "CONTACT":
                     ((Contact)ACTObject).SetRecordManager(newUser);
@@ -824,8 +824,8 @@ namespace ACTFMFunctions
                 if (Connection.State != System.Data.ConnectionState.Open)
                 {
                     // If the database has been opened or closed, it closes the connection and opens a new one. This is so that it remembers the pre-opened connection.
-                    string save = Connection.ConnectionString;
-                    string save2 = Connection.Database;
+                    string savedConnectionString = Connection.ConnectionString;
+                    string savedDatabase = Connection.Database;
                     // destroy connection and re-create
                     try
                     {
@@ -837,9 +837,9 @@ namespace ACTFMFunctions
                     }
                     try
                     {
-                        Connection = new SqlConnection(save);
+                        Connection = new SqlConnection(savedConnectionString);
                         Connection.Open();
-                        Connection.ChangeDatabase(save2);
+                        Connection.ChangeDatabase(savedDatabase);
                     }
                     catch (Exception)
                     {
@@ -899,8 +899,8 @@ namespace ACTFMFunctions
                             else if (Parser.IsInStr(e.Message, "internal connection") | Parser.IsInStr(e.Message, "open and available"))
                             {
                                 // ACT hasn't responded by the connection not being open. Just recreate the connection!
-                                string save = Connection.ConnectionString;
-                                string save2 = Connection.Database;
+                                string savedConnectionString = Connection.ConnectionString;
+                                string savedDatabase = Connection.Database;
                                 // destroy connedction and re-create
                                 try
                                 {
@@ -912,10 +912,10 @@ namespace ACTFMFunctions
                                 }
                                 try
                                 {
-                                    Connection = new SqlConnection(save);
+                                    Connection = new SqlConnection(savedConnectionString);
                                     Connection.Open();
 
-                                    Connection.ChangeDatabase(save2);
+                                    Connection.ChangeDatabase(savedDatabase);
 
                                 }
                                 catch (Exception)
@@ -994,8 +994,8 @@ namespace ACTFMFunctions
 
             // An unknown field name is not caught, unlike in GetAllowBlank.
             ctDescriptor = ctCollection[FieldName];
-            int NrOfAttributes = ctDescriptor.Attributes.Count - 1;
-            for (int j = 0; j <= NrOfAttributes; j++)
+            int LastAttributeIndex = ctDescriptor.Attributes.Count - 1;
+            for (int j = 0; j <= LastAttributeIndex; j++)
             {
                 // The full type name is compared as text ignoring case, as in GetPicklistName. The
                 // last matching attribute wins.
@@ -1017,8 +1017,8 @@ namespace ACTFMFunctions
             FieldDescriptor ctDescriptor = null;
             ctDescriptor = ctCollection[FieldName];
 
-            int NrOfAttributes = ctDescriptor.Attributes.Count - 1;
-            for (int j = 0; j <= NrOfAttributes; j++)
+            int LastAttributeIndex = ctDescriptor.Attributes.Count - 1;
+            for (int j = 0; j <= LastAttributeIndex; j++)
             {
                 if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.DecimalPrecisionAttribute", StringComparison.OrdinalIgnoreCase))
                 {
@@ -1038,8 +1038,8 @@ namespace ACTFMFunctions
             FieldDescriptor ctDescriptor = null;
             ctDescriptor = ctCollection[FieldName];
 
-            int NrOfAttributes = ctDescriptor.Attributes.Count - 1;
-            for (int j = 0; j <= NrOfAttributes; j++)
+            int LastAttributeIndex = ctDescriptor.Attributes.Count - 1;
+            for (int j = 0; j <= LastAttributeIndex; j++)
             {
                 // A field with no mask attribute returns an empty string.
                 if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.MaskAttribute", StringComparison.OrdinalIgnoreCase))
