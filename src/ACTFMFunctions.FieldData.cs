@@ -218,7 +218,7 @@ namespace ACTFMFunctions
             using (var Command = new SqlCommand(Query, Connection))
             {
                 for (int i = 0; i < Values.Length; i++)
-                    Command.Parameters.AddWithValue("@p" + i, Values[i] ?? (object)DBNull.Value);
+                    Command.Parameters.AddWithValue("@p" + i, Values[i] ?? DBNull.Value);
                 // Only the first column of the first row is returned. No row gives null and a NULL
                 // cell gives DBNull.
                 return Command.ExecuteScalar();
@@ -253,7 +253,7 @@ namespace ACTFMFunctions
                 // The entity type comes from the runtime class name in upper case, for example
                 // Contact → "CONTACT". It must match the case labels below and the TBL_SYSENTITY
                 // names.
-                var EntityType = ACTObject.GetType().Name.ToString().ToUpper();
+                var EntityType = ACTObject.GetType().Name.ToUpper();
                 // The field dictionary is built on the first call, and again when the entity
                 // differs from the one it was built for.
                 if (dictAllFields == null || AllFieldsEntity != EntityType)

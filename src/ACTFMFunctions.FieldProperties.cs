@@ -387,7 +387,7 @@ namespace ACTFMFunctions
                 try
                 {
                     // Users 1-8 are readonly to non-existent user objects
-                    if (Parser.IsInStr(Conversions.ToString(Field.ColumnName), "USER") && Parser.IsInStr(Conversions.ToString(Field.TableName), "OPP"))
+                    if (Parser.IsInStr(Field.ColumnName, "USER") && Parser.IsInStr(Field.TableName, "OPP"))
                     {
                         try
                         {
@@ -455,7 +455,7 @@ namespace ACTFMFunctions
                         {
                             try
                             {
-                                ACTField ACTTheField = new ACTField(ACTFM, Field.DisplayName.ToString(), ACTObject.GetType().Name.ToString());
+                                ACTField ACTTheField = new ACTField(ACTFM, Field.DisplayName.ToString(), ACTObject.GetType().Name);
                                 if (CheckField(ACTTheField))
                                 {
                                     ACTTheField = GetField(ACTTheField);
@@ -543,7 +543,7 @@ namespace ACTFMFunctions
                         else
                         {
                             EntityType TheEntity = EntityType.Contact;
-                            string typeName = Strings.UCase(ACTObject.GetType().Name.ToString());
+                            string typeName = Strings.UCase(ACTObject.GetType().Name);
                             // The runtime class name decides which entity's schema gets changed.
                             // Any other class name falls back to Contact.
                             switch (typeName.ToUpper())
@@ -765,7 +765,7 @@ namespace ACTFMFunctions
             // The record type is chosen by its runtime class name. Any other type is ignored
             // without an error. A name that matches no user leaves a note's or history's manager
             // as it was.
-            string typeName = Strings.UCase(ACTObject.GetType().Name.ToString());
+            string typeName = Strings.UCase(ACTObject.GetType().Name);
 
             Act.Framework.Users.User newUser = ACTGetUser(Username);
 
@@ -999,9 +999,9 @@ namespace ACTFMFunctions
             {
                 // The full type name is compared as text ignoring case, as in GetPicklistName. The
                 // last matching attribute wins.
-                if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.DecimalPrecisionAttribute", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(ctDescriptor.Attributes[j].GetType().ToString(), "Act.FrameWork.Database.DecimalPrecisionAttribute", StringComparison.OrdinalIgnoreCase))
                 {
-                    theLeftPrec = ((DecimalPrecisionAttribute)(object)ctDescriptor.Attributes[j]).LeftPrecision;
+                    theLeftPrec = ((DecimalPrecisionAttribute)ctDescriptor.Attributes[j]).LeftPrecision;
                 }
             }
 
@@ -1020,9 +1020,9 @@ namespace ACTFMFunctions
             int LastAttributeIndex = ctDescriptor.Attributes.Count - 1;
             for (int j = 0; j <= LastAttributeIndex; j++)
             {
-                if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.DecimalPrecisionAttribute", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(ctDescriptor.Attributes[j].GetType().ToString(), "Act.FrameWork.Database.DecimalPrecisionAttribute", StringComparison.OrdinalIgnoreCase))
                 {
-                    theRightPrec = ((DecimalPrecisionAttribute)(object)ctDescriptor.Attributes[j]).RightPrecision;
+                    theRightPrec = ((DecimalPrecisionAttribute)ctDescriptor.Attributes[j]).RightPrecision;
                 }
             }
 
@@ -1042,9 +1042,9 @@ namespace ACTFMFunctions
             for (int j = 0; j <= LastAttributeIndex; j++)
             {
                 // A field with no mask attribute returns an empty string.
-                if (string.Equals(((object)ctDescriptor.Attributes[j]).GetType().ToString(), "Act.FrameWork.Database.MaskAttribute", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(ctDescriptor.Attributes[j].GetType().ToString(), "Act.FrameWork.Database.MaskAttribute", StringComparison.OrdinalIgnoreCase))
                 {
-                    theFormat = ((MaskAttribute)(object)ctDescriptor.Attributes[j]).Mask;
+                    theFormat = ((MaskAttribute)ctDescriptor.Attributes[j]).Mask;
                 }
             }
 
