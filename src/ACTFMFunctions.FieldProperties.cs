@@ -20,8 +20,6 @@ using cACT = Act.Framework.ActFramework;
 using blah = Act.Framework.Database.FieldDescriptor;
 using System.ComponentModel;
 
-using System.Text.RegularExpressions;
-
 using System.Threading;
 using System.Collections.Generic;
 using Microsoft.Win32;
@@ -812,7 +810,6 @@ namespace ACTFMFunctions
 
         internal DataTable SqlGetDataTable(SqlConnection Connection, string Query)
         {
-            Regex RE = new Regex("", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
             if ((Connection != null))
             {
