@@ -15,9 +15,7 @@ using System.Data;
 using System.Data.SqlClient;
 
 using System.Data.OleDb;
-using cACT = Act.Framework.ActFramework;
 
-using blah = Act.Framework.Database.FieldDescriptor;
 using System.ComponentModel;
 
 using System.Threading;
