@@ -68,14 +68,14 @@ namespace ACTFMFunctions
                                 // because the loop does not stop at a match.
                                 returnValue = actfm.PickLists.GetPickList(CurrentPickListAttribute.PickListID).Name;
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 returnValue = "";
                             }
                         }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 returnValue = "";
             }
@@ -197,7 +197,7 @@ namespace ACTFMFunctions
                     // caught exception turns that into a length of 0.
                     returnValue = StringLength.Length;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     returnValue = 0;
                 }
@@ -569,7 +569,7 @@ namespace ACTFMFunctions
                             // first check to see if this column exists
                             CriteriaField = this.ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
 
@@ -611,7 +611,7 @@ namespace ACTFMFunctions
                             if (CriteriaField.Column.Length > 0)
                                 ColumnLength = CriteriaField.Column.Length;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
 
@@ -704,7 +704,7 @@ namespace ACTFMFunctions
             {
                 NewContact.Company = ThisContact.Company;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -712,7 +712,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "Address 1", ThisContact.Address1);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -720,7 +720,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "Address 2", ThisContact.Address2);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -728,7 +728,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "Address 3", ThisContact.Address3);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -736,7 +736,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "City", ThisContact.City);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -744,7 +744,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "State", ThisContact.State);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -752,7 +752,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "Zip", ThisContact.Zip);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -760,7 +760,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "ID/Status", ThisContact.IDStatus);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -768,7 +768,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "Phone", ThisContact.Phone);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -776,7 +776,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "Mobile", ThisContact.Mobile);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -784,7 +784,7 @@ namespace ACTFMFunctions
             {
                 SetData(NewContact, "E-mail", ThisContact.Email);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -808,7 +808,7 @@ namespace ACTFMFunctions
                                 SetData(NewContact, ThisContact.Fields[i], ThisContact.Values[i]);
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                     }
@@ -1017,7 +1017,7 @@ namespace ACTFMFunctions
 
                 return this.ACTFM.Lookups.LookupContactsReplace(lCriteria, true, true).GetContacts();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 

@@ -109,7 +109,7 @@ namespace ACTFMFunctions
 						MyGuid = new Guid(Parser.GetString(FieldValue[0]));
 						bGuidGood = true;
 					}
-					catch (Exception ex)
+					catch (Exception)
 					{
 
 					}
@@ -271,7 +271,7 @@ namespace ACTFMFunctions
 						// the last slot can be null when it was skipped.
 						Criteria[Criteria.Length - 1].LogicalOperator = LogicalOperator.End;
 					}
-					catch (Exception e2)
+					catch (Exception)
 					{
 						// Just in case it's readonly, I don't really care
 					}
@@ -312,7 +312,7 @@ namespace ACTFMFunctions
 					// shown.
 					Interaction.MsgBox("ACTGetContacts:  " + e.Message + Constants.vbCrLf + "Error occurred while " + sMessage + Constants.vbCrLf + sErrorString + Constants.vbCrLf + "There are " + Criteria.Length.ToString() + " criteria total." + Constants.vbCrLf + e.StackTrace);
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					throw e;
 				}
@@ -473,7 +473,7 @@ namespace ACTFMFunctions
 					// The last criterion is closed with End; a null last slot is ignored.
 					Criteria[Criteria.Length - 1].LogicalOperator = LogicalOperator.End;
 				}
-				catch (Exception e2)
+				catch (Exception)
 				{
 					// Just in case it's readonly, I don't really care
 				}
@@ -492,7 +492,7 @@ namespace ACTFMFunctions
 					// afterwards.
 					Interaction.MsgBox("ACTGetContacts:  " + e.Message + Constants.vbCrLf + "Error occurred while " + sMessage + Constants.vbCrLf + sErrorString + Constants.vbCrLf + "There are " + Criteria.Length.ToString() + " criteria total." + Constants.vbCrLf + e.StackTrace);
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					throw e;
 				}
