@@ -268,19 +268,19 @@ namespace ACTFMFunctions
             {
                 // Each row of the parsed table becomes one lookup criterion, so the row count
                 // sizes every parallel array below.
-                int Legnth = ParsedDocumentXML.Rows.Count;
+                int RowCount = ParsedDocumentXML.Rows.Count;
                 DataRow currentRow;
                 int x;
 
-                string[] lFieldName = new string[Legnth];
-                string[] lFieldValue = new string[Legnth];
+                string[] lFieldName = new string[RowCount];
+                string[] lFieldValue = new string[RowCount];
 
-                Act.Framework.Lookups.LogicalOperator[] lJoinOperator = new Act.Framework.Lookups.LogicalOperator[Legnth];
-                Act.Framework.Lookups.OperatorEnum[] lSearchType = new Act.Framework.Lookups.OperatorEnum[Legnth];
+                Act.Framework.Lookups.LogicalOperator[] lJoinOperator = new Act.Framework.Lookups.LogicalOperator[RowCount];
+                Act.Framework.Lookups.OperatorEnum[] lSearchType = new Act.Framework.Lookups.OperatorEnum[RowCount];
 
-                byte[] lLeftParan = new byte[Legnth], lRightParan = new byte[Legnth];
+                byte[] lLeftParens = new byte[RowCount], lRightParens = new byte[RowCount];
 
-                var loopTo = Legnth - 1;
+                var loopTo = RowCount - 1;
                 for (x = 0; x <= loopTo; x++)
                 {
                     currentRow = ParsedDocumentXML.Rows[x];
@@ -457,13 +457,13 @@ namespace ACTFMFunctions
                     // The paren count is the length of the text in the column, so "((" gives 2 and
                     // an empty cell gives 0. A text longer than 255 characters overflows the byte
                     // cast inside this checked block and throws.
-                    lLeftParan[x] = (byte)(Conversions.ToString(currentRow[0]).Length);
-                    lRightParan[x] = (byte)(Conversions.ToString(currentRow[5]).Length);
+                    lLeftParens[x] = (byte)(Conversions.ToString(currentRow[0]).Length);
+                    lRightParens[x] = (byte)(Conversions.ToString(currentRow[5]).Length);
                 }
 
                 // The parsed arrays are handed on as they are; that overload may still rewrite
                 // search types for empty values.
-                return this.ACTGetCompanies(lFieldName, lFieldValue, lJoinOperator, lSearchType, lLeftParan, lRightParan);
+                return this.ACTGetCompanies(lFieldName, lFieldValue, lJoinOperator, lSearchType, lLeftParens, lRightParens);
             }
         }
 

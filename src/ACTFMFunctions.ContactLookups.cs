@@ -25,50 +25,50 @@ namespace ACTFMFunctions
 		/// </summary>
 		public Act.Framework.Contacts.ContactList ACTGetContacts(string FieldName, object FieldValue, SortCriteria[] SortCriteria)
 		{
-			CriteriaColumn MyACTVersion;
+			CriteriaColumn CriteriaField;
 			Criteria[] cCriteria;
 			string MyFieldName, MyTableName;
 			var MyOperator = Act.Framework.Lookups.OperatorEnum.EqualTo;
 			MyFieldName = ACTGetDBFieldName(FieldName, "Contact", false, false, false);
 			MyTableName = ACTGetDBTableName(FieldName, "Contact", false, false, false);
-			MyACTVersion = ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
-			object MyUValue;
+			CriteriaField = ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
+			object CriteriaValue;
 			if (MyOperator == Act.Framework.Lookups.OperatorEnum.ContainsData | MyOperator == Act.Framework.Lookups.OperatorEnum.DoesNotContainData)
 			{
-				MyUValue = Act.Framework.Lookups.ValueEnum.ContainsData;
+				CriteriaValue = Act.Framework.Lookups.ValueEnum.ContainsData;
 			}
 			else if (((DBFieldDescriptor)(ContactFieldDescriptor)ACTGetDBFieldObject(FieldName, "Contact", false, false)).ACTFieldType == Act.Framework.Database.FieldDataType.Boolean)
 			{
 				// Boolean fields are matched with the Act! boolean markers instead of text.
 				if (Parser.GetBool(FieldValue))
 				{
-					MyUValue = Act.Framework.Lookups.ValueEnum.BooleanTrue;
+					CriteriaValue = Act.Framework.Lookups.ValueEnum.BooleanTrue;
 				}
 				else
 				{
-					MyUValue = Act.Framework.Lookups.ValueEnum.BooleanFalse;
+					CriteriaValue = Act.Framework.Lookups.ValueEnum.BooleanFalse;
 				}
-				FieldValue = MyUValue;
+				FieldValue = CriteriaValue;
 			}
 			else if (FieldValue is DateTime)
 			{
 				// Dates are formatted without leading zeros on the month or day.
-				MyUValue = Conversions.ToDate(FieldValue).ToString("yyyy-M-d");
+				CriteriaValue = Conversions.ToDate(FieldValue).ToString("yyyy-M-d");
 			}
 			else if (FieldValue is DateTime)
 			{
-				MyUValue = Conversions.ToDate(FieldValue).ToString("yyyy-M-d h:mm:ss");
+				CriteriaValue = Conversions.ToDate(FieldValue).ToString("yyyy-M-d h:mm:ss");
 			}
 			else if (FieldValue is string)
 			{
-				MyUValue = FieldValue;
+				CriteriaValue = FieldValue;
 			}
 			else
 			{
-				MyUValue = Conversions.ToString(FieldValue);
+				CriteriaValue = Conversions.ToString(FieldValue);
 			}
 			// A single criterion must itself carry End as its logical operator.
-			cCriteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.End, 0, 0, MyACTVersion, MyOperator, MyUValue) };
+			cCriteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.End, 0, 0, CriteriaField, MyOperator, CriteriaValue) };
 			return ACTFM.Lookups.LookupContactsReplace(cCriteria, true, true).GetContacts(SortCriteria);
 		}
 
@@ -87,7 +87,7 @@ namespace ACTFMFunctions
 			string sMessage = "Dimming Everything";
 			Act.Framework.Contacts.ContactList ReturnList = null;
 			Act.Framework.Lookups.ContactLookup ContactCriteriaLookup;
-			Act.Framework.Lookups.CriteriaColumn ACTVersion = null;
+			Act.Framework.Lookups.CriteriaColumn CriteriaField = null;
 			Act.Framework.Lookups.Criteria[] Criteria = new Act.Framework.Lookups.Criteria[FieldName.Length];
 			string MyFieldName, MyTableName;
 			int i;
@@ -95,7 +95,7 @@ namespace ACTFMFunctions
 
 			try
 			{
-				object MyUValue;
+				object CriteriaValue;
 				// A single "Contact ID" field (case and spaces ignored) skips the criteria lookup
 				// and fetches the contact directly by its Guid. A value that does not parse as a
 				// Guid leaves ReturnList null.
@@ -125,7 +125,7 @@ namespace ACTFMFunctions
 					for (loopTo = FieldName.Length - 1, i = 0; i <= loopTo; i++)
 					{
 						sMessage = "Getting MyFieldName and MyTableName for passed value:  " + Parser.GetString(FieldName[i]);
-						ACTVersion = null;
+						CriteriaField = null;
 						// A blank field name aborts the search and returns null.
 						if (string.IsNullOrEmpty(Strings.Trim(Parser.GetString(FieldName[i]))))
 						{
@@ -142,31 +142,31 @@ namespace ACTFMFunctions
 						// passed as a plain string.
 						if (!Parser.IsInStr(Parser.GetString(FieldName[i]), "Secondary ") & !(Strings.Mid(Parser.GetString(FieldName[i]), 1, 4) == "Any "))
 						{
-							// Get the ACT! version of the baby
+							// Get the criteria column for the field
 							var TestField = (ContactFieldDescriptor)ACTGetDBFieldObject(Parser.GetString(FieldName[i]), "Contact", false, true);
 							if ((TestField != null))
 							{
-								ACTVersion = ACTFM.Lookups.GetCriteriaColumn(TestField);
+								CriteriaField = ACTFM.Lookups.GetCriteriaColumn(TestField);
 							}
 							// If the descriptor lookup gave no column, the column is resolved from
 							// the database table and field names instead.
-							if ((ACTVersion == null))
+							if ((CriteriaField == null))
 							{
 								MyFieldName = Parser.GetString(ACTGetDBFieldName(FieldName[i], "Contact", true, false, false));
 								MyTableName = Parser.GetString(ACTGetDBTableName(FieldName[i], "Contact", true, false, false));
 								sMessage = "Getting cColumn for " + MyTableName + "." + MyFieldName;
-								ACTVersion = ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
+								CriteriaField = ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
 							}
 							sMessage = "Setting lCriteria(" + Conversions.ToString(i) + ")";
 							// The presence operators ignore the passed value and always need the
 							// ContainsData value marker.
 							if (SearchType[i] == Act.Framework.Lookups.OperatorEnum.ContainsData | SearchType[i] == Act.Framework.Lookups.OperatorEnum.DoesNotContainData)
 							{
-								MyUValue = Act.Framework.Lookups.ValueEnum.ContainsData;
+								CriteriaValue = Act.Framework.Lookups.ValueEnum.ContainsData;
 							}
 							else if (Parser.GetString(FieldValue[i]).Trim().Length == 0)
 							{
-								MyUValue = Act.Framework.Lookups.ValueEnum.ContainsData;
+								CriteriaValue = Act.Framework.Lookups.ValueEnum.ContainsData;
 								if (SearchType[i] != Act.Framework.Lookups.OperatorEnum.ContainsData)
 								{
 									SearchType[i] = Act.Framework.Lookups.OperatorEnum.DoesNotContainData;
@@ -185,15 +185,15 @@ namespace ACTFMFunctions
 									{
 										if (Parser.GetBool(FieldValue[i]))
 										{
-											MyUValue = Act.Framework.Lookups.ValueEnum.BooleanTrue;
+											CriteriaValue = Act.Framework.Lookups.ValueEnum.BooleanTrue;
 										}
 										else
 										{
-											MyUValue = Act.Framework.Lookups.ValueEnum.BooleanFalse;
+											CriteriaValue = Act.Framework.Lookups.ValueEnum.BooleanFalse;
 										}
 										try
 										{
-											FieldValue[i] = MyUValue;
+											FieldValue[i] = CriteriaValue;
 										}
 										catch (Exception)
 										{
@@ -205,34 +205,34 @@ namespace ACTFMFunctions
 										// default string form.
 										if (FieldValue[i] is DateTime | FieldValue[i] is DateTime)
 										{
-											MyUValue = Conversions.ToDate(FieldValue[i]).ToString();
+											CriteriaValue = Conversions.ToDate(FieldValue[i]).ToString();
 										}
 										else if (FieldValue[i] is string)
 										{
 											// String values are cut to the column's length. For
 											// example, a 10-character column keeps only the first
 											// 10 characters of a longer value.
-											if (ACTVersion.Column.Length > 0)
+											if (CriteriaField.Column.Length > 0)
 											{
-												MyUValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ACTVersion.Column.Length);
+												CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
 											}
 											else
 											{
-												MyUValue = Conversions.ToString(FieldValue[i]);
+												CriteriaValue = Conversions.ToString(FieldValue[i]);
 											}
 										}
-										else if (ACTVersion.Column.Length > 0)
+										else if (CriteriaField.Column.Length > 0)
 										{
-											MyUValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ACTVersion.Column.Length);
+											CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
 										}
 										else
 										{
-											MyUValue = Parser.GetString(FieldValue[i]);
+											CriteriaValue = Parser.GetString(FieldValue[i]);
 										}
 									}
 									else
 									{
-										MyUValue = Parser.GetString(FieldValue[i]);
+										CriteriaValue = Parser.GetString(FieldValue[i]);
 									}
 								}
 								else
@@ -240,29 +240,29 @@ namespace ACTFMFunctions
 									// With no field descriptor, the value is marked "[SKIPME]" so
 									// that no criterion is built. That slot in the Criteria array
 									// stays null.
-									MyUValue = "[SKIPME]";
+									CriteriaValue = "[SKIPME]";
 								}
 							}
 						}
 						else
 						{
-							foreach (Act.Framework.Lookups.CriteriaColumn acd in ACTGetSecondaryLookupFields())
+							foreach (Act.Framework.Lookups.CriteriaColumn SecondaryColumn in ACTGetSecondaryLookupFields())
 							{
-								if ((acd.DisplayName.ToString().ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "") | (acd.Column.Name.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? ""))
+								if ((SecondaryColumn.DisplayName.ToString().ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "") | (SecondaryColumn.Column.Name.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? ""))
 								{
-									ACTVersion = acd;
+									CriteriaField = SecondaryColumn;
 									break;
 								}
 							}
 
-							MyUValue = Parser.GetString(FieldValue[i]);
+							CriteriaValue = Parser.GetString(FieldValue[i]);
 						}
 
 						// A criterion is added only when a column was found and the value was not
 						// marked to skip.
-						if ((ACTVersion is object) && Parser.GetString(MyUValue) != "[SKIPME]")
+						if ((CriteriaField is object) && Parser.GetString(CriteriaValue) != "[SKIPME]")
 						{
-							Criteria[i] = new Act.Framework.Lookups.Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], ACTVersion, SearchType[i], MyUValue);
+							Criteria[i] = new Act.Framework.Lookups.Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], CriteriaField, SearchType[i], CriteriaValue);
 						}
 					}
 					try
@@ -336,7 +336,7 @@ namespace ACTFMFunctions
 		public Act.Framework.Lookups.Criteria[] ACTGetContactsCriteria(string[] FieldName, object[] FieldValue, LogicalOperator[] JoiningOperator, OperatorEnum[] SearchType, byte[] LeftParens, byte[] RightParens, SortCriteria[] SortCriteria = null)
 		{
 			string sMessage = "Dimming Everything";
-			Act.Framework.Lookups.CriteriaColumn ACTVersion = null;
+			Act.Framework.Lookups.CriteriaColumn CriteriaField = null;
 			Act.Framework.Lookups.Criteria[] Criteria = new Act.Framework.Lookups.Criteria[FieldName.Length];
 			string MyFieldName, MyTableName;
 			int i;
@@ -346,12 +346,12 @@ namespace ACTFMFunctions
 			{
 				sMessage = "Doing the for i = 0 stuff";
 				{
-					object MyUValue; 
+					object CriteriaValue; 
 					int loopTo = FieldName.Length - 1;
 					for (i = 0; i <= loopTo; i++)
 					{
 						sMessage = "Getting MyFieldName and MyTableName for passed value:  " + Parser.GetString(FieldName[i]);
-						ACTVersion = null;
+						CriteriaField = null;
 						// A blank field name makes the whole call return null rather than building
 						// partial criteria.
 						if (string.IsNullOrEmpty(Strings.Trim(Parser.GetString(FieldName[i]))))
@@ -363,29 +363,29 @@ namespace ACTFMFunctions
 						// their field descriptor.
 						if (!Parser.IsInStr(Parser.GetString(FieldName[i]), "Secondary ") & !(Strings.Mid(Parser.GetString(FieldName[i]), 1, 4) == "Any "))
 						{
-							// Get the ACT! version of the baby
+							// Get the criteria column for the field
 							var TestField = (ContactFieldDescriptor)ACTGetDBFieldObject(Parser.GetString(FieldName[i]), "Contact", false, true);
 							if ((TestField is object))
 							{
-								ACTVersion = ACTFM.Lookups.GetCriteriaColumn(TestField);
+								CriteriaField = ACTFM.Lookups.GetCriteriaColumn(TestField);
 							}
-							if ((ACTVersion is null))
+							if ((CriteriaField is null))
 							{
 								MyFieldName = Parser.GetString(ACTGetDBFieldName(FieldName[i], "Contact", true, false, false));
 								MyTableName = Parser.GetString(ACTGetDBTableName(FieldName[i], "Contact", true, false, false));
 								sMessage = "Getting cColumn for " + MyTableName + "." + MyFieldName;
-								ACTVersion = ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
+								CriteriaField = ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
 							}
 							sMessage = "Setting lCriteria(" + Conversions.ToString(i) + ")";
 							// The presence operators take the ContainsData marker regardless of
 							// the value passed.
 							if (SearchType[i] == Act.Framework.Lookups.OperatorEnum.ContainsData | SearchType[i] == Act.Framework.Lookups.OperatorEnum.DoesNotContainData)
 							{
-								MyUValue = Act.Framework.Lookups.ValueEnum.ContainsData;
+								CriteriaValue = Act.Framework.Lookups.ValueEnum.ContainsData;
 							}
 							else if (Parser.GetString(FieldValue[i]).Trim().Length == 0)
 							{
-								MyUValue = Act.Framework.Lookups.ValueEnum.ContainsData;
+								CriteriaValue = Act.Framework.Lookups.ValueEnum.ContainsData;
 								if (SearchType[i] != Act.Framework.Lookups.OperatorEnum.ContainsData)
 								{
 									SearchType[i] = Act.Framework.Lookups.OperatorEnum.DoesNotContainData;
@@ -400,15 +400,15 @@ namespace ACTFMFunctions
 									{
 										if (Parser.GetBool(FieldValue[i]))
 										{
-											MyUValue = Act.Framework.Lookups.ValueEnum.BooleanTrue;
+											CriteriaValue = Act.Framework.Lookups.ValueEnum.BooleanTrue;
 										}
 										else
 										{
-											MyUValue = Act.Framework.Lookups.ValueEnum.BooleanFalse;
+											CriteriaValue = Act.Framework.Lookups.ValueEnum.BooleanFalse;
 										}
 										try
 										{
-											FieldValue[i] = MyUValue;
+											FieldValue[i] = CriteriaValue;
 										}
 										catch (Exception)
 										{
@@ -416,55 +416,55 @@ namespace ACTFMFunctions
 									}
 									else if (FieldValue[i] is DateTime | FieldValue[i] is DateTime)
 									{
-										MyUValue = Conversions.ToDate(FieldValue[i]).ToString();
+										CriteriaValue = Conversions.ToDate(FieldValue[i]).ToString();
 									}
 									else if (FieldValue[i] is string)
 									{
 										// String values are trimmed to the column length before
 										// they are used as the search value.
-										if (ACTVersion.Column.Length > 0)
+										if (CriteriaField.Column.Length > 0)
 										{
-											MyUValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ACTVersion.Column.Length);
+											CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
 										}
 										else
 										{
-											MyUValue = Conversions.ToString(FieldValue[i]);
+											CriteriaValue = Conversions.ToString(FieldValue[i]);
 										}
 									}
-									else if (ACTVersion.Column.Length > 0)
+									else if (CriteriaField.Column.Length > 0)
 									{
-										MyUValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ACTVersion.Column.Length);
+										CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
 									}
 									else
 									{
-										MyUValue = Parser.GetString(FieldValue[i]);
+										CriteriaValue = Parser.GetString(FieldValue[i]);
 									}
 								}
 								else
 								{
 									// "[SKIPME]" leaves this slot null in the returned array.
-									MyUValue = "[SKIPME]";
+									CriteriaValue = "[SKIPME]";
 								}
 							}
 						}
 						else
 						{
-							foreach (Act.Framework.Lookups.CriteriaColumn acd in ACTGetSecondaryLookupFields())
+							foreach (Act.Framework.Lookups.CriteriaColumn SecondaryColumn in ACTGetSecondaryLookupFields())
 							{
-								if ((acd.DisplayName.ToString().ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "") | (acd.Column.Name.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? ""))
+								if ((SecondaryColumn.DisplayName.ToString().ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "") | (SecondaryColumn.Column.Name.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? ""))
 								{
-									ACTVersion = acd;
+									CriteriaField = SecondaryColumn;
 									break;
 								}
 							}
 
-							MyUValue = Parser.GetString(FieldValue[i]);
+							CriteriaValue = Parser.GetString(FieldValue[i]);
 						}
 						// Unlike ACTGetContacts, a criterion is built here even when no column was
 						// found.
-						if (Parser.GetString(MyUValue) != "[SKIPME]")
+						if (Parser.GetString(CriteriaValue) != "[SKIPME]")
 						{
-							Criteria[i] = new Act.Framework.Lookups.Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], ACTVersion, SearchType[i], MyUValue);
+							Criteria[i] = new Act.Framework.Lookups.Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], CriteriaField, SearchType[i], CriteriaValue);
 						}
 					}
 				}
@@ -791,7 +791,7 @@ namespace ACTFMFunctions
 				// and are converted to arrays before the call, so both sides must end with the
 				// same number of entries.
 				var jOps = new LogicalOperator[n + 1];
-				var sch = new OperatorEnum[n + 1];
+				var SearchTypes = new OperatorEnum[n + 1];
 				var LeftParens = new byte[n + 1];
 				var RightParens = new byte[n + 1];
 				int loopTo = Fields.Count - 1;
@@ -805,7 +805,7 @@ namespace ACTFMFunctions
 						FieldNames.Add(((Act.Framework.MutableEntities.MutableEntityFieldDescriptor)Fields[i]).DisplayName.ToString());
 						Values.Add(Conversions.ToString(EmailAddresses[j]));
 						jOps[r] = Act.Framework.Lookups.LogicalOperator.Or;
-						sch[r] = Act.Framework.Lookups.OperatorEnum.EqualTo;
+						SearchTypes[r] = Act.Framework.Lookups.OperatorEnum.EqualTo;
 						LeftParens[r] = 0;
 						RightParens[r] = 0;
 						r += 1;
@@ -831,7 +831,7 @@ namespace ACTFMFunctions
 						FieldNames.Add(SecField.DisplayName.ToString());
 						Values.Add(Conversions.ToString(EmailAddresses[i]));
 						jOps[ii] = Act.Framework.Lookups.LogicalOperator.Or;
-						sch[ii] = Act.Framework.Lookups.OperatorEnum.EqualTo;
+						SearchTypes[ii] = Act.Framework.Lookups.OperatorEnum.EqualTo;
 						LeftParens[ii] = 0;
 						RightParens[ii] = 0;
 					}
@@ -841,7 +841,7 @@ namespace ACTFMFunctions
 				jOps[jOps.Length - 1] = Act.Framework.Lookups.LogicalOperator.End;
 				string[] FN = FieldNames.ToArray();
 				object[] V = Values.ToArray();
-				return ACTGetContacts(FN, V, jOps, sch, LeftParens, RightParens);
+				return ACTGetContacts(FN, V, jOps, SearchTypes, LeftParens, RightParens);
 			}
 			catch (Exception e)
 			{
