@@ -28,7 +28,7 @@ namespace ACTFMFunctions
 
             // The field is found by name in the collection for the mapped record type; an unknown
             // name fails there before IsPrimary is read.
-            if (Conversions.ToBoolean(actfm.Fields.GetFields(ACTEntityType)[FieldName].IsPrimary))
+            if (actfm.Fields.GetFields(ACTEntityType)[FieldName].IsPrimary)
             {
                 return true;
             }
@@ -57,7 +57,7 @@ namespace ACTFMFunctions
                 {
                     // The field lookup above sits outside the try, so an unknown field name is not
                     // turned into an empty result.
-                    var loopTo = (int)(ThisField.Attributes.Count - 1);
+                    var loopTo = ThisField.Attributes.Count - 1;
                     for (i = 0; i <= loopTo; i++)
                         if (string.Equals(ThisField.Attributes[i].GetType().ToString(), "Act.FrameWork.Database.PickListAttribute", StringComparison.OrdinalIgnoreCase))
                         {
@@ -96,7 +96,7 @@ namespace ACTFMFunctions
             string returnValue = "";
             checked
             {
-                var loopTo = (int)(ThisField.Attributes.Count - 1);
+                var loopTo = ThisField.Attributes.Count - 1;
                 for (i = 0; i <= loopTo; i++)
                     if (string.Equals(ThisField.Attributes[i].GetType().ToString(), "Act.FrameWork.Database.DefaultValueAttribute", StringComparison.OrdinalIgnoreCase))
                     {
@@ -139,7 +139,7 @@ namespace ACTFMFunctions
                 {
                     // Names are compared after upper-casing so "city" and "City" share one cache
                     // entry, while the same name under another entity type is kept apart.
-                    if (string.Equals(Conversions.ToString(((CachedField)AllCachedFields[i]).Name.ToUpper()), Conversions.ToString(FieldName.ToUpper()), StringComparison.Ordinal) & ((CachedField)AllCachedFields[i]).EntityType == EntityType)
+                    if (string.Equals(((CachedField)AllCachedFields[i]).Name.ToUpper(), FieldName.ToUpper(), StringComparison.Ordinal) & ((CachedField)AllCachedFields[i]).EntityType == EntityType)
                     {
                         // The cached length is read through a dynamic call, so a renamed Length
                         // member on CachedField fails only at run time.
@@ -161,7 +161,7 @@ namespace ACTFMFunctions
                 var loopTo1 = ActFields.Count - 1;
                 for (i = 0; i <= loopTo1; i++)
                 {
-                    if (string.Equals(Conversions.ToString(ActFields[i].Name.ToUpper()), Conversions.ToString(FieldName.ToUpper()), StringComparison.Ordinal))
+                    if (string.Equals(ActFields[i].Name.ToUpper(), FieldName.ToUpper(), StringComparison.Ordinal))
                     {
                         TestField = ActFields[i];
                     }
@@ -293,7 +293,7 @@ namespace ACTFMFunctions
 
                     // Join text is matched case-sensitively; any other text leaves the array slot
                     // at its default enum value rather than raising an error.
-                    switch (Parser.GetString(currentRow[6]) ?? "")
+                    switch (Parser.GetString(currentRow[6]))
                     {
                         case "And":
                             {
@@ -317,7 +317,7 @@ namespace ACTFMFunctions
                     // Operator text is also matched case-sensitively, which is why several
                     // operators accept both "Or" and "or" spellings; an unmatched name leaves the
                     // slot at the enum default.
-                    switch (Parser.GetString(currentRow[3]) ?? "")
+                    switch (Parser.GetString(currentRow[3]))
                     {
                         case "Between":
                             {
@@ -547,7 +547,7 @@ namespace ACTFMFunctions
                     // Getting all the fields sorted
                     DebugInfo = "Doing the for i = 0 stuff";
                     CompanyList returnValue;
-                    var loopTo = (int)(FieldName.Length - 1);
+                    var loopTo = FieldName.Length - 1;
                     for (int i = 0; i <= loopTo; i++)
                     {
                         DebugInfo = "Getting MyFieldName and MyTableName for passed value:  " + FieldName[i];
@@ -644,7 +644,7 @@ namespace ACTFMFunctions
                     else
                     {
                         // With no sort given, results are sorted ascending by the "Company" field.
-                        var lSortCriteria = new Act.Shared.Collections.SortCriteria[1] { new Act.Shared.Collections.SortCriteria((System.ComponentModel.PropertyDescriptor)ACTGetDBFieldObject("Company", "Company", false, false), System.ComponentModel.ListSortDirection.Ascending) };
+                        var lSortCriteria = new Act.Shared.Collections.SortCriteria[1] { new Act.Shared.Collections.SortCriteria(ACTGetDBFieldObject("Company", "Company", false, false), System.ComponentModel.ListSortDirection.Ascending) };
                         cList = cLookup.GetCompanies(lSortCriteria);
                     }
 
@@ -658,7 +658,7 @@ namespace ACTFMFunctions
                     // the loop.
                     int i;
                     string lCriteriaDebugInfo = "";
-                    var loopTo1 = (int)(lCriteria.Length - 1);
+                    var loopTo1 = lCriteria.Length - 1;
                     for (i = 0; i <= loopTo1; i++)
                     {
                         string FieldValueString;
@@ -792,7 +792,7 @@ namespace ACTFMFunctions
             {
                 checked
                 {
-                    var loopTo = (int)(ThisContact.FieldCount() - 1);
+                    var loopTo = ThisContact.FieldCount() - 1;
                     for (int i = 0, loopTo1 = loopTo; i <= loopTo1; i++)
                     {
                         try
@@ -900,7 +900,7 @@ namespace ACTFMFunctions
                         var loopTo1 = lColumns.Length - 1;
                         for (int j = 0; j <= loopTo1; j++)
                         {
-                            if (string.Equals(lColumns[j].DisplayName.ToString().ToUpper(), FieldName[i].ToUpper(), StringComparison.Ordinal))
+                            if (string.Equals(lColumns[j].DisplayName.ToUpper(), FieldName[i].ToUpper(), StringComparison.Ordinal))
                             {
                                 CriteriaField = lColumns[j];
                                 break;

@@ -37,7 +37,7 @@ namespace ACTFMFunctions
 			{
 				CriteriaValue = Act.Framework.Lookups.ValueEnum.ContainsData;
 			}
-			else if (((DBFieldDescriptor)(ContactFieldDescriptor)ACTGetDBFieldObject(FieldName, "Contact", false, false)).ACTFieldType == Act.Framework.Database.FieldDataType.Boolean)
+			else if (((ContactFieldDescriptor)ACTGetDBFieldObject(FieldName, "Contact", false, false)).ACTFieldType == Act.Framework.Database.FieldDataType.Boolean)
 			{
 				// Boolean fields are matched with the Act! boolean markers instead of text.
 				if (Parser.GetBool(FieldValue))
@@ -181,7 +181,7 @@ namespace ACTFMFunctions
 									// markers rather than text. The marker is also written back
 									// into FieldValue, so the diagnostic text shows what was
 									// searched.
-									if (((DBFieldDescriptor)l_ContactFieldDescriptor).ACTFieldType == Act.Framework.Database.FieldDataType.Boolean)
+									if (l_ContactFieldDescriptor.ACTFieldType == Act.Framework.Database.FieldDataType.Boolean)
 									{
 										if (Parser.GetBool(FieldValue[i]))
 										{
@@ -199,7 +199,7 @@ namespace ACTFMFunctions
 										{
 										}
 									}
-									else if (((DBFieldDescriptor)l_ContactFieldDescriptor).ACTFieldType == Act.Framework.Database.FieldDataType.Date | ((DBFieldDescriptor)l_ContactFieldDescriptor).ACTFieldType == Act.Framework.Database.FieldDataType.DateTime)
+									else if (l_ContactFieldDescriptor.ACTFieldType == Act.Framework.Database.FieldDataType.Date | l_ContactFieldDescriptor.ACTFieldType == Act.Framework.Database.FieldDataType.DateTime)
 									{
 										// Date and DateTime fields given a DateTime use its
 										// default string form.
@@ -214,7 +214,7 @@ namespace ACTFMFunctions
 											// 10 characters of a longer value.
 											if (CriteriaField.Column.Length > 0)
 											{
-												CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
+												CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, CriteriaField.Column.Length);
 											}
 											else
 											{
@@ -223,7 +223,7 @@ namespace ACTFMFunctions
 										}
 										else if (CriteriaField.Column.Length > 0)
 										{
-											CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
+											CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, CriteriaField.Column.Length);
 										}
 										else
 										{
@@ -248,7 +248,7 @@ namespace ACTFMFunctions
 						{
 							foreach (Act.Framework.Lookups.CriteriaColumn SecondaryColumn in ACTGetSecondaryLookupFields())
 							{
-								if ((SecondaryColumn.DisplayName.ToString().ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "") | (SecondaryColumn.Column.Name.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? ""))
+								if (SecondaryColumn.DisplayName.ToUpper() == FieldName[i].ToUpper() | SecondaryColumn.Column.Name.ToUpper() == FieldName[i].ToUpper())
 								{
 									CriteriaField = SecondaryColumn;
 									break;
@@ -291,7 +291,7 @@ namespace ACTFMFunctions
 					// This builds a readable dump of every criterion. It is used only for the
 					// error message in the catch block.
 					for (loopTo1 = Criteria.Length - 1, i = 0; i <= loopTo1; i++)
-						sErrorString = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(sErrorString + "Criteria(" + Conversions.ToString(i) + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + Conversions.ToString(FieldName[i]) + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), Constants.vbCrLf));
+						sErrorString = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(sErrorString + "Criteria(" + Conversions.ToString(i) + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + FieldName[i] + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), Constants.vbCrLf));
 				}
 
 				return ReturnList;
@@ -304,7 +304,7 @@ namespace ACTFMFunctions
 				// The same dump is built here, so the message shows the inputs as they were when
 				// the failure happened.
 				for (i = 0; i <= loopTo2; i++)
-					sErrorString = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(sErrorString + "Criteria(" + Conversions.ToString(i) + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + Conversions.ToString(FieldName[i]) + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), Constants.vbCrLf));
+					sErrorString = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(sErrorString + "Criteria(" + Conversions.ToString(i) + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + FieldName[i] + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), Constants.vbCrLf));
 				try
 				{
 					// The error is shown in a message box and the method then returns null. The
@@ -396,7 +396,7 @@ namespace ACTFMFunctions
 								var l_ContactFieldDescriptor = TestField;
 								if (l_ContactFieldDescriptor is object)
 								{
-									if (((DBFieldDescriptor)l_ContactFieldDescriptor).ACTFieldType == Act.Framework.Database.FieldDataType.Boolean)
+									if (l_ContactFieldDescriptor.ACTFieldType == Act.Framework.Database.FieldDataType.Boolean)
 									{
 										if (Parser.GetBool(FieldValue[i]))
 										{
@@ -424,7 +424,7 @@ namespace ACTFMFunctions
 										// they are used as the search value.
 										if (CriteriaField.Column.Length > 0)
 										{
-											CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
+											CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, CriteriaField.Column.Length);
 										}
 										else
 										{
@@ -433,7 +433,7 @@ namespace ACTFMFunctions
 									}
 									else if (CriteriaField.Column.Length > 0)
 									{
-										CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)CriteriaField.Column.Length);
+										CriteriaValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, CriteriaField.Column.Length);
 									}
 									else
 									{
@@ -451,7 +451,7 @@ namespace ACTFMFunctions
 						{
 							foreach (Act.Framework.Lookups.CriteriaColumn SecondaryColumn in ACTGetSecondaryLookupFields())
 							{
-								if ((SecondaryColumn.DisplayName.ToString().ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "") | (SecondaryColumn.Column.Name.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? ""))
+								if (SecondaryColumn.DisplayName.ToUpper() == FieldName[i].ToUpper() | SecondaryColumn.Column.Name.ToUpper() == FieldName[i].ToUpper())
 								{
 									CriteriaField = SecondaryColumn;
 									break;
@@ -485,7 +485,7 @@ namespace ACTFMFunctions
 				// environment that doesnt' work according to the ACT! standards
 				int loopTo1 = Criteria.Length - 1;
 				for (i = 0; i <= loopTo1; i++)
-					sErrorString = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(sErrorString + "Criteria(" + Conversions.ToString(i) + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + Conversions.ToString(FieldName[i]) + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), Constants.vbCrLf));
+					sErrorString = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(sErrorString + "Criteria(" + Conversions.ToString(i) + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + FieldName[i] + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), Constants.vbCrLf));
 				try
 				{
 					// The error is reported under the ACTGetContacts name, and null is returned
