@@ -473,35 +473,22 @@ namespace ACTFMFunctions
         /// </summary>
         public Act.Framework.Companies.CompanyList ACTGetCompanies(string FieldName, string FieldValue, Act.Framework.Lookups.OperatorEnum SearchType = Act.Framework.Lookups.OperatorEnum.EqualTo)
         {
-            string DebugInfo = "1";
-
-            DebugInfo = "2";
-
             CriteriaColumn CriteriaField;
 
             CompanyFieldDescriptor TempField = (CompanyFieldDescriptor)ACTGetDBFieldObject(FieldName, "Company", false, false);
             if (TempField != null)
             {
-                DebugInfo = "3";
-
-                string MyFieldName = TempField.ColumnName;
-                string MyTableName = TempField.TableName;
-
                 CriteriaField = this.ACTFM.Lookups.GetCriteriaColumn(TempField);
             }
 
             // for non secondary fields directory
             else
             {
-                DebugInfo = "4";
-
                 string MyFieldName = ACTGetDBFieldName(FieldName, "Company", false, false, false);
                 string MyTableName = ACTGetDBTableName(FieldName, "Company", false, false, false);
 
                 CriteriaField = this.ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);
             }
-
-            DebugInfo = "5";
 
             object ValueToSet;
             // ContainsData and DoesNotContainData take no comparison value, so FieldValue is
@@ -515,21 +502,12 @@ namespace ACTFMFunctions
                 ValueToSet = FieldValue;
             }
 
-            DebugInfo = "6";
-
             // Execute Lookup
             var lCriteria = new Act.Framework.Lookups.Criteria[1] { new Act.Framework.Lookups.Criteria(Act.Framework.Lookups.LogicalOperator.End, (byte)0, (byte)0, CriteriaField, SearchType, ValueToSet) };
 
-            DebugInfo = "7";
-
-            CompanyLookup CompanyLookup;
             // A Replace lookup starts a new result set rather than narrowing or adding to an
             // earlier one.
-            CompanyLookup = this.ACTFM.Lookups.LookupCompaniesReplace(lCriteria);
-
-            DebugInfo = "8";
-
-            return CompanyLookup.GetCompanies();
+            return this.ACTFM.Lookups.LookupCompaniesReplace(lCriteria).GetCompanies();
         }
 
         /// <summary>
@@ -546,7 +524,6 @@ namespace ACTFMFunctions
                 {
                     // Getting all the fields sorted
                     DebugInfo = "Doing the for i = 0 stuff";
-                    CompanyList returnValue;
                     var loopTo = FieldName.Length - 1;
                     for (int i = 0; i <= loopTo; i++)
                     {
@@ -648,8 +625,7 @@ namespace ACTFMFunctions
                         cList = cLookup.GetCompanies(lSortCriteria);
                     }
 
-                    returnValue = cList;
-                    return returnValue;
+                    return cList;
                 }
                 catch (Exception ex)
                 {
@@ -679,8 +655,7 @@ namespace ACTFMFunctions
                     Interaction.MsgBox("ACTGetCompanies:  " + ex.Message + '\r' + '\n' + "Error occurred while " + DebugInfo + '\r' + '\n' + lCriteriaDebugInfo + '\r' + '\n' + "There are " + lCriteria.Length.ToString() + " criteria total.");
                 }
 
-                CompanyList returnValue2 = null;
-                return returnValue2;
+                return null;
             }
         }
 
@@ -867,7 +842,6 @@ namespace ACTFMFunctions
                 ContactList cList = null;
                 CriteriaColumn CriteriaField = null;
                 var lCriteria = new Act.Framework.Lookups.Criteria[FieldName.Length];
-                string z = "For i = 0 to FieldName.Length - 1 (" + (FieldName.Length - 1).ToString() + ")";
                 string MyFieldName, MyTableName;
                 int i;
 
@@ -882,7 +856,6 @@ namespace ACTFMFunctions
                         // This is not a secondary Field
                         MyFieldName = ACTGetDBFieldName(FieldName[i], "Contact", false, false, false);
                         MyTableName = ACTGetDBTableName(FieldName[i], "Contact", false, false, false);
-                        z = "Getting cColumn for " + MyTableName + "." + MyFieldName;
 
                         // first check to see if this column exists
                         CriteriaField = this.ACTFM.Lookups.GetCriteriaColumn(MyTableName, MyFieldName, true);

@@ -839,9 +839,7 @@ namespace ACTFMFunctions
 				// The last criterion must close the chain with End. Every other entry is joined
 				// with Or, so any listed field matching any listed address selects the contact.
 				jOps[jOps.Length - 1] = Act.Framework.Lookups.LogicalOperator.End;
-				string[] FN = FieldNames.ToArray();
-				object[] V = Values.ToArray();
-				return ACTGetContacts(FN, V, jOps, SearchTypes, LeftParens, RightParens);
+				return ACTGetContacts(FieldNames.ToArray(), Values.ToArray(), jOps, SearchTypes, LeftParens, RightParens);
 			}
 			catch (Exception e)
 			{
