@@ -47,7 +47,7 @@ namespace ACTFMFunctions
             {
                 Fields = ACTGetFieldListAsActField(cType, ReturnDataType.FieldObject);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // the entity's field list cannot be read
                 return null;

@@ -81,13 +81,13 @@ namespace ACTFMFunctions
                     {
                         val = MyField.Field.GetValue(ACTObject);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         try
                         {
                             val = ACTGetDBFieldObject(MyField.DisplayName, MyField.RequestedObjectType).GetValue(ACTObject);
                         }
-                        catch (Exception exx)
+                        catch (Exception)
                         {
                             ThrowError = true;
                         }
@@ -102,7 +102,7 @@ namespace ACTFMFunctions
                             ThrowError = false;
                             val = ACTGetDBFieldObject(MyField.DisplayName, MyField.RequestedObjectType).GetValue(ACTObject);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             ThrowError = true;
                         }
@@ -126,7 +126,7 @@ namespace ACTFMFunctions
                                 // from MyField are used.
                                 col = Parser.GetReflectedProperty(field, "column");
                             }
-                            catch (Exception exx)
+                            catch (Exception)
                             { }
                             if (col != null)
                             {
@@ -136,13 +136,13 @@ namespace ACTFMFunctions
                                 {
                                     Entity = Conversions.ToString(col.TypeColumnName);
                                 }
-                                catch (Exception eex)
+                                catch (Exception)
                                 { }
                                 try
                                 {
                                     EntityValue = Conversions.ToString(col.TypeColumnValue);
                                 }
-                                catch (Exception eex)
+                                catch (Exception)
                                 { }
                             }
                             // The SQL lookup assumes the table keys rows by the requested type
@@ -178,7 +178,7 @@ namespace ACTFMFunctions
                             cn.Close();
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             if (cn != null)
                                 cn.Dispose();

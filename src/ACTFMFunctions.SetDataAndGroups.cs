@@ -219,12 +219,12 @@ namespace ACTFMFunctions
                             {
                                 titlePrefix = Strings.Mid(LeftString, 1, Postemp).Trim().Replace(OldFirstName, "").Trim();
                             }
-                            catch (Exception ex2)
+                            catch (Exception)
                             {
                             }
                             LeftString = Strings.Mid(LeftString, Postemp + 1);
                         }
-                        catch (Exception ex3)
+                        catch (Exception)
                         {
                         }
                         // only where the first name stands as a word of its own, not inside the last name
@@ -237,7 +237,7 @@ namespace ACTFMFunctions
                             nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
-                        catch (Exception ex4)
+                        catch (Exception)
                         {
                         }
                         LeftString = LeftString.Replace(OldLastName, "");
@@ -250,7 +250,7 @@ namespace ACTFMFunctions
                             OldMiddleName = Strings.Mid(OldMiddleName, Strings.Len(OldFirstName) + 1);
                         }
                     }
-                    catch (Exception ex5)
+                    catch (Exception)
                     {
                     }
                     OldMiddleName = OldMiddleName.Trim();
@@ -261,7 +261,7 @@ namespace ACTFMFunctions
                             OldMiddleName = Strings.Mid(OldMiddleName.Trim(), 1, Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()));
                         }
                     }
-                    catch (Exception ex6)
+                    catch (Exception)
                     {
                     }
                     OldMiddleName = OldMiddleName.Trim();
@@ -272,7 +272,7 @@ namespace ACTFMFunctions
                         contactRecord.FullName = fullName;
                         contactRecord.ContactFields.SetNameParts(fullName, Parser.GetString(Data).Trim(), OldMiddleName.Trim(), OldLastName.Trim());
                     }
-                    catch (Exception ex7)
+                    catch (Exception)
                     {
                         throw;
                     }
@@ -297,12 +297,12 @@ namespace ACTFMFunctions
                             {
                                 titlePrefix = Strings.Mid(LeftString, 1, Postemp).Trim().Replace(OldFirstName, "").Trim();
                             }
-                            catch (Exception ex9)
+                            catch (Exception)
                             {
                             }
                             LeftString = Strings.Mid(LeftString, Postemp + 1);
                         }
-                        catch (Exception ex10)
+                        catch (Exception)
                         {
                         }
                         // only where the first name stands as a word of its own, not inside the last name
@@ -315,7 +315,7 @@ namespace ACTFMFunctions
                             nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
-                        catch (Exception ex11)
+                        catch (Exception)
                         {
                         }
                         LeftString = LeftString.Replace(OldLastName, "");
@@ -328,7 +328,7 @@ namespace ACTFMFunctions
                             OldMiddleName = Strings.Mid(OldMiddleName, Strings.Len(OldFirstName) + 1);
                         }
                     }
-                    catch (Exception ex12)
+                    catch (Exception)
                     {
                     }
                     OldMiddleName = OldMiddleName.Trim();
@@ -339,7 +339,7 @@ namespace ACTFMFunctions
                             OldMiddleName = Strings.Mid(OldMiddleName.Trim(), 1, Strings.Len(OldMiddleName.Trim()) - Strings.Len(OldLastName.Trim()));
                         }
                     }
-                    catch (Exception ex13)
+                    catch (Exception)
                     {
                     }
                     OldMiddleName = OldMiddleName.Trim();
@@ -350,7 +350,7 @@ namespace ACTFMFunctions
                         contactRecord.FullName = fullName;
                         contactRecord.ContactFields.SetNameParts(fullName, OldFirstName.Trim(), OldMiddleName.Trim(), Parser.GetString(Data).Trim());
                     }
-                    catch (Exception ex14)
+                    catch (Exception)
                     {
                         throw;
                     }
@@ -376,12 +376,12 @@ namespace ACTFMFunctions
                             {
                                 titlePrefix = Strings.Mid(LeftString, 1, Postemp).Trim().Replace(OldFirstName, "").Trim();
                             }
-                            catch (Exception ex16)
+                            catch (Exception)
                             {
                             }
                             LeftString = Strings.Mid(LeftString, Postemp + 1);
                         }
-                        catch (Exception ex17)
+                        catch (Exception)
                         {
                         }
                         // only where the first name stands as a word of its own, not inside the last name
@@ -394,7 +394,7 @@ namespace ACTFMFunctions
                             nameSuffix = Strings.Mid(LeftString, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) + Strings.Len(OldLastName) + 1).Trim();
                             LeftString = Strings.Mid(LeftString, 1, Strings.InStr(LeftString, OldLastName, CompareMethod.Text) - 1);
                         }
-                        catch (Exception ex18)
+                        catch (Exception)
                         {
                         }
                         LeftString = LeftString.Replace(OldLastName, "");
@@ -406,7 +406,7 @@ namespace ACTFMFunctions
                         contactRecord.FullName = fullName;
                         contactRecord.ContactFields.SetNameParts(fullName, OldFirstName.Trim(), OldMiddleName.Trim(), OldLastName.Trim());
                     }
-                    catch (Exception ex19)
+                    catch (Exception)
                     {
                         throw;
                     }
@@ -457,7 +457,7 @@ namespace ACTFMFunctions
                     {
                         curProcess = ((Opportunity)ACTObject).Stage.Process.Name;
                     }
-                    catch (Exception ex28)
+                    catch (Exception)
                     {
                     }
                     if (curProcess.Trim().Length == 0)
@@ -466,7 +466,7 @@ namespace ACTFMFunctions
                         {
                             curProcess = ((Opportunity)ACTObject).Stage.Process.Name;
                         }
-                        catch (Exception ex29)
+                        catch (Exception)
                         {
                         }
                     }
@@ -508,7 +508,7 @@ namespace ACTFMFunctions
                         return;
                     }
                 }
-                catch (Exception ex30)
+                catch (Exception)
                 {
                 }
 
@@ -573,7 +573,7 @@ namespace ACTFMFunctions
                         {
                             oppProdDB = ColumnDescriptor;
                         }
-                        catch (Exception ex31)
+                        catch (Exception)
                         {
                         }
                         try
@@ -581,7 +581,7 @@ namespace ACTFMFunctions
                             if (oppProdDB == null)
                                 oppProdDB = this.ACTGetDBFieldObject(FieldName, RecType, true, true);
                         }
-                        catch (Exception ex32)
+                        catch (Exception)
                         {
                         }
                         try
@@ -589,7 +589,7 @@ namespace ACTFMFunctions
                             if (oppProdDB == null)
                                 oppProdDB = this.ACTGetDBFieldObject(FieldNameC, RecType, true, true);
                         }
-                        catch (Exception ex33)
+                        catch (Exception)
                         {
                         }
                         try
@@ -597,7 +597,7 @@ namespace ACTFMFunctions
                             if (oppProdDB == null)
                                 oppProdDB = this.ACTGetDBFieldObject(FieldName, RecType, true, true);
                         }
-                        catch (Exception ex34)
+                        catch (Exception)
                         {
                         }
                         this.SetDataWithField(ACTObject, oppProdDB, ref Data, ThrowException);
@@ -653,7 +653,7 @@ namespace ACTFMFunctions
                             fieldlist = this.ACTFM.Opportunities.GetOpportunityFieldDescriptors();
                         }
                     }
-                    catch (Exception ex9)
+                    catch (Exception)
                     {
                     }
                     break;
@@ -672,7 +672,7 @@ namespace ACTFMFunctions
                     {
                         fieldlist = ((EntityManager)this.ACTFM.Products.OpportunityProductManager).GetFieldDescriptors();
                     }
-                    catch (Exception ex10)
+                    catch (Exception)
                     {
                     }
                     if (fieldlist == null)
@@ -681,7 +681,7 @@ namespace ACTFMFunctions
                         {
                             fieldlist = this.ACTFM.Products.GetFieldDescriptors();
                         }
-                        catch (Exception ex11)
+                        catch (Exception)
                         {
                         }
                     }
