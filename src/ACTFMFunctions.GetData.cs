@@ -16,15 +16,15 @@ namespace ACTFMFunctions
         /// </summary>
         public object GetData(object ACTObject, string FieldName, Boolean Silent = false, Boolean SkipID = false, Boolean ReturnString = true)
         {
-            string CurrentVar = "";
+            string CurrentStep = "";
             try
             {
-                // CurrentVar is updated before each step so the error message can say which step
+                // CurrentStep is updated before each step so the error message can say which step
                 // was running when the exception occurred.
-                CurrentVar = "Getting the Start DateTime";
+                CurrentStep = "Getting the Start DateTime";
                 System.DateTime StopDate = DateTime.Now;
                 var ObjectType = "";
-                CurrentVar = "Getting the ObjectType";
+                CurrentStep = "Getting the ObjectType";
                 // Type names are upper-cased so they match the switch cases. A custom sub-entity
                 // is replaced by its EntityName, which is not upper-cased here.
                 ObjectType = ACTObject.GetType().Name.ToString().ToUpper();
@@ -32,11 +32,11 @@ namespace ACTFMFunctions
                 {
                     ObjectType = ((Act.Framework.MutableEntities.MutableEntity)ACTObject).EntityName;
                 }
-                CurrentVar = "Creating the ACTField";
+                CurrentStep = "Creating the ACTField";
                 ACTField MyField = new ACTField(this.ACTFM, FieldName, ACTObject);
                 if (!(SkipID))
                 {
-                    CurrentVar = "Checking if we want the ID";
+                    CurrentStep = "Checking if we want the ID";
                     // Both "ID" and the type-prefixed form, such as "CONTACTID", count as an ID
                     // request. An unknown type returns an all-zero Guid string rather than
                     // throwing. A custom sub-entity, whose ObjectType is its entity name, is
@@ -69,13 +69,13 @@ namespace ACTFMFunctions
                         }
                     }
                 }
-                CurrentVar = "Running CheckField";
+                CurrentStep = "Running CheckField";
                 if (CheckField(MyField))
                 {
                     dynamic val = null;
-                    CurrentVar = "Trying to get the field";
+                    CurrentStep = "Trying to get the field";
                     MyField = GetField(MyField);
-                    CurrentVar = "Setting val to MyField.Field.GetValue(ACTObject)";
+                    CurrentStep = "Setting val to MyField.Field.GetValue(ACTObject)";
                     var ThrowError = false;
                     try
                     {
@@ -118,8 +118,8 @@ namespace ACTFMFunctions
                             dynamic col = null;
                             string ColName = MyField.ColumnName;
                             string TableName = MyField.TableName;
-                            string Entity = "";
-                            string EntityValue = "";
+                            string TypeColumnName = "";
+                            string TypeColumnValue = "";
                             try
                             {
                                 // The reflected column may be missing, in which case the names
@@ -134,20 +134,20 @@ namespace ACTFMFunctions
                                 TableName = Conversions.ToString(col.TableName);
                                 try
                                 {
-                                    Entity = Conversions.ToString(col.TypeColumnName);
+                                    TypeColumnName = Conversions.ToString(col.TypeColumnName);
                                 }
                                 catch (Exception)
                                 { }
                                 try
                                 {
-                                    EntityValue = Conversions.ToString(col.TypeColumnValue);
+                                    TypeColumnValue = Conversions.ToString(col.TypeColumnValue);
                                 }
                                 catch (Exception)
                                 { }
                             }
                             // The SQL lookup assumes the table keys rows by the requested type
                             // name plus "ID", e.g. "CONTACT" gives "CONTACTID".
-                            string ThisObjectID = MyField.RequestedObjectType.ToUpper() + "ID";
+                            string IdColumnName = MyField.RequestedObjectType.ToUpper() + "ID";
                             var ApplicationPassword = Keystroke.SQLFunctions.SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "<APPLICATION_KEY>", "<APPLICATION_SECRET>");
                             cn = new Keystroke.SQLFunctions.SQLFunctions(this.ACTFM, this.ACTFM.CurrentDatabase, ApplicationPassword).sqlConnection;
                             if (cn.State != System.Data.ConnectionState.Open)
@@ -157,21 +157,21 @@ namespace ACTFMFunctions
                             // With no type column, the row is matched by object ID alone.
                             // Otherwise the type column and value are added to the WHERE clause to
                             // pick the right row.
-                            if (Entity.Trim().Length == 0)
+                            if (TypeColumnName.Trim().Length == 0)
                             {
                                 // Column, table and key names cannot be parameters, so any "]" is
                                 // doubled before wrapping them in brackets. The ID itself goes in
                                 // as a parameter.
-                                var aCommand = new System.Data.SqlClient.SqlCommand("SELECT [" + ColName.Replace("]", "]]") + "] FROM [" + TableName.Replace("]", "]]") + "] WHERE [" + ThisObjectID.Replace("]", "]]") + "] = @ObjectID", cn);
+                                var aCommand = new System.Data.SqlClient.SqlCommand("SELECT [" + ColName.Replace("]", "]]") + "] FROM [" + TableName.Replace("]", "]]") + "] WHERE [" + IdColumnName.Replace("]", "]]") + "] = @ObjectID", cn);
                                 aCommand.Parameters.AddWithValue("@ObjectID", ((Act.Framework.MutableEntities.MutableEntity)ACTObject).ID.ToString());
                                 val = aCommand.ExecuteScalar();
                                 aCommand.Dispose();
                             }
                             else
                             {
-                                var aCommand = new System.Data.SqlClient.SqlCommand("SELECT [" + ColName.Replace("]", "]]") + "] FROM [" + TableName.Replace("]", "]]") + "] WHERE [" + ThisObjectID.Replace("]", "]]") + "] = @ObjectID AND [" + Entity.Replace("]", "]]") + "] = @EntityValue", cn);
+                                var aCommand = new System.Data.SqlClient.SqlCommand("SELECT [" + ColName.Replace("]", "]]") + "] FROM [" + TableName.Replace("]", "]]") + "] WHERE [" + IdColumnName.Replace("]", "]]") + "] = @ObjectID AND [" + TypeColumnName.Replace("]", "]]") + "] = @EntityValue", cn);
                                 aCommand.Parameters.AddWithValue("@ObjectID", ((Act.Framework.MutableEntities.MutableEntity)ACTObject).ID.ToString());
-                                aCommand.Parameters.AddWithValue("@EntityValue", (object)EntityValue ?? DBNull.Value);
+                                aCommand.Parameters.AddWithValue("@EntityValue", (object)TypeColumnValue ?? DBNull.Value);
                                 val = aCommand.ExecuteScalar();
                                 aCommand.Dispose();
                             }
@@ -184,7 +184,7 @@ namespace ACTFMFunctions
                                 cn.Dispose();
                         }
                     }
-                    CurrentVar = "Checking if it's a date and we need to do special stuff";
+                    CurrentStep = "Checking if it's a date and we need to do special stuff";
                     // A date-named field that reads as empty becomes 1/1/1900 midnight, so callers
                     // get a date instead of an empty string. The match is case-insensitive because
                     // FieldName is upper-cased before the search.
@@ -193,7 +193,7 @@ namespace ACTFMFunctions
                         val = Conversions.ToDate(@"1/1/1900 12:00:00 AM");
                     }
 
-                    CurrentVar = "returning our value";
+                    CurrentStep = "returning our value";
                     if (ReturnString == true)
                     {
                         if (val != null)
@@ -247,14 +247,14 @@ namespace ACTFMFunctions
             catch (Exception ex)
             {
                 // Unless Silent is set, a warning box shows the step that failed, taken from
-                // CurrentVar, together with the exception. Both paths return null.
+                // CurrentStep, together with the exception. Both paths return null.
                 if (!(Silent))
                 {
                     var ErrMessage = new System.Text.StringBuilder();
                     ErrMessage.AppendLine("GetData:  " + Information.Err().Description);
                     ErrMessage.AppendLine("FieldName: " + FieldName);
                     ErrMessage.AppendLine("Object Type:  " + ACTObject.GetType().ToString());
-                    ErrMessage.AppendLine("Error occurred while " + CurrentVar);
+                    ErrMessage.AppendLine("Error occurred while " + CurrentStep);
                     ErrMessage.AppendLine("Error:");
                     ErrMessage.AppendLine(String.Format("{0}", ex));
                     System.Windows.Forms.MessageBox.Show(ErrMessage.ToString(), "ACTFM Functions", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);

@@ -93,8 +93,8 @@ namespace ACTFMFunctions
                 // Create Date
                 if (Strings.UCase(FieldName) == "CREATE DATE")
                 {
-                    string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
-                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
+                    string ApplicationPassword = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
+                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, ApplicationPassword).sqlConnection;
                     try
                     {
                         if (sqlConnection.State != ConnectionState.Open)
@@ -145,8 +145,8 @@ namespace ACTFMFunctions
                 // Record Creator
                 if (Strings.UCase(FieldName) == "RECORD CREATOR")
                 {
-                    string sqlString = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
-                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, sqlString).sqlConnection;
+                    string ApplicationPassword = SQLFunctions.GetKeystrokeApplicationPass(this.ACTFM, "APPLICATION_KEY_PLACEHOLDER", "APPLICATION_SECRET_PLACEHOLDER");
+                    SqlConnection sqlConnection = new SQLFunctions(ACTFM, ACTFM.CurrentDatabase, ApplicationPassword).sqlConnection;
                     try
                     {
                         if (sqlConnection.State != ConnectionState.Open)
@@ -360,7 +360,7 @@ namespace ACTFMFunctions
                 {
                     Contact contactRecord = (Contact)ACTObject;
                     string OldFirstName = Parser.GetString(contactRecord.FirstName).Trim();
-                    string OldMiddleName = "";
+                    string NewMiddleName = "";
                     string OldLastName = Parser.GetString(contactRecord.LastName).Trim();
 
                     string LeftString = Parser.GetString(contactRecord.FullName).Trim();
@@ -399,12 +399,12 @@ namespace ACTFMFunctions
                         }
                         LeftString = LeftString.Replace(OldLastName, "");
                     }
-                    OldMiddleName = Parser.GetString(Data).Trim();
+                    NewMiddleName = Parser.GetString(Data).Trim();
                     try
                     {
-                        string fullName = (titlePrefix.Trim() + " " + OldFirstName.Trim() + " " + OldMiddleName.Trim() + " " + OldLastName.Trim() + " " + nameSuffix.Trim()).Trim().Replace("  ", " ").Replace("  ", " ").Replace("  ", " ").Replace("  ", " ");
+                        string fullName = (titlePrefix.Trim() + " " + OldFirstName.Trim() + " " + NewMiddleName.Trim() + " " + OldLastName.Trim() + " " + nameSuffix.Trim()).Trim().Replace("  ", " ").Replace("  ", " ").Replace("  ", " ").Replace("  ", " ");
                         contactRecord.FullName = fullName;
-                        contactRecord.ContactFields.SetNameParts(fullName, OldFirstName.Trim(), OldMiddleName.Trim(), OldLastName.Trim());
+                        contactRecord.ContactFields.SetNameParts(fullName, OldFirstName.Trim(), NewMiddleName.Trim(), OldLastName.Trim());
                     }
                     catch (Exception)
                     {
