@@ -27,7 +27,7 @@ namespace ACTFMFunctions
                 CurrentStep = "Getting the ObjectType";
                 // Type names are upper-cased so they match the switch cases. A custom sub-entity
                 // is replaced by its EntityName, which is not upper-cased here.
-                ObjectType = ACTObject.GetType().Name.ToString().ToUpper();
+                ObjectType = ACTObject.GetType().Name.ToUpper();
                 if (ObjectType == "CUSTOMSUBENTITY")
                 {
                     ObjectType = ((Act.Framework.MutableEntities.MutableEntity)ACTObject).EntityName;
@@ -114,7 +114,7 @@ namespace ACTFMFunctions
                         System.Data.SqlClient.SqlConnection cn = null;
                         try
                         {
-                            var field = (Act.Framework.MutableEntities.MutableEntityFieldDescriptor)(object)ACTGetDBFieldObject(FieldName, MyField.RequestedObjectType);
+                            var field = (Act.Framework.MutableEntities.MutableEntityFieldDescriptor)ACTGetDBFieldObject(FieldName, MyField.RequestedObjectType);
                             dynamic col = null;
                             string ColName = MyField.ColumnName;
                             string TableName = MyField.TableName;

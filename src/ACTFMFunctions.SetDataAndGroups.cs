@@ -38,7 +38,7 @@ namespace ACTFMFunctions
                 ErrorStatus = "Getting the Object Type";
                 string RecType = "";
                 string FieldNameC = FieldName.Replace("{", "").Replace("}", "");
-                RecType = ACTObject.GetType().Name.ToString().ToUpper();
+                RecType = ACTObject.GetType().Name.ToUpper();
 
                 // Get the field descriptor for the name
                 DBFieldDescriptor ColumnDescriptor = this.ACTGetDBFieldObject(FieldNameC, RecType, false, false);
@@ -76,7 +76,7 @@ namespace ACTFMFunctions
                 }
 
                 // Exit if the field requested is blank
-                if (string.IsNullOrEmpty(FieldName.ToString().Trim()))
+                if (string.IsNullOrEmpty(FieldName.Trim()))
                 {
                     return;
                 }
@@ -102,12 +102,12 @@ namespace ACTFMFunctions
                             sqlConnection.Open();
                         }
                         sqlConnection.ChangeDatabase(ACTFM.CurrentDatabase);
-                        string type = ACTObject.GetType().ToString() ?? "";
+                        string type = ACTObject.GetType().ToString();
                         if (type == typeof(Contact).ToString())
                         {
                             SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEDATE = @CreateDate WHERE CONTACTID = @RecordID", sqlConnection);
                             sqlCommand.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
-                            sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                            sqlCommand.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                             sqlCommand.ExecuteNonQuery();
                             sqlCommand.Dispose();
                         }
@@ -115,7 +115,7 @@ namespace ACTFMFunctions
                         {
                             SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEDATE = @CreateDate WHERE GROUPID = @RecordID", sqlConnection);
                             sqlCommand2.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
-                            sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                            sqlCommand2.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                             sqlCommand2.ExecuteNonQuery();
                             sqlCommand2.Dispose();
                         }
@@ -123,7 +123,7 @@ namespace ACTFMFunctions
                         {
                             SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEDATE = @CreateDate WHERE COMPANYID = @RecordID", sqlConnection);
                             sqlCommand3.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
-                            sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                            sqlCommand3.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                             sqlCommand3.ExecuteNonQuery();
                             sqlCommand3.Dispose();
                         }
@@ -131,7 +131,7 @@ namespace ACTFMFunctions
                         {
                             SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEDATE = @CreateDate WHERE OPPORTUNITYID = @RecordID", sqlConnection);
                             sqlCommand4.Parameters.AddWithValue("@CreateDate", Parser.GDate(Data));
-                            sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                            sqlCommand4.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                             sqlCommand4.ExecuteNonQuery();
                             sqlCommand4.Dispose();
                         }
@@ -158,12 +158,12 @@ namespace ACTFMFunctions
                         DataTable dataTable = SqlGetDataTable(sqlConnection, "SELECT * FROM TBL_ACCESSOR WHERE NAME LIKE '%" + Parser.GetString(Data).Replace("'", "''") + "%'");
                         if (dataTable.Rows.Count > 0)
                         {
-                            string type = ACTObject.GetType().ToString() ?? "";
+                            string type = ACTObject.GetType().ToString();
                             if (type == typeof(Contact).ToString())
                             {
                                 SqlCommand sqlCommand = new SqlCommand("UPDATE TBL_CONTACT SET CREATEUSERID = @CreateUserID WHERE CONTACTID = @RecordID", sqlConnection);
                                 sqlCommand.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
-                                sqlCommand.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                                 sqlCommand.ExecuteNonQuery();
                                 sqlCommand.Dispose();
                             }
@@ -171,7 +171,7 @@ namespace ACTFMFunctions
                             {
                                 SqlCommand sqlCommand2 = new SqlCommand("UPDATE TBL_GROUP SET CREATEUSERID = @CreateUserID WHERE GROUPID = @RecordID", sqlConnection);
                                 sqlCommand2.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
-                                sqlCommand2.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand2.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                                 sqlCommand2.ExecuteNonQuery();
                                 sqlCommand2.Dispose();
                             }
@@ -179,7 +179,7 @@ namespace ACTFMFunctions
                             {
                                 SqlCommand sqlCommand3 = new SqlCommand("UPDATE TBL_COMPANY SET CREATEUSERID = @CreateUserID WHERE COMPANYID = @RecordID", sqlConnection);
                                 sqlCommand3.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
-                                sqlCommand3.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand3.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                                 sqlCommand3.ExecuteNonQuery();
                                 sqlCommand3.Dispose();
                             }
@@ -187,7 +187,7 @@ namespace ACTFMFunctions
                             {
                                 SqlCommand sqlCommand4 = new SqlCommand("UPDATE TBL_OPPORTUNITY SET CREATEUSERID = @CreateUserID WHERE OPPORTUNITYID = @RecordID", sqlConnection);
                                 sqlCommand4.Parameters.AddWithValue("@CreateUserID", dataTable.Rows[0]["ACCESSORID"].ToString().ToUpper());
-                                sqlCommand4.Parameters.AddWithValue("@RecordID", ((Entity)(MutableEntity)ACTObject).ID.ToString());
+                                sqlCommand4.Parameters.AddWithValue("@RecordID", ((MutableEntity)ACTObject).ID.ToString());
                                 sqlCommand4.ExecuteNonQuery();
                                 sqlCommand4.Dispose();
                             }
@@ -433,7 +433,7 @@ namespace ACTFMFunctions
                     Stage newStage = null;
                     for (int i = 0; i <= ACTFM.StageManager.ActiveProcesses.Length - 1; i++)
                     {
-                        if ((ACTFM.StageManager.ActiveProcesses[i].Name.ToUpper() ?? "") == (Parser.GetString(Data).ToUpper() ?? ""))
+                        if (ACTFM.StageManager.ActiveProcesses[i].Name.ToUpper() == Parser.GetString(Data).ToUpper())
                         {
                             newStage = ACTFM.StageManager.ActiveProcesses[i].Stages[0];
                             break;
@@ -472,11 +472,11 @@ namespace ACTFMFunctions
                     }
                     for (int i = 0; i <= ACTFM.StageManager.ActiveProcesses.Length - 1; i++)
                     {
-                        if ((ACTFM.StageManager.ActiveProcesses[i].Name.ToUpper() ?? "") == (Parser.GetString(curProcess).ToUpper() ?? ""))
+                        if (ACTFM.StageManager.ActiveProcesses[i].Name.ToUpper() == Parser.GetString(curProcess).ToUpper())
                         {
                             for (int j = 0; j <= ACTFM.StageManager.ActiveProcesses[i].Stages.Length - 1; j++)
                             {
-                                if ((ACTFM.StageManager.ActiveProcesses[i].Stages[j].Name.ToUpper() ?? "") == (Parser.GetString(Data).ToUpper() ?? ""))
+                                if (ACTFM.StageManager.ActiveProcesses[i].Stages[j].Name.ToUpper() == Parser.GetString(Data).ToUpper())
                                 {
                                     newStage = ACTFM.StageManager.ActiveProcesses[i].Stages[j];
                                     break;
@@ -692,7 +692,7 @@ namespace ACTFMFunctions
             }
 
 
-            foreach (System.ComponentModel.MemberDescriptor field in fieldlist ?? new DBFieldDescriptor[0])
+            foreach (DBFieldDescriptor field in fieldlist ?? new DBFieldDescriptor[0])
             {
                 if (ReturnData == ReturnDataType.FieldObject)
                 {
@@ -702,7 +702,7 @@ namespace ACTFMFunctions
                     TempField.ColumnName = MEfield.ColumnName;
                     TempField.CriteriaColumn = null;
                     TempField.DisplayName = field.DisplayName;
-                    TempField.Field = field as DBFieldDescriptor;
+                    TempField.Field = field;
                     TempField.ID = "";
                     TempField.FoundInDB = true;
                     Act.Framework.Database.LengthAttribute LengthAtt = (Act.Framework.Database.LengthAttribute)field.Attributes[typeof(Act.Framework.Database.LengthAttribute)];
