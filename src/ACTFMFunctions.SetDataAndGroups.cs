@@ -515,8 +515,7 @@ namespace ACTFMFunctions
                 //Cast the field descriptor to it's appropriate type and call SetDataWithField
                 ErrorStatus = "Getting the field reference and calling SetDataWithField";
 
-                string cType = RecType ?? "";
-                switch (cType)
+                switch (RecType)
                 {
                     case "CONTACT":
                         ContactFieldDescriptor contactFD = (ContactFieldDescriptor)ColumnDescriptor;
@@ -628,8 +627,7 @@ namespace ACTFMFunctions
 
             DBFieldDescriptor[] fieldlist = null;
             // Get all the fields and arrange them
-            string cType = Strings.UCase(RecordType) ?? "";
-            switch (cType)
+            switch (Strings.UCase(RecordType))
             {
                 case "CONTACT":
                     fieldlist = this.ACTFM.Contacts.GetContactFieldDescriptors();
@@ -748,8 +746,7 @@ namespace ACTFMFunctions
                 SearchValue = FieldValue;
             }
             CriteriaColumn field = this.ACTFM.Lookups.GetCriteriaColumn(TableName, FieldNameC, true);
-            GroupList ACTGroups = this.ACTFM.Lookups.LookupGroupsReplace(SearchValue, SearchType, field).GetGroups(null);
-            return ACTGroups;
+            return this.ACTFM.Lookups.LookupGroupsReplace(SearchValue, SearchType, field).GetGroups(null);
         }
     }
 }
