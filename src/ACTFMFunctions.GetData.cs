@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Act.UI;
 using Act.Framework;
+using Act.Framework.Database;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 
@@ -197,15 +198,15 @@ namespace ACTFMFunctions
                     {
                         if (val != null)
                         {
-                            // Field types 10 to 13 get time tidying. A value that is only midnight
-                            // becomes an empty string, and types 10 and 13 have a trailing
+                            // Date, Time, DateTime and AnnualEvent fields get time tidying. A value that is only midnight
+                            // becomes an empty string, and Date and AnnualEvent fields have a trailing
                             // midnight time removed, leaving just the date.
                             switch (Conversions.ToByte(MyField.Field.ACTFieldType))
                             {
-                                case 10:
-                                case 11:
-                                case 12:
-                                case 13:
+                                case (byte)FieldDataType.Date:
+                                case (byte)FieldDataType.Time:
+                                case (byte)FieldDataType.DateTime:
+                                case (byte)FieldDataType.AnnualEvent:
                                     // A value that reads exactly as midnight with no date part is
                                     // treated as unset.
                                     if (val.ToString() == "12:00:00 AM")
@@ -216,8 +217,8 @@ namespace ACTFMFunctions
                                     {
                                         switch (Conversions.ToByte(MyField.Field.ACTFieldType))
                                         {
-                                            case 10:
-                                            case 13:
+                                            case (byte)FieldDataType.Date:
+                                            case (byte)FieldDataType.AnnualEvent:
                                                 return val.ToString().Replace(" 12:00:00 AM", "");
                                             default:
                                                 return val.ToString();
