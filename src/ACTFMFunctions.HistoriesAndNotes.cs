@@ -90,7 +90,7 @@ namespace ACTFMFunctions
                                 bpl = mycolumn.Column.Length;
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                         if (bpl > -1)
@@ -436,7 +436,7 @@ namespace ACTFMFunctions
                 HistoryCreated = null;
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure, including a null Contacts list or a failed Update, is reported as
                 // false instead of being thrown.
@@ -482,7 +482,7 @@ namespace ACTFMFunctions
                     // step-by-step path below runs instead.
                     HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GList, ComList, OList, Guid.Empty, HistoryType, false, StartDateTime, EndDateTime, Regarding, Details, default(Attachment), ACTFM.CurrentUser.ID, ACTFM.CurrentUser.ID);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
                 if (object.ReferenceEquals(HistoryCreated, null))
@@ -521,7 +521,7 @@ namespace ACTFMFunctions
                 HistoryCreated = null;
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -567,7 +567,7 @@ namespace ACTFMFunctions
                 // catching an exception.
                 return HistoryCreated.ID;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return Guid.Empty;
             }
@@ -604,7 +604,7 @@ namespace ACTFMFunctions
                 HistoryCreated.Update();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -643,7 +643,7 @@ namespace ACTFMFunctions
                 HistoryCreated.Update();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -794,13 +794,13 @@ namespace ACTFMFunctions
                         }
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                 }
 
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -866,7 +866,7 @@ namespace ACTFMFunctions
                         HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
                         has_supersets = true;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
 
                     }
@@ -888,11 +888,11 @@ namespace ACTFMFunctions
                     // company list, 2 groups and 1 opportunity give 3.
                     int tec = 0;               
                     try { tec += CompanyList.Count; }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
                     try { tec += GroupList.Count; }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
                     try { tec += OpportunityList.Count; }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
                     if (tec>0)
                     {
                         try
@@ -900,7 +900,7 @@ namespace ACTFMFunctions
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
                             has_supersets = true;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -934,7 +934,7 @@ namespace ACTFMFunctions
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
                             has_supersets = true;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -987,7 +987,7 @@ namespace ACTFMFunctions
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
 
@@ -1003,7 +1003,7 @@ namespace ACTFMFunctions
                 // manager's contact list came back empty.
                 return false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -1043,7 +1043,7 @@ namespace ACTFMFunctions
                             // leaves it false.
                             has_supersets = true;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -1060,11 +1060,11 @@ namespace ACTFMFunctions
                 {
                     int tec = 0;
                     try { tec += CompanyList.Count; }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
                     try { tec += GroupList.Count; }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
                     try { tec += OpportunityList.Count; }
-                    catch (Exception ex) { }
+                    catch (Exception) { }
                     if (tec > 0)
                     {
                         try
@@ -1072,7 +1072,7 @@ namespace ACTFMFunctions
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
                             has_supersets = true;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -1100,7 +1100,7 @@ namespace ACTFMFunctions
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
                             has_supersets = true;
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
 
                         }
@@ -1151,7 +1151,7 @@ namespace ACTFMFunctions
                             }
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                     }
 
@@ -1165,7 +1165,7 @@ namespace ACTFMFunctions
                     {
                         HistoryCreated.Update();
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         throw;
                     }
@@ -1260,7 +1260,7 @@ namespace ACTFMFunctions
                 // other links.
                 myNote.OpportunityList = Opportunities;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -1288,7 +1288,7 @@ namespace ACTFMFunctions
                 // flag included.
                 myNote.OpportunityList = Opportunities;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }

@@ -33,7 +33,7 @@ namespace ACTFMFunctions
                 // The links, products and record manager are left as they are when they fail.
                 NewOpp = ACTFM.Opportunities.CreateOpportunity();
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -42,7 +42,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.Name = Name;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -51,7 +51,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.Status = OpportunityStatus.Open;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -60,7 +60,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.Stage = objStage;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -69,7 +69,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.EstimatedCloseDate = estCloseDate;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -78,7 +78,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.IsPrivate = MakeItPrivate;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -87,7 +87,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.Probability = Probability;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -103,7 +103,7 @@ namespace ACTFMFunctions
                 else if (LinkTo is Act.Framework.Groups.Group)
                     NewOpp.UpdateGroups(new[] { ((Act.Framework.Groups.Group)LinkTo).ID }, new Guid[] { });
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
             }
 
@@ -113,7 +113,7 @@ namespace ACTFMFunctions
                 // after this point are saved by the Update at the end.
                 NewOpp.Update();
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
             }
 
@@ -145,7 +145,7 @@ namespace ACTFMFunctions
                     }
                 }
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 // This fallback runs only when the first loop throws. Products added before the
                 // throw stay on the opportunity, and here the rest of the array is added in a
@@ -172,7 +172,7 @@ namespace ACTFMFunctions
                     }
                     NewOpp.UpdateProducts(products.Cast<OpportunityProduct>().ToArray(), null);
                 }
-                catch (Exception ex2)
+                catch (Exception)
                 {
                 }
             }
@@ -187,11 +187,11 @@ namespace ACTFMFunctions
                 {
                     NewOpp.SetRecordManager(user);
                 }
-                catch (Exception ex1)
+                catch (Exception)
                 {
                 }
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
             }
 
@@ -201,7 +201,7 @@ namespace ACTFMFunctions
                 // The same decimal conversion limits apply here.
                 NewOpp.ProductTotal = (decimal)OppTotal;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -210,7 +210,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.OpenDate = DateTime.Now;
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -219,7 +219,7 @@ namespace ACTFMFunctions
             {
                 NewOpp.Update();
             }
-            catch (Exception ex1)
+            catch (Exception)
             {
                 throw;
             }
@@ -323,7 +323,7 @@ namespace ACTFMFunctions
                                 break;
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                     }
@@ -342,7 +342,7 @@ namespace ACTFMFunctions
                                     break;
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                             }
                         }
@@ -387,7 +387,7 @@ namespace ACTFMFunctions
                                     {
                                         FieldValue[i] = Parser.GDate(FieldValue[i]);
                                     }
-                                    catch (Exception ex)
+                                    catch (Exception)
                                     {
                                         // A date that cannot be parsed becomes 1900-01-01, so the
                                         // search still runs.
@@ -402,7 +402,7 @@ namespace ACTFMFunctions
                                     {
                                         FieldValue[i] = Conversions.ToDecimal(Parser.GetDouble(FieldValue[i]));
                                     }
-                                    catch (Exception ex)
+                                    catch (Exception)
                                     {
                                         // A number that cannot be parsed becomes -1.
                                         FieldValue[i] = -1;
