@@ -47,7 +47,7 @@ namespace ACTFMFunctions
             OperatorEnum[] SearchType, byte[] LeftParens, byte[] RightParens, SortCriteria[] SortCriteria = null)
         {
             GroupList mygroups;
-            GroupLookup mygroup;
+            GroupLookup mylookup;
             CriteriaColumn mycolumn;
             // One criterion is built per field name. FieldValue, JoiningOperator, SearchType,
             // LeftParens and RightParens must all be at least this long, or indexing throws.
@@ -80,26 +80,26 @@ namespace ACTFMFunctions
                     {
                         // -1 marks "column length unknown". In that case the value is passed
                         // through untruncated.
-                        int bpl = -1;
-                        // A column without a readable length throws here. The catch leaves bpl at
+                        int columnLength = -1;
+                        // A column without a readable length throws here. The catch leaves columnLength at
                         // -1 instead of failing the whole lookup.
                         try
                         {
                             if (mycolumn.Column.Length > 0)
                             {
-                                bpl = mycolumn.Column.Length;
+                                columnLength = mycolumn.Column.Length;
                             }
                         }
                         catch (Exception)
                         {
                         }
-                        if (bpl > -1)
+                        if (columnLength > -1)
                         {
                             // The value is cut to the column width so it can never be longer than
                             // the field. For example, with a column length of 10, "Springfield
                             // Ohio" becomes "Springfie" plus the 10th character, which is the
                             // first 10 characters. Strings.Mid is 1-based.
-                            mycriteria[i] = new Criteria(JoiningOperator[i], (byte)LeftParens[i], (byte)RightParens[i], mycolumn, SearchType[i], Strings.Mid(FieldValue[i], 1, bpl));
+                            mycriteria[i] = new Criteria(JoiningOperator[i], (byte)LeftParens[i], (byte)RightParens[i], mycolumn, SearchType[i], Strings.Mid(FieldValue[i], 1, columnLength));
                         }
                         else
                         {
@@ -110,14 +110,14 @@ namespace ACTFMFunctions
             }
             // The lookup replaces any earlier result set, so only the criteria built above decide
             // the groups returned.
-            mygroup = ACTFM.Lookups.LookupGroupsReplace(mycriteria);
+            mylookup = ACTFM.Lookups.LookupGroupsReplace(mycriteria);
             if (SortCriteria != null)
             {
-                mygroups = mygroup.GetGroups(SortCriteria);
+                mygroups = mylookup.GetGroups(SortCriteria);
             }
             else
             {
-                mygroups = mygroup.GetGroups(null);
+                mygroups = mylookup.GetGroups(null);
             }
             return mygroups;
         }
@@ -842,10 +842,10 @@ namespace ACTFMFunctions
             {
                 Attachment Attachment = null;
                 string FilePath = "";
-                // has_supersets is true only when the single call that links contacts, groups,
+                // linkedInOneCall is true only when the single call that links contacts, groups,
                 // companies, opportunities and owner returned without throwing. It tells the end
                 // of the method not to apply those links a second time.
-                bool has_supersets = false;
+                bool linkedInOneCall = false;
                 if (AttachmentPath.Length > 0)
                 {
                     if (AttachmentExists)
@@ -864,7 +864,7 @@ namespace ACTFMFunctions
                     try
                     {
                         HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
-                        has_supersets = true;
+                        linkedInOneCall = true;
                     }
                     catch (Exception)
                     {
@@ -874,7 +874,7 @@ namespace ACTFMFunctions
                     if (object.ReferenceEquals(HistoryCreated, null))
                     {
                         // This overload takes no lists or owner. Those are applied in the block at
-                        // the end, because has_supersets is still false here.
+                        // the end, because linkedInOneCall is still false here.
                         HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment);
                     }
                 }
@@ -883,22 +883,22 @@ namespace ACTFMFunctions
                 // the three lists is non-null.
                 if (object.ReferenceEquals(HistoryCreated, null) && !(object.ReferenceEquals(CompanyList, null) && object.ReferenceEquals(GroupList, null) && object.ReferenceEquals(OpportunityList, null)))
                 {
-                    // tec adds up the items in all three lists. Reading Count on a null list
+                    // linkedItemCount adds up the items in all three lists. Reading Count on a null list
                     // throws, and the empty catch counts that list as 0. For example, a null
                     // company list, 2 groups and 1 opportunity give 3.
-                    int tec = 0;               
-                    try { tec += CompanyList.Count; }
+                    int linkedItemCount = 0;               
+                    try { linkedItemCount += CompanyList.Count; }
                     catch (Exception) { }
-                    try { tec += GroupList.Count; }
+                    try { linkedItemCount += GroupList.Count; }
                     catch (Exception) { }
-                    try { tec += OpportunityList.Count; }
+                    try { linkedItemCount += OpportunityList.Count; }
                     catch (Exception) { }
-                    if (tec>0)
+                    if (linkedItemCount>0)
                     {
                         try
                         {
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
-                            has_supersets = true;
+                            linkedInOneCall = true;
                         }
                         catch (Exception)
                         {
@@ -932,7 +932,7 @@ namespace ACTFMFunctions
                         try
                         {
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
-                            has_supersets = true;
+                            linkedInOneCall = true;
                         }
                         catch (Exception)
                         {
@@ -947,7 +947,7 @@ namespace ACTFMFunctions
 
                 // The owner and non-empty lists are applied only when the combined call did not
                 // already set them. Empty or null lists are left off.
-                if (!object.ReferenceEquals(HistoryCreated, null) && !has_supersets)
+                if (!object.ReferenceEquals(HistoryCreated, null) && !linkedInOneCall)
                 {                   
                     HistoryCreated.ManageUserID = RecordManagerID;
 
@@ -993,7 +993,7 @@ namespace ACTFMFunctions
 
                     return true;
                 }
-                else if(has_supersets)
+                else if(linkedInOneCall)
                 {
                     HistoryCreated.Update();
                     return true;
@@ -1023,7 +1023,7 @@ namespace ACTFMFunctions
             {
                 Attachment Attachment = null;
                 string FilePath = "";
-                bool has_supersets = false;
+                bool linkedInOneCall = false;
                 if (AttachmentPath.Length > 0)
                 {
                     if (AttachmentExists)
@@ -1041,7 +1041,7 @@ namespace ACTFMFunctions
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
                             // This is set only after the combined call returns, so a throwing call
                             // leaves it false.
-                            has_supersets = true;
+                            linkedInOneCall = true;
                         }
                         catch (Exception)
                         {
@@ -1058,19 +1058,19 @@ namespace ACTFMFunctions
                 // lists count as 0 items through the empty catches below.
                 if (object.ReferenceEquals(HistoryCreated, null) && !(object.ReferenceEquals(CompanyList, null) && object.ReferenceEquals(GroupList, null) && object.ReferenceEquals(OpportunityList, null)))
                 {
-                    int tec = 0;
-                    try { tec += CompanyList.Count; }
+                    int linkedItemCount = 0;
+                    try { linkedItemCount += CompanyList.Count; }
                     catch (Exception) { }
-                    try { tec += GroupList.Count; }
+                    try { linkedItemCount += GroupList.Count; }
                     catch (Exception) { }
-                    try { tec += OpportunityList.Count; }
+                    try { linkedItemCount += OpportunityList.Count; }
                     catch (Exception) { }
-                    if (tec > 0)
+                    if (linkedItemCount > 0)
                     {
                         try
                         {
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
-                            has_supersets = true;
+                            linkedInOneCall = true;
                         }
                         catch (Exception)
                         {
@@ -1098,7 +1098,7 @@ namespace ACTFMFunctions
                         try
                         {
                             HistoryCreated = ACTFM.Histories.CreateHistory(Contacts, GroupList, CompanyList, OpportunityList, Guid.Empty, HistoryType, IsPrivate, StartDateTime, EndDateTime, Regarding, Details, Attachment, RecordManagerID, RecordManagerID);
-                            has_supersets = true;
+                            linkedInOneCall = true;
                         }
                         catch (Exception)
                         {
@@ -1112,7 +1112,7 @@ namespace ACTFMFunctions
                 }
 
                 // The owner and non-empty lists are applied only when no combined call succeeded.
-                if (!object.ReferenceEquals(HistoryCreated, null) && !has_supersets)
+                if (!object.ReferenceEquals(HistoryCreated, null) && !linkedInOneCall)
                 {
                     HistoryCreated.ManageUserID = RecordManagerID;
 
@@ -1157,7 +1157,7 @@ namespace ACTFMFunctions
 
                     return HistoryCreated;
                 }
-                else if (has_supersets)
+                else if (linkedInOneCall)
                 {
                     // Here the history from the combined call is saved. An Update failure goes
                     // to the handler below, which returns null or throws as ThrowError says.

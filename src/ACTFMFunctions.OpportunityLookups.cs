@@ -280,7 +280,7 @@ namespace ACTFMFunctions
             var CriteriaInput = new List<int>();
             string SQLFieldName;
             string SQLTableName;
-            string SQLGen = "";
+            string CriteriaText = "";
             object SQLValue = null;
             try
             {
@@ -524,10 +524,10 @@ namespace ACTFMFunctions
                 // read at its own position in the input arrays, so a skipped field does not shift
                 // the text.
                 foreach (int i in CriteriaInput)
-                    SQLGen = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(SQLGen + "Criteria(" + i.ToString() + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + FieldName[i] + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), "\r\n"));
+                    CriteriaText = Conversions.ToString(Operators.ConcatenateObject(Operators.ConcatenateObject(Operators.ConcatenateObject(CriteriaText + "Criteria(" + i.ToString() + ") = New Criteria(" + JoiningOperator[i].ToString() + ", (" + LeftParens[i].ToString() + "), (" + RightParens[i].ToString() + "), " + FieldName[i] + ", " + SearchType[i].ToString() + ", ", FieldValue[i]), ")"), "\r\n"));
                 // The error goes on to the caller with this text, so no message box stops a host
                 // that runs with no one at the screen.
-                throw new Exception("ACTGetContacts:  " + e.Message + "\r\nError occurred while " + ErrorSpot + "\r\n" + SQLGen + "\r\nThere are " + Criteria.Count.ToString() + " criteria total.\r\n" + e.StackTrace, e);
+                throw new Exception("ACTGetContacts:  " + e.Message + "\r\nError occurred while " + ErrorSpot + "\r\n" + CriteriaText + "\r\nThere are " + Criteria.Count.ToString() + " criteria total.\r\n" + e.StackTrace, e);
             }
 
             return null;
