@@ -69,11 +69,11 @@ namespace ACTFMFunctions
                     {
                         if (SearchType[i] != OperatorEnum.flContainsData)
                         {
-                            mycriteria[i] = new Criteria(JoiningOperator[i], (byte)LeftParens[i], (byte)RightParens[i], mycolumn, OperatorEnum.flDoesNotContainData, ValueEnum.flCurrentDate);
+                            mycriteria[i] = new Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], mycolumn, OperatorEnum.flDoesNotContainData, ValueEnum.flCurrentDate);
                         }
                         else
                         {
-                            mycriteria[i] = new Criteria(JoiningOperator[i], (byte)LeftParens[i], (byte)RightParens[i], mycolumn, OperatorEnum.flContainsData, ValueEnum.flCurrentDate);
+                            mycriteria[i] = new Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], mycolumn, OperatorEnum.flContainsData, ValueEnum.flCurrentDate);
                         }
                     }
                     else
@@ -99,11 +99,11 @@ namespace ACTFMFunctions
                             // the field. For example, with a column length of 10, "Springfield
                             // Ohio" becomes "Springfie" plus the 10th character, which is the
                             // first 10 characters. Strings.Mid is 1-based.
-                            mycriteria[i] = new Criteria(JoiningOperator[i], (byte)LeftParens[i], (byte)RightParens[i], mycolumn, SearchType[i], Strings.Mid(FieldValue[i], 1, columnLength));
+                            mycriteria[i] = new Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], mycolumn, SearchType[i], Strings.Mid(FieldValue[i], 1, columnLength));
                         }
                         else
                         {
-                            mycriteria[i] = new Criteria(JoiningOperator[i], (byte)LeftParens[i], (byte)RightParens[i], mycolumn, SearchType[i], FieldValue[i]);
+                            mycriteria[i] = new Criteria(JoiningOperator[i], LeftParens[i], RightParens[i], mycolumn, SearchType[i], FieldValue[i]);
                         }
                     }
                 }

@@ -246,7 +246,7 @@ namespace ACTFMFunctions
                     {
                         // This is a VB object comparison with text compare off, so strings must
                         // match exactly, including case.
-                        if (Conversions.ToBoolean(!Operators.ConditionalCompareObjectEqual(GetData(o, FieldName[i], false, false, true), FieldValue[i], false)))
+                        if (!Operators.ConditionalCompareObjectEqual(GetData(o, FieldName[i], false, false, true), FieldValue[i], false))
                             OKToUse = false;
                     }
                 }
@@ -317,7 +317,7 @@ namespace ACTFMFunctions
                             // uppercased only on the column side, so this pass succeeds only when
                             // ACTGetDBTableName returns upper case. A column that throws here, for
                             // example because a name is null, is skipped.
-                            if (((Columns[j].Table.Name.ToUpper() ?? "") == (SQLTableName ?? "") & ((Columns[j].Column.Name.ToUpper() ?? "") == (SQLFieldName.ToUpper() ?? "") | Parser.IsInStr(SQLFieldName.ToUpper(), Columns[j].Column.Name.ToUpper()))))
+                            if ((Columns[j].Table.Name.ToUpper() == (SQLTableName ?? "") & (Columns[j].Column.Name.ToUpper() == SQLFieldName.ToUpper() | Parser.IsInStr(SQLFieldName.ToUpper(), Columns[j].Column.Name.ToUpper()))))
                             {
                                 ThisCriteriaColumn = Columns[j];
                                 break;
@@ -336,7 +336,7 @@ namespace ACTFMFunctions
                         {
                             try
                             {
-                                if (((Columns[j].DisplayName.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "") | (Columns[j].Column.Name.ToUpper() ?? "") == (FieldName[i].ToUpper() ?? "")))
+                                if ((Columns[j].DisplayName.ToUpper() == FieldName[i].ToUpper() | Columns[j].Column.Name.ToUpper() == FieldName[i].ToUpper()))
                                 {
                                     ThisCriteriaColumn = Columns[j];
                                     break;
@@ -365,7 +365,7 @@ namespace ACTFMFunctions
                             DBFieldDescriptor FieldObj = ACTGetDBFieldObject(FieldName[i], "Opportunity");
                             if (FieldObj is object)
                             {
-                                if (Conversions.ToBoolean(Operators.ConditionalCompareObjectEqual(FieldObj.ACTFieldType, FieldDataType.ACTCheckBox, false)))
+                                if (Operators.ConditionalCompareObjectEqual(FieldObj.ACTFieldType, FieldDataType.ACTCheckBox, false))
                                 {
                                     if (Parser.GetBool(FieldValue[i]))
                                     {
@@ -423,7 +423,7 @@ namespace ACTFMFunctions
                                     {
                                         // Text is cut to the column length. For example, with a
                                         // length of 5, "Springfield" becomes "Sprin".
-                                        SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ThisCriteriaColumn.Column.Length);
+                                        SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, ThisCriteriaColumn.Column.Length);
                                     }
                                     else
                                     {
@@ -432,7 +432,7 @@ namespace ACTFMFunctions
                                 }
                                 else if (ThisCriteriaColumn.Column.Length > 0)
                                 {
-                                    SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ThisCriteriaColumn.Column.Length);
+                                    SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, ThisCriteriaColumn.Column.Length);
                                 }
                                 else
                                 {
@@ -449,7 +449,7 @@ namespace ACTFMFunctions
                                 {
                                     if (ThisCriteriaColumn.Column.Length > 0)
                                     {
-                                        SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ThisCriteriaColumn.Column.Length);
+                                        SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, ThisCriteriaColumn.Column.Length);
                                     }
                                     else
                                     {
@@ -461,7 +461,7 @@ namespace ACTFMFunctions
                             {
                                 if (ThisCriteriaColumn.Column.Length > 0)
                                 {
-                                    SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, (int)ThisCriteriaColumn.Column.Length);
+                                    SQLValue = Strings.Mid(Conversions.ToString(FieldValue[i]), 1, ThisCriteriaColumn.Column.Length);
                                 }
                                 else
                                 {
@@ -472,7 +472,7 @@ namespace ACTFMFunctions
 
                         // SQLValue is not reset between fields. This fallback applies only when it
                         // is still null.
-                        if (Conversions.ToBoolean(Operators.ConditionalCompareObjectEqual(SQLValue, null, false)))
+                        if (Operators.ConditionalCompareObjectEqual(SQLValue, null, false))
                         {
                             SQLValue = FieldValue[i];
                         }
@@ -559,7 +559,7 @@ namespace ACTFMFunctions
                 SearchValue[i] = DR[4];
                 // Join text other than And, Or or End leaves the enum's default value for that
                 // row.
-                switch (Parser.GetString(DR[6]) ?? "")
+                switch (Parser.GetString(DR[6]))
                 {
                     case "And":
                         {
@@ -582,7 +582,7 @@ namespace ACTFMFunctions
 
                 // Operator text is matched exactly. Both capitalisations are accepted where
                 // listed. Unknown text leaves the enum's default value.
-                switch (Parser.GetString(DR[3]) ?? "")
+                switch (Parser.GetString(DR[3]))
                 {
                     case "Between":
                         {
