@@ -762,9 +762,7 @@ namespace ACTFMFunctions
         public SortCriteria[] ACTGetSortCriteria(string FieldName, string EntityType)
         {
             var Sorts = new SortCriteria[1];
-            var sListDirection
-                = ListSortDirection.Ascending;
-            Sorts[0] = new SortCriteria(ACTGetDBFieldObject(FieldName, EntityType), sListDirection);
+            Sorts[0] = new SortCriteria(ACTGetDBFieldObject(FieldName, EntityType), ListSortDirection.Ascending);
             return Sorts;
         }
 
@@ -774,8 +772,7 @@ namespace ACTFMFunctions
         public SortCriteria[] ACTGetSortCriteriaDesc(string FieldName, string EntityType)
         {
             var Sorts = new SortCriteria[1];
-            var sListDirection = ListSortDirection.Descending;
-            Sorts[0] = new SortCriteria(ACTGetDBFieldObject(FieldName, EntityType), sListDirection);
+            Sorts[0] = new SortCriteria(ACTGetDBFieldObject(FieldName, EntityType), ListSortDirection.Descending);
             return Sorts;
         }
 
