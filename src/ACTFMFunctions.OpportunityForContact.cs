@@ -87,7 +87,7 @@ namespace ACTFMFunctions
                         estCloseDate = today.AddDays(30.0d);
                     }
                 }
-                catch (Exception EstCloseDateException)
+                catch (Exception)
                 {
                     today = DateAndTime.Now; today = today.Date;
                     estCloseDate = today.AddDays(30.0d);
@@ -103,7 +103,7 @@ namespace ACTFMFunctions
                         actCloseDate = DateTime.MaxValue;
                     }
                 }
-                catch (Exception ActualCloseDateException)
+                catch (Exception)
                 {
                     actCloseDate = DateTime.MaxValue;
                 }
@@ -192,7 +192,7 @@ namespace ACTFMFunctions
                     actRecordManager = ACTFM.Users.GetUser(RecordManager);
                     if (actRecordManager == null) actRecordManager = ACTFM.CurrentUser;
                 }
-                catch (Exception Ex)
+                catch (Exception)
                 {
                 }
                 // This covers the case where processName or stageName was null, and the case where
@@ -264,7 +264,7 @@ namespace ACTFMFunctions
                             }
                         }
                     }
-                    catch (Exception ErrorParsingName)
+                    catch (Exception)
                     {
                         // Fallback trim: this reverses the first 65 characters to find the last
                         // space, then cuts there. For example, if the last space is at position
@@ -284,7 +284,7 @@ namespace ACTFMFunctions
                         Name = Strings.Mid(Name, 1, Strings.Len(Name) - 1);
                     }
                 }
-                catch (Exception PossibleSpaceExceptionAtEndOfOpportunityName)
+                catch (Exception)
                 {
                 }
 
@@ -303,7 +303,7 @@ namespace ACTFMFunctions
                             User1 = Strings.Mid(User1, 1, OpportunityUser1Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser1Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -318,7 +318,7 @@ namespace ACTFMFunctions
                             User2 = Strings.Mid(User2, 1, OpportunityUser2Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser2Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -333,7 +333,7 @@ namespace ACTFMFunctions
                             User3 = Strings.Mid(User3, 1, OpportunityUser3Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser3Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -348,7 +348,7 @@ namespace ACTFMFunctions
                             User4 = Strings.Mid(User4, 1, OpportunityUser4Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser4Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -363,7 +363,7 @@ namespace ACTFMFunctions
                             User5 = Strings.Mid(User5, 1, OpportunityUser5Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser5Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -378,7 +378,7 @@ namespace ACTFMFunctions
                             User6 = Strings.Mid(User6, 1, OpportunityUser6Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser6Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -393,7 +393,7 @@ namespace ACTFMFunctions
                             User7 = Strings.Mid(User7, 1, OpportunityUser7Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser7Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -408,7 +408,7 @@ namespace ACTFMFunctions
                             User8 = Strings.Mid(User8, 1, OpportunityUser8Length);
                         }
                     }
-                    catch (Exception ErrorBuildingOppUser8Field)
+                    catch (Exception)
                     {
                     }
                 }
@@ -425,7 +425,7 @@ namespace ACTFMFunctions
                             ReferredBy = Strings.Mid(ReferredBy, 1, OpportunityReferredByLength);
                         }
                     }
-                    catch (Exception ErrorBuildingOppReferredByField)
+                    catch (Exception)
                     {
                     }
                 }
@@ -440,7 +440,7 @@ namespace ACTFMFunctions
                             Reason = Strings.Mid(Reason, 1, OpportunityReasonLength);
                         }
                     }
-                    catch (Exception ErrorBuildingOppReasonField)
+                    catch (Exception)
                     {
                     }
                 }
@@ -455,7 +455,7 @@ namespace ACTFMFunctions
                             Competitor = Strings.Mid(Competitor, 1, OpportunityCompetitorLength);
                         }
                     }
-                    catch (Exception ErrorBuildingOppCompetitorField)
+                    catch (Exception)
                     {
                     }
                 }
@@ -498,7 +498,7 @@ namespace ACTFMFunctions
                                     withBlock1.Discount = Parser.GetDecimal(ProductDiscount[i]);
                                 }
                             }
-                            catch (Exception ErrBuildingProducts)
+                            catch (Exception)
                             {
                             }
                         }
@@ -527,7 +527,7 @@ namespace ACTFMFunctions
                             ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, actStatus, DefaultStage, estCloseDate, MakeItPrivate);
                         }
                     }
-                    catch (Exception CreateOppWithStatusErr)
+                    catch (Exception)
                     {
                         try
                         {
@@ -551,7 +551,7 @@ namespace ACTFMFunctions
                                 ACTCreateOpportunity = ACTFM.Opportunities.CreateOpportunity(Name, OpportunityStatus.Open, DefaultStage, estCloseDate, MakeItPrivate);
                             }
                         }
-                        catch (Exception CreateOppWithStatusErrWTF)
+                        catch (Exception)
                         {
                             // The steps in this block run only when both earlier create attempts
                             // threw. That is the only path that sets the user fields by type.
@@ -563,13 +563,13 @@ namespace ACTFMFunctions
                                 // Guid array is used instead.
                                 ACTCreateOpportunity.UpdateContacts(new[] { Contact.ID }, null);
                             }
-                            catch (Exception UpdateContactsWith1ContactErr)
+                            catch (Exception)
                             {
                                 try
                                 {
                                     ACTCreateOpportunity.UpdateContacts(new[] { Contact.ID }, new Guid[] { });
                                 }
-                                catch (Exception UpdateContactsWith2ContactsErr)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -580,7 +580,7 @@ namespace ACTFMFunctions
                                 // retry. That retry throws too, and the exception is swallowed.
                                 ACTCreateOpportunity.UpdateCompanies(Companies.Select(x => x.ID).ToArray(), null);
                             }
-                            catch (Exception UpdateCompaniesErr)
+                            catch (Exception)
                             {
                                 try
                                 {
@@ -590,7 +590,7 @@ namespace ACTFMFunctions
 
                                     ACTCreateOpportunity.UpdateCompanies(TheseGuids.ToArray(), new Guid[] { });
                                 }
-                                catch (Exception NOWAIT)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -599,7 +599,7 @@ namespace ACTFMFunctions
                             {
                                 ACTCreateOpportunity.UpdateGroups(Groups.Select(x => x.ID).ToArray(), null);
                             }
-                            catch (Exception UpdateGroupsErr)
+                            catch (Exception)
                             {
                                 try
                                 {
@@ -609,7 +609,7 @@ namespace ACTFMFunctions
 
                                     ACTCreateOpportunity.UpdateGroups(TheseGuids.ToArray(), new Guid[] { });
                                 }
-                                catch (Exception NOWAIT2)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -626,13 +626,13 @@ namespace ACTFMFunctions
                                     // through SetData by field name.
                                     ACTCreateOpportunity.Reason = Reason;
                                 }
-                                catch (Exception ReasonErr)
+                                catch (Exception)
                                 {
                                     try
                                     {
                                         SetData(ACTCreateOpportunity, "Reason", Reason, false, false, false);
                                     }
-                                    catch (Exception Ex)
+                                    catch (Exception)
                                     {
                                     }
                                 }
@@ -641,13 +641,13 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.Competitor = Competitor;
                                 }
-                                catch (Exception CompetitorErr)
+                                catch (Exception)
                                 {
                                     try
                                     {
                                         SetData(ACTCreateOpportunity, "Competitor", Competitor, false, false, false);
                                     }
-                                    catch (Exception Ex)
+                                    catch (Exception)
                                     {
                                     }
                                 }
@@ -656,13 +656,13 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.Source = ReferredBy;
                                 }
-                                catch (Exception ReferredByErr)
+                                catch (Exception)
                                 {
                                     try
                                     {
                                         SetData(ACTCreateOpportunity, "Referred By", ReferredBy, false, false, false);
                                     }
-                                    catch (Exception Ex)
+                                    catch (Exception)
                                     {
                                     }
                                 }
@@ -673,7 +673,7 @@ namespace ACTFMFunctions
                                     // failure leaves that user field unset on this path.
                                     ACTCreateOpportunity.User1 = GetDataAsTypeForField(ACT_UDF1, User1);
                                 }
-                                catch (Exception User1Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -681,7 +681,7 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.User2 = GetDataAsTypeForField(ACT_UDF2, User2);
                                 }
-                                catch (Exception User2Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -689,7 +689,7 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.User3 = GetDataAsTypeForField(ACT_UDF3, User3);
                                 }
-                                catch (Exception User3Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -697,7 +697,7 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.User4 = GetDataAsTypeForField(ACT_UDF4, User4);
                                 }
-                                catch (Exception User4Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -705,7 +705,7 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.User5 = GetDataAsTypeForField(ACT_UDF5, User5);
                                 }
-                                catch (Exception User5Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -713,7 +713,7 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.User6 = GetDataAsTypeForField(ACT_UDF6, User6);
                                 }
-                                catch (Exception User6Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -721,7 +721,7 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.User7 = GetDataAsTypeForField(ACT_UDF7, User7);
                                 }
-                                catch (Exception User7Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -729,7 +729,7 @@ namespace ACTFMFunctions
                                 {
                                     ACTCreateOpportunity.User8 = GetDataAsTypeForField(ACT_UDF8, User8);
                                 }
-                                catch (Exception User8Err)
+                                catch (Exception)
                                 {
                                 }
 
@@ -739,7 +739,7 @@ namespace ACTFMFunctions
                                     // path. The final Update near the end runs again either way.
                                     ACTCreateOpportunity.Update();
                                 }
-                                catch (Exception UpdateErr)
+                                catch (Exception)
                                 {
                                 }
                             }
@@ -762,7 +762,7 @@ namespace ACTFMFunctions
                         // A null opportunity throws here, and NumberOfProducts stays 0.
                         NumberOfProducts = Conversions.ToInteger(ACTCreateOpportunity.GetProducts(null).Count);
                     }
-                    catch (Exception ErrorGettingProductCount)
+                    catch (Exception)
                     {
                     }
 
@@ -775,7 +775,7 @@ namespace ACTFMFunctions
                             NumberOfProducts = Conversions.ToInteger(ACTCreateOpportunity.GetProducts(null).Count);
                         }
                     }
-                    catch (Exception ErrorGettingProductCount2)
+                    catch (Exception)
                     {
                     }
 
@@ -803,7 +803,7 @@ namespace ACTFMFunctions
                                             OppProductName = ProductNames[i];
                                         }
                                     }
-                                    catch (Exception ErrorSettingOppProductName)
+                                    catch (Exception)
                                     {
                                         OppProductName = "Product " + i.ToString();
                                     }
@@ -814,7 +814,7 @@ namespace ACTFMFunctions
                                     {
                                         OppProductItemNumber = ProductIDs[i];
                                     }
-                                    catch (Exception ErrorSettingOppProductItemNumber)
+                                    catch (Exception)
                                     {
                                         OppProductItemNumber = "";
                                     }
@@ -827,7 +827,7 @@ namespace ACTFMFunctions
                                         // index, becomes 0 rather than skipping the product.
                                         OppProductCost = Conversions.ToDecimal(ProductCost[i]);
                                     }
-                                    catch (Exception ErrorSettingOppProductCost)
+                                    catch (Exception)
                                     {
                                         OppProductCost = 0m;
                                     }
@@ -838,7 +838,7 @@ namespace ACTFMFunctions
                                     {
                                         OppProductPrice = Conversions.ToDecimal(ProductPrice[i]);
                                     }
-                                    catch (Exception ErrorSettingOppProductPrice)
+                                    catch (Exception)
                                     {
                                         OppProductPrice = 0m;
                                     }
@@ -849,7 +849,7 @@ namespace ACTFMFunctions
                                     {
                                         OppProductQuantity = Conversions.ToDecimal(ProductQuantity[i]);
                                     }
-                                    catch (Exception ErrorSettingOppProductQuantity)
+                                    catch (Exception)
                                     {
                                         OppProductQuantity = 0m;
                                     }
@@ -860,7 +860,7 @@ namespace ACTFMFunctions
                                     {
                                         OppProductDiscount = Conversions.ToDecimal(ProductDiscount[i]);
                                     }
-                                    catch (Exception ErrorSettingOppProductDiscount)
+                                    catch (Exception)
                                     {
                                         OppProductDiscount = 0m;
                                     }
@@ -941,7 +941,7 @@ namespace ACTFMFunctions
                                                 // saved without it.
                                                 d.SetOpportunities(ACTFM.Opportunities.GetOpportunityAsOpportunityList(ACTCreateOpportunity));
                                             }
-                                            catch (Exception ErrorSettingOpportunityid)
+                                            catch (Exception)
                                             {
                                             }
 
@@ -950,7 +950,7 @@ namespace ACTFMFunctions
                                                 d.Update();
                                                 blnProductCompleted = true;
                                             }
-                                            catch (Exception UpdateErrOUC)
+                                            catch (Exception)
                                             {
                                             }
                                         }
@@ -963,14 +963,14 @@ namespace ACTFMFunctions
                                         }
                                     }
                                 }
-                                catch (Exception ErrAddingOppProd)
+                                catch (Exception)
                                 {
                                 }
                             }
                         }
                     }
                 }
-                catch (Exception OppProductsErr)
+                catch (Exception)
                 {
                 }
 
@@ -992,7 +992,7 @@ namespace ACTFMFunctions
                         // field name.
                         ACTCreateOpportunity.OpportunityFields["COMPETITOR", FieldNameType.Name] = Competitor;
                     }
-                    catch (Exception ErrorSettingCompetitorField)
+                    catch (Exception)
                     {
                     }
 
@@ -1000,7 +1000,7 @@ namespace ACTFMFunctions
                     {
                         ACTCreateOpportunity.OpportunityFields["REASON", FieldNameType.Name] = Reason;
                     }
-                    catch (Exception ErrorSettingReasonField)
+                    catch (Exception)
                     {
                     }
 
@@ -1008,7 +1008,7 @@ namespace ACTFMFunctions
                     {
                         ACTCreateOpportunity.OpportunityFields["REFERRED_BY", FieldNameType.Name] = ReferredBy;
                     }
-                    catch (Exception ErrorSettingReferredByField)
+                    catch (Exception)
                     {
                     }
 
@@ -1019,7 +1019,7 @@ namespace ACTFMFunctions
                             // as the SDK set it.
                             ACTCreateOpportunity.SetRecordManager(actRecordManager);
                         }
-                        catch (Exception ErrorSettingRecordManager)
+                        catch (Exception)
                         {
                             // RECORDS MANAGER DOES NOT EXIST
                         }
@@ -1039,7 +1039,7 @@ namespace ACTFMFunctions
                             // ProductTotal is left as it was.
                             ACTCreateOpportunity.ProductTotal = (decimal)OppTotal;
                         }
-                        catch (Exception ErrorSettingProductTotal)
+                        catch (Exception)
                         {
                         }
 
@@ -1047,7 +1047,7 @@ namespace ACTFMFunctions
                         {
                             OpenDate.ToString("yyyy-MM-dd h:mm:ss tt");
                         }
-                        catch (Exception ErrorsettingOpenDate)
+                        catch (Exception)
                         {
                             OpenDate = DateAndTime.Now;
                         }
@@ -1055,7 +1055,7 @@ namespace ACTFMFunctions
                         {
                             ACTCreateOpportunity.OpenDate = OpenDate;
                         }
-                        catch (Exception ErrorSettingOpenDate)
+                        catch (Exception)
                         {
                         }
 
@@ -1063,7 +1063,7 @@ namespace ACTFMFunctions
                         {
                             ACTCreateOpportunity.Probability = Probability;
                         }
-                        catch (Exception ErrorSettingProbability)
+                        catch (Exception)
                         {
                         }
 
@@ -1071,7 +1071,7 @@ namespace ACTFMFunctions
                         {
                             ACTCreateOpportunity.OpportunityFields[StandardOpportunityField.Details] = FirstPartOfName + Details;
                         }
-                        catch (Exception ErrorSettingDetails)
+                        catch (Exception)
                         {
                         }
 
@@ -1100,7 +1100,7 @@ namespace ACTFMFunctions
                                 ACTFM.Notes.CreateNote(TempNoteType, FirstPartOfName + Details, DateAndTime.Now, MakeItPrivate, ACTFM.Contacts.GetContactAsContactList(Contact), Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(ACTCreateOpportunity), null, actRecordManager.ID, actRecordManager.ID);
                             }
                         }
-                        catch (Exception ErrorCreatingNote)
+                        catch (Exception)
                         {
                         }
 
@@ -1108,7 +1108,7 @@ namespace ACTFMFunctions
                         {
                             ACTCreateOpportunity.EstimatedCloseDate = estCloseDate;
                         }
-                        catch (Exception ErrorSettingEstCloseDate)
+                        catch (Exception)
                         {
                         }
 
@@ -1116,7 +1116,7 @@ namespace ACTFMFunctions
                         {
                             ACTCreateOpportunity.EstimatedCloseDate = estCloseDate;
                         }
-                        catch (Exception ErrorSettingEstCloseDate)
+                        catch (Exception)
                         {
                         }
 
@@ -1125,7 +1125,7 @@ namespace ACTFMFunctions
                             // A missing actual close date arrives here as DateTime.MaxValue.
                             ACTCreateOpportunity.ActualCloseDate = actCloseDate;
                         }
-                        catch (Exception ErrorSettingActCloseDate)
+                        catch (Exception)
                         {
                         }
 
@@ -1137,7 +1137,7 @@ namespace ACTFMFunctions
                             // throws, and the link is skipped.
                             ACTCreateOpportunity.UpdateContacts(TheseGuids.ToArray(), new Guid[] { });
                         }
-                        catch (Exception ErrorUpdatingContacts)
+                        catch (Exception)
                         {
                         }
 
@@ -1152,7 +1152,7 @@ namespace ACTFMFunctions
                                 ACTCreateOpportunity.UpdateCompanies(TheseGuids.ToArray(), new Guid[] { });
                             }
                         }
-                        catch (Exception ErrorUpdatingProductCompany)
+                        catch (Exception)
                         {
                         }
 
@@ -1166,7 +1166,7 @@ namespace ACTFMFunctions
                                 ACTCreateOpportunity.UpdateGroups(TheseGuids.ToArray(), new Guid[] { });
                             }
                         }
-                        catch (Exception ErrorUpdatingOpportunityGroups)
+                        catch (Exception)
                         {
                         }
 
@@ -1177,7 +1177,7 @@ namespace ACTFMFunctions
                             // rather than a record that was not saved.
                             ACTCreateOpportunity.Update();
                         }
-                        catch (Exception ErrorUpdatingProductCompany)
+                        catch (Exception)
                         {
                             throw;
                         }
@@ -1186,7 +1186,7 @@ namespace ACTFMFunctions
 
                 return ACTCreateOpportunity;
             }
-            catch (Exception csoiOuterNotWorkingUperErr)
+            catch (Exception)
             {
             }
 

@@ -102,7 +102,7 @@ namespace ACTFMFunctions {
                         estCloseDate = Microsoft.VisualBasic.DateAndTime.Now.Date.AddDays(30D);
                     }
                 }
-                catch (System.Exception eeeee) {
+                catch (System.Exception) {
                     estCloseDate = Microsoft.VisualBasic.DateAndTime.Now.Date.AddDays(30D);
                 }
                 try {
@@ -113,7 +113,7 @@ namespace ACTFMFunctions {
                         actCloseDate = new System.DateTime(0L);
                     }
                 }
-                catch (System.Exception eeeee) {
+                catch (System.Exception) {
                     actCloseDate = new DateTime(0L);
                 }
                 try {
@@ -123,19 +123,19 @@ namespace ACTFMFunctions {
                         OpenDate = Microsoft.VisualBasic.DateAndTime.Now.Date;
                     }
                 }
-                catch (System.Exception ee) {
+                catch (System.Exception) {
                     OpenDate = Microsoft.VisualBasic.DateAndTime.Now.Date;
                 }
                 try {
                     string tmpString15 = MakeItPrivate.ToString();
                 }
-                catch (System.Exception ee) {
+                catch (System.Exception) {
                     MakeItPrivate = false;
                 }
                 try {
                     string xx = Name.ToString();
                 }
-                catch (System.Exception ee) {
+                catch (System.Exception) {
                     Name = "New Opportunity";
                 }
                 // A null status is read as "Open". Matching below uses Parser.IsInStr, and the
@@ -161,7 +161,7 @@ namespace ACTFMFunctions {
                         status_1 = Act.Framework.Opportunities.OpportunityStatus.Open;
                     }
                 }
-                catch (System.Exception ee) {
+                catch (System.Exception) {
                     status_1 = Act.Framework.Opportunities.OpportunityStatus.Open;
                 }
                 Act.Framework.Users.User RManager = default(Act.Framework.Users.User);
@@ -174,7 +174,7 @@ namespace ACTFMFunctions {
                         RManager = ACTFM.CurrentUser;
                     }
                 }
-                catch (System.Exception eeeee) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 // Any failed lookup falls back to the first stage of the first active process.
@@ -251,7 +251,7 @@ namespace ACTFMFunctions {
                             Name = Strings.Mid(Name, 1, 65);
                         }
                     }
-                    catch (System.Exception e11) {
+                    catch (System.Exception) {
                         string str_r = Parser.strrev(Strings.Mid(Name, 1, 65));
                         // The word-boundary fallback counts back from the end of the first 65
                         // characters. With the last space at position 60 of those 65, the reversed
@@ -268,7 +268,7 @@ namespace ACTFMFunctions {
                         Name = Strings.Mid(Name, 1, (Strings.Len(Name) - 1));
                     }
                 }
-                catch (System.Exception e12) {
+                catch (System.Exception) {
                     // Empty Catch
                 }
                 if ((User1 != null)) {
@@ -282,7 +282,7 @@ namespace ACTFMFunctions {
                             User1 = Strings.Mid(User1, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -294,7 +294,7 @@ namespace ACTFMFunctions {
                             User2 = Strings.Mid(User2, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -306,7 +306,7 @@ namespace ACTFMFunctions {
                             User3 = Strings.Mid(User3, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -318,7 +318,7 @@ namespace ACTFMFunctions {
                             User4 = Strings.Mid(User4, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -330,7 +330,7 @@ namespace ACTFMFunctions {
                             User5 = Strings.Mid(User5, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -342,7 +342,7 @@ namespace ACTFMFunctions {
                             User6 = Strings.Mid(User6, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -354,7 +354,7 @@ namespace ACTFMFunctions {
                             User7 = Strings.Mid(User7, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -366,7 +366,7 @@ namespace ACTFMFunctions {
                             User8 = Strings.Mid(User8, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -378,7 +378,7 @@ namespace ACTFMFunctions {
                             ReferredBy = Strings.Mid(ReferredBy, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -390,7 +390,7 @@ namespace ACTFMFunctions {
                             Reason = Strings.Mid(Reason, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -402,7 +402,7 @@ namespace ACTFMFunctions {
                             Competitor = Strings.Mid(Competitor, 1, max);
                         }
                     }
-                    catch (System.Exception eeeee) {
+                    catch (System.Exception) {
                         // Empty Catch
                     }
                 }
@@ -432,12 +432,12 @@ namespace ACTFMFunctions {
                                 oppProducts[i].Quantity = Parser.GetDecimal(ProductQuantity[i]);
                                 oppProducts[i].Discount = Parser.GetDecimal(ProductDiscount[i]);
                             }
-                            catch (System.Exception ee) {
+                            catch (System.Exception) {
                             }
                             i = (i + 1);
                         }
                     }
-                    catch (System.Exception e13) {
+                    catch (System.Exception) {
                         //do nothing
                     }
                     try {
@@ -458,7 +458,7 @@ namespace ACTFMFunctions {
                             opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
                         }
                     }
-                    catch (System.Exception eee) {
+                    catch (System.Exception) {
                         try {
                             if (estCloseDate.Year > 1970) {
                                 if (actCloseDate.Year > 1970) {
@@ -475,7 +475,7 @@ namespace ACTFMFunctions {
                                 opp = ACTFM.Opportunities.CreateOpportunity(Name, Act.Framework.Opportunities.OpportunityStatus.Open, stage, estCloseDate, MakeItPrivate);
                             }
                         }
-                        catch (System.Exception ex) {
+                        catch (System.Exception) {
                             // This last attempt also uses the status mapped from the Status text.
                             // The typed user fields that follow are written only on this path.
                             opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
@@ -487,47 +487,47 @@ namespace ACTFMFunctions {
                                 // empty without stopping the rest.
                                 opp.User1 = GetDataAsTypeForField(dblField1, User1);
                             }
-                            catch (System.Exception e35) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.User2 = GetDataAsTypeForField(dblField2, User2);
                             }
-                            catch (System.Exception e36) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.User3 = GetDataAsTypeForField(dblField3, User3);
                             }
-                            catch (System.Exception e37) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.User4 = GetDataAsTypeForField(dblField4, User4);
                             }
-                            catch (System.Exception e38) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.User5 = GetDataAsTypeForField(dblField5, User5);
                             }
-                            catch (System.Exception e39) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.User6 = GetDataAsTypeForField(dblField6, User6);
                             }
-                            catch (System.Exception e40) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.User7 = GetDataAsTypeForField(dblField7, User7);
                             }
-                            catch (System.Exception e41) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.User8 = GetDataAsTypeForField(dblField8, User8);
                             }
-                            catch (System.Exception e42) {
+                            catch (System.Exception) {
                             }
                             try {
                                 opp.Update();
                             }
-                            catch (System.Exception ex2) {
+                            catch (System.Exception) {
                             }
                         }
                     }
@@ -546,7 +546,7 @@ namespace ACTFMFunctions {
                         // products are added as though none exist.
                         oppCnt = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
                     }
-                    catch (System.Exception eex) {
+                    catch (System.Exception) {
                         //do nothing
                     }
                     try {
@@ -554,7 +554,7 @@ namespace ACTFMFunctions {
                             oppCnt = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
                         }
                     }
-                    catch (System.Exception ex4) {
+                    catch (System.Exception) {
                         //Do nothing
                     }
                     // Products are added only when the record has none yet, which avoids duplicate
@@ -579,13 +579,13 @@ namespace ACTFMFunctions {
                                         ProdDesc = ProductNames[i];
                                     }
                                 }
-                                catch (System.Exception e6) {
+                                catch (System.Exception) {
                                     ProdDesc = ("Product " + Strings.Trim(Conversion.Str(i)));
                                 }
                                 try {
                                     ProdID = ProductIDs[i];
                                 }
-                                catch (System.Exception e50) {
+                                catch (System.Exception) {
                                     ProdID = "";
                                 }
                                 try {
@@ -593,25 +593,25 @@ namespace ACTFMFunctions {
                                     // price, quantity and discount, one field at a time.
                                     ProdCost = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(ProductCost[i]);
                                 }
-                                catch (System.Exception e51) {
+                                catch (System.Exception) {
                                     ProdCost = 0M;
                                 }
                                 try {
                                     ProdPrice = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(ProductPrice[i]);
                                 }
-                                catch (System.Exception e52) {
+                                catch (System.Exception) {
                                     ProdPrice = 0M;
                                 }
                                 try {
                                     ProdQty = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(ProductQuantity[i]);
                                 }
-                                catch (System.Exception e53) {
+                                catch (System.Exception) {
                                     ProdQty = 0M;
                                 }
                                 try {
                                     ProdDisc = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(ProductDiscount[i]);
                                 }
-                                catch (System.Exception e54) {
+                                catch (System.Exception) {
                                     ProdDisc = 0M;
                                 }
                                 bool serFound = false;
@@ -679,13 +679,13 @@ namespace ACTFMFunctions {
                                             // marks the product as added.
                                             temp.SetOpportunities(ACTFM.Opportunities.GetOpportunityAsOpportunityList(opp));
                                         }
-                                        catch (System.Exception ep) {
+                                        catch (System.Exception) {
                                         }
                                         try {
                                             temp.Update();
                                             serFound = true;
                                         }
-                                        catch (System.Exception ex8) {
+                                        catch (System.Exception) {
                                         }
                                     }
                                     catch (System.Exception ep) {
@@ -695,14 +695,14 @@ namespace ACTFMFunctions {
                                     }
                                 }
                             }
-                            catch (System.Exception q) {
+                            catch (System.Exception) {
                                 //Do Nothing
                             }
                             i = (i + 1);
                         }
                     }
                 }
-                catch (System.Exception ex9) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
@@ -710,7 +710,7 @@ namespace ACTFMFunctions {
                     // front of it.
                     opp.OpportunityFields[Act.Framework.Opportunities.StandardOpportunityField.Details] = descInfo + Details;
                 }
-                catch (System.Exception ex9) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
@@ -736,13 +736,13 @@ namespace ACTFMFunctions {
                         ACTFM.Notes.CreateNote(noteType, (descInfo + Details), Microsoft.VisualBasic.DateAndTime.Now, MakeItPrivate, Contacts, Groups, Companies, ACTFM.Opportunities.GetOpportunityAsOpportunityList(opp), null, RManager.ID, RManager.ID);
                     }
                 }
-                catch (System.Exception ex9) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
                     opp.Probability = Probability;
                 }
-                catch (System.Exception ex9) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
@@ -757,7 +757,7 @@ namespace ACTFMFunctions {
                     opp.User7 = User7;
                     opp.User8 = User8;
                 }
-                catch (System.Exception ex9) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
@@ -765,32 +765,32 @@ namespace ACTFMFunctions {
                     // set through SetData by field name.
                     opp.Reason = Reason;
                 }
-                catch (System.Exception e29) {
+                catch (System.Exception) {
                     try {
                         SetData(opp, "Reason", Reason, false, false, false);
                     }
-                    catch (System.Exception e30) {
+                    catch (System.Exception) {
                     }
                 }
                 try {
                     opp.Competitor = Competitor;
                 }
-                catch (System.Exception e31) {
+                catch (System.Exception) {
                     try {
                         SetData(opp, "Competitor", Competitor, false, false, false);
                     }
-                    catch (System.Exception e32) {
+                    catch (System.Exception) {
                     }
                 }
                 try {
                     // Referred By is stored in the Source property.
                     opp.Source = ReferredBy;
                 }
-                catch (System.Exception e33) {
+                catch (System.Exception) {
                     try {
                         SetData(opp, "Referred By", ReferredBy, false, false, false);
                     }
-                    catch (System.Exception e34) {
+                    catch (System.Exception) {
                     }
                 }
                 try {
@@ -800,7 +800,7 @@ namespace ACTFMFunctions {
                     // below.
                     opp.UpdateContacts(Contacts.Select(x => x.ID).ToArray(), null);
                 }
-                catch (System.Exception e18) {
+                catch (System.Exception) {
                     try {
                         List<Guid> forConts = new List<Guid>();
                         int stopExpr19 = (Contacts.Count - 1);
@@ -812,13 +812,13 @@ namespace ACTFMFunctions {
                         opp.UpdateContacts(forConts.ToArray(), new Guid[] {
                                             });
                     }
-                    catch (System.Exception e20) {
+                    catch (System.Exception) {
                     }
                 }
                 try {
                     opp.UpdateCompanies(Companies.Select(x => x.ID).ToArray(), null);
                 }
-                catch (System.Exception e21) {
+                catch (System.Exception) {
                     try {
                         List<Guid> forCompanies = new List<Guid>();
                         int stopExpr22 = (Companies.Count - 1);
@@ -830,13 +830,13 @@ namespace ACTFMFunctions {
                         opp.UpdateCompanies(forCompanies.ToArray(), new Guid[] {
                                             });
                     }
-                    catch (System.Exception e23) {
+                    catch (System.Exception) {
                     }
                 }
                 try {
                     opp.UpdateGroups(Groups.Select(x => x.ID).ToArray(), null);
                 }
-                catch (System.Exception e24) {
+                catch (System.Exception) {
                     try {
                         List<Guid> forGroups = new List<Guid>();
                         int stopExpr25 = (Groups.Count - 1);
@@ -848,13 +848,13 @@ namespace ACTFMFunctions {
                         opp.UpdateGroups(forGroups.ToArray(), new Guid[] {
                                             });
                     }
-                    catch (System.Exception e26) {
+                    catch (System.Exception) {
                     }
                 }
                 try {
                     opp.SetRecordManager(RManager);
                 }
-                catch (System.Exception eeeee) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
@@ -862,7 +862,7 @@ namespace ACTFMFunctions {
                     // before it is written.
                     string str1 = OppTotal.ToString("#,###");
                 }
-                catch (System.Exception eeeee) {
+                catch (System.Exception) {
                     OppTotal = 0;
                 }
                 try {
@@ -870,31 +870,31 @@ namespace ACTFMFunctions {
                     // the value left on the record at the final Update.
                     opp.ProductTotal = Convert.ToDecimal(OppTotal);
                 }
-                catch (System.Exception ex10) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
                     string tmpString28 = OpenDate.ToString("yyyy-MM-dd h:mm:ss tt");
                 }
-                catch (System.Exception eeeee) {
+                catch (System.Exception) {
                     OpenDate = DateTime.Now;
                 }
                 try {
                     opp.OpenDate = OpenDate;
                 }
-                catch (System.Exception ex11) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
                     opp.EstimatedCloseDate = estCloseDate;
                 }
-                catch (System.Exception ex12) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
                     opp.EstimatedCloseDate = estCloseDate;
                 }
-                catch (System.Exception ex13) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
@@ -902,7 +902,7 @@ namespace ACTFMFunctions {
                     // as set above.
                     opp.ActualCloseDate = actCloseDate;
                 }
-                catch (System.Exception ex14) {
+                catch (System.Exception) {
                     //Do Nothing
                 }
                 try {
@@ -911,12 +911,12 @@ namespace ACTFMFunctions {
                     // returned rather than a record that was not saved.
                     opp.Update();
                 }
-                catch (System.Exception ex15) {
+                catch (System.Exception) {
                     throw;
                 }
                 return opp;
             }
-            catch (System.Exception ee) {
+            catch (System.Exception) {
                 //Do Nothing
             }
             // null is returned only when something throws outside the inner catches, for example
