@@ -143,26 +143,26 @@ namespace ACTFMFunctions {
                 if ((object.ReferenceEquals(Status, null) == true)) {
                     Status = "Open";
                 }
-                Act.Framework.Opportunities.OpportunityStatus status_1;
+                Act.Framework.Opportunities.OpportunityStatus oppStatus;
                 try {
                     if (Parser.IsInStr(Status, "open")) {
-                        status_1 = Act.Framework.Opportunities.OpportunityStatus.Open;
+                        oppStatus = Act.Framework.Opportunities.OpportunityStatus.Open;
                     }
                     else if (Parser.IsInStr(Status, "won")) {
-                        status_1 = Act.Framework.Opportunities.OpportunityStatus.Won;
+                        oppStatus = Act.Framework.Opportunities.OpportunityStatus.Won;
                     }
                     else if ((Parser.IsInStr(Status, "lost") | Parser.IsInStr(Status, "closed"))) {
-                        status_1 = Act.Framework.Opportunities.OpportunityStatus.Lost;
+                        oppStatus = Act.Framework.Opportunities.OpportunityStatus.Lost;
                     }
                     else if (Parser.IsInStr(Status, "activ")) {
-                        status_1 = Act.Framework.Opportunities.OpportunityStatus.Inactive;
+                        oppStatus = Act.Framework.Opportunities.OpportunityStatus.Inactive;
                     }
                     else {
-                        status_1 = Act.Framework.Opportunities.OpportunityStatus.Open;
+                        oppStatus = Act.Framework.Opportunities.OpportunityStatus.Open;
                     }
                 }
                 catch (System.Exception) {
-                    status_1 = Act.Framework.Opportunities.OpportunityStatus.Open;
+                    oppStatus = Act.Framework.Opportunities.OpportunityStatus.Open;
                 }
                 Act.Framework.Users.User RManager = default(Act.Framework.Users.User);
                 try {
@@ -252,12 +252,12 @@ namespace ACTFMFunctions {
                         }
                     }
                     catch (System.Exception) {
-                        string str_r = Parser.strrev(Strings.Mid(Name, 1, 65));
+                        string reversedName = Parser.strrev(Strings.Mid(Name, 1, 65));
                         // The word-boundary fallback counts back from the end of the first 65
                         // characters. With the last space at position 60 of those 65, the reversed
                         // string finds it at position 6, so Name keeps 65 - 6 = 59 characters and
                         // drops the space and the partial word after it.
-                        Name = Strings.Mid(Name, 1, (65 - Strings.InStr(str_r, " ", CompareMethod.Binary)));
+                        Name = Strings.Mid(Name, 1, (65 - Strings.InStr(reversedName, " ", CompareMethod.Binary)));
                     }
                 }
                 try {
@@ -407,14 +407,14 @@ namespace ACTFMFunctions {
                     }
                 }
                 try {
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField1 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 1", "Opportunity", false, false);
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField2 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 2", "Opportunity", false, false);
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField3 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 3", "Opportunity", false, false);
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField4 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 4", "Opportunity", false, false);
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField5 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 5", "Opportunity", false, false);
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField6 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 6", "Opportunity", false, false);
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField7 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 7", "Opportunity", false, false);
-                    Act.Framework.ComponentModel.DBFieldDescriptor dblField8 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 8", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField1 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 1", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField2 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 2", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField3 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 3", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField4 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 4", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField5 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 5", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField6 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 6", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField7 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 7", "Opportunity", false, false);
+                    Act.Framework.ComponentModel.DBFieldDescriptor dbField8 = this.ACTGetDBFieldObject("OPPORTUNITY FIELD 8", "Opportunity", false, false);
                     Act.Framework.Opportunities.OpportunityProduct[] oppProducts = null;
                     try {
                         // A null ProductNames makes this allocation throw, and the catch just
@@ -443,19 +443,19 @@ namespace ACTFMFunctions {
                     try {
                         if (estCloseDate.Year > 1970) {
                             if (actCloseDate.Year > 1970) {
-                                // All four branches make the same call with the mapped status_1.
+                                // All four branches make the same call with the mapped oppStatus.
                                 // The retry below passes status Open.
-                                opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
+                                opp = ACTFM.Opportunities.CreateOpportunity(Name, oppStatus, stage, estCloseDate, MakeItPrivate);
                             }
                             else {
-                                opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
+                                opp = ACTFM.Opportunities.CreateOpportunity(Name, oppStatus, stage, estCloseDate, MakeItPrivate);
                             }
                         }
                         else if (actCloseDate.Year > 1970) {
-                            opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
+                            opp = ACTFM.Opportunities.CreateOpportunity(Name, oppStatus, stage, estCloseDate, MakeItPrivate);
                         }
                         else {
-                            opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
+                            opp = ACTFM.Opportunities.CreateOpportunity(Name, oppStatus, stage, estCloseDate, MakeItPrivate);
                         }
                     }
                     catch (System.Exception) {
@@ -478,49 +478,49 @@ namespace ACTFMFunctions {
                         catch (System.Exception) {
                             // This last attempt also uses the status mapped from the Status text.
                             // The typed user fields that follow are written only on this path.
-                            opp = ACTFM.Opportunities.CreateOpportunity(Name, status_1, stage, estCloseDate, MakeItPrivate);
+                            opp = ACTFM.Opportunities.CreateOpportunity(Name, oppStatus, stage, estCloseDate, MakeItPrivate);
                             opp.OpenDate = OpenDate;
                             opp.ProductTotal = Microsoft.VisualBasic.CompilerServices.Conversions.ToDecimal(OppTotal);
                             try {
                                 // The raw text is converted to the type of the underlying database
                                 // field before assignment. A conversion failure leaves the field
                                 // empty without stopping the rest.
-                                opp.User1 = GetDataAsTypeForField(dblField1, User1);
+                                opp.User1 = GetDataAsTypeForField(dbField1, User1);
                             }
                             catch (System.Exception) {
                             }
                             try {
-                                opp.User2 = GetDataAsTypeForField(dblField2, User2);
+                                opp.User2 = GetDataAsTypeForField(dbField2, User2);
                             }
                             catch (System.Exception) {
                             }
                             try {
-                                opp.User3 = GetDataAsTypeForField(dblField3, User3);
+                                opp.User3 = GetDataAsTypeForField(dbField3, User3);
                             }
                             catch (System.Exception) {
                             }
                             try {
-                                opp.User4 = GetDataAsTypeForField(dblField4, User4);
+                                opp.User4 = GetDataAsTypeForField(dbField4, User4);
                             }
                             catch (System.Exception) {
                             }
                             try {
-                                opp.User5 = GetDataAsTypeForField(dblField5, User5);
+                                opp.User5 = GetDataAsTypeForField(dbField5, User5);
                             }
                             catch (System.Exception) {
                             }
                             try {
-                                opp.User6 = GetDataAsTypeForField(dblField6, User6);
+                                opp.User6 = GetDataAsTypeForField(dbField6, User6);
                             }
                             catch (System.Exception) {
                             }
                             try {
-                                opp.User7 = GetDataAsTypeForField(dblField7, User7);
+                                opp.User7 = GetDataAsTypeForField(dbField7, User7);
                             }
                             catch (System.Exception) {
                             }
                             try {
-                                opp.User8 = GetDataAsTypeForField(dblField8, User8);
+                                opp.User8 = GetDataAsTypeForField(dbField8, User8);
                             }
                             catch (System.Exception) {
                             }
@@ -540,18 +540,18 @@ namespace ACTFMFunctions {
                     Interaction.MsgBox(((("Error creating opportunity:  " + ex3.Message) + ("\r\n\r\n" + ex3.StackTrace))), Microsoft.VisualBasic.MsgBoxStyle.OkOnly, null);
                 }
                 try {
-                    int oppCnt = 0;
+                    int productCount = 0;
                     try {
-                        // The product count is read twice. If both reads fail, oppCnt stays 0, and
+                        // The product count is read twice. If both reads fail, productCount stays 0, and
                         // products are added as though none exist.
-                        oppCnt = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
+                        productCount = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
                     }
                     catch (System.Exception) {
                         //do nothing
                     }
                     try {
-                        if ((oppCnt == 0)) {
-                            oppCnt = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
+                        if ((productCount == 0)) {
+                            productCount = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
                         }
                     }
                     catch (System.Exception) {
@@ -559,7 +559,7 @@ namespace ACTFMFunctions {
                     }
                     // Products are added only when the record has none yet, which avoids duplicate
                     // lines if they are already present.
-                    if (((oppCnt == 0) 
+                    if (((productCount == 0) 
                                 && (object.ReferenceEquals(ProductNames, null) == false))) {
                         int stopExpr49 = (ProductNames.Length - 1);
                         int i = 0;
@@ -614,7 +614,7 @@ namespace ACTFMFunctions {
                                 catch (System.Exception) {
                                     ProdDisc = 0M;
                                 }
-                                bool serFound = false;
+                                bool productAdded = false;
                                 // Up to three ways of adding a product are tried in order,
                                 // stopping at the first one that succeeds. A failure whose message
                                 // contains "not found" sets an instance flag. That method is then
@@ -633,7 +633,7 @@ namespace ACTFMFunctions {
                                         temp.Discount = ProdDisc;
                                         opp.UpdateProducts(new Act.Framework.Opportunities.OpportunityProduct[] {
                                                                 temp}, null);
-                                        serFound = true;
+                                        productAdded = true;
                                     }
                                     catch (System.Exception ep) {
                                         if (Parser.IsInStr(ep.Message, "not found")) {
@@ -642,7 +642,7 @@ namespace ACTFMFunctions {
                                     }
                                 }
                                 if (((this.boolSkipCustomSubEntityManager == false) 
-                                            && (serFound == false))) {
+                                            && (productAdded == false))) {
                                     try {
                                         System.Collections.Generic.List<Act.Framework.Opportunities.OpportunityProduct> products = new System.Collections.Generic.List<Act.Framework.Opportunities.OpportunityProduct>();
                                         Act.Framework.Opportunities.OpportunityProduct temp = ACTFM.CustomEntities.GetSubEntityManager<Act.Framework.Opportunities.OpportunityProduct>("OpportunityProduct").CreateCustomEntity();
@@ -654,7 +654,7 @@ namespace ACTFMFunctions {
                                         temp.Discount = ProdDisc;
                                         products.Add(temp);
                                         opp.UpdateProducts(products.ToArray(), null);
-                                        serFound = true;
+                                        productAdded = true;
                                     }
                                     catch (System.Exception ep) {
                                         if (Parser.IsInStr(ep.Message, "not found")) {
@@ -663,7 +663,7 @@ namespace ACTFMFunctions {
                                     }
                                 }
                                 if (((this.boolSkipOpportunityProductManager == false) 
-                                            && (serFound == false))) {
+                                            && (productAdded == false))) {
                                     try {
                                         Act.Framework.Opportunities.OpportunityProduct temp = ACTFM.Products.OpportunityProductManager.CreateCustomEntity();
                                         temp.Name = ProdDesc;
@@ -683,7 +683,7 @@ namespace ACTFMFunctions {
                                         }
                                         try {
                                             temp.Update();
-                                            serFound = true;
+                                            productAdded = true;
                                         }
                                         catch (System.Exception) {
                                         }
