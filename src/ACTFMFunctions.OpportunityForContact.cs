@@ -760,7 +760,7 @@ namespace ACTFMFunctions
                     try
                     {
                         // A null opportunity throws here, and NumberOfProducts stays 0.
-                        NumberOfProducts = Conversions.ToInteger(ACTCreateOpportunity.GetProducts(null).Count);
+                        NumberOfProducts = ACTCreateOpportunity.GetProducts(null).Count;
                     }
                     catch (Exception)
                     {
@@ -772,7 +772,7 @@ namespace ACTFMFunctions
                         // give 0, so existing products are never duplicated by this block.
                         if (NumberOfProducts == 0)
                         {
-                            NumberOfProducts = Conversions.ToInteger(ACTCreateOpportunity.GetProducts(null).Count);
+                            NumberOfProducts = ACTCreateOpportunity.GetProducts(null).Count;
                         }
                     }
                     catch (Exception)
@@ -1079,7 +1079,7 @@ namespace ACTFMFunctions
                         {
                             // The note is created only when the carried-over name text plus
                             // Details is non-blank after trimming.
-                            if (Parser.GetString(FirstPartOfName.Trim() + Details.Trim()).Trim().Length > 0)
+                            if ((FirstPartOfName.Trim() + Details.Trim()).Trim().Length > 0)
                             {
                                 NoteType TempNoteType = null;
                                 {

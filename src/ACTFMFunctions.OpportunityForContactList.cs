@@ -544,14 +544,14 @@ namespace ACTFMFunctions {
                     try {
                         // The product count is read twice. If both reads fail, productCount stays 0, and
                         // products are added as though none exist.
-                        productCount = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
+                        productCount = opp.GetProducts(null).Count;
                     }
                     catch (System.Exception) {
                         //do nothing
                     }
                     try {
                         if ((productCount == 0)) {
-                            productCount = Microsoft.VisualBasic.CompilerServices.Conversions.ToInteger(opp.GetProducts(null).Count);
+                            productCount = opp.GetProducts(null).Count;
                         }
                     }
                     catch (System.Exception) {
@@ -716,7 +716,7 @@ namespace ACTFMFunctions {
                 try {
                     // A note is written only when descInfo or Details has visible text.
                     // Whitespace alone is skipped.
-                    if ((0 < Parser.GetString((descInfo.Trim() + Details.Trim())).Trim().Length)) {
+                    if ((0 < (descInfo.Trim() + Details.Trim()).Trim().Length)) {
                         Act.Framework.Notes.NoteType noteType = null;
                         Act.Framework.Notes.NoteType[] noteTypes = ACTFM.Notes.GetNoteTypes();
                         int stopExpr27 = (noteTypes.Length - 1);
