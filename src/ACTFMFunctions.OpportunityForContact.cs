@@ -228,7 +228,6 @@ namespace ACTFMFunctions
                 if (Competitor is null)
                     Competitor = "";
 
-                OpportunityProductInfo[] OppProductInfo = new OpportunityProductInfo[] { };
                 // This holds text cut off a long name. It is prepended to the note body so the
                 // dropped part is kept.
                 string FirstPartOfName = "";
@@ -783,7 +782,6 @@ namespace ACTFMFunctions
                     {
                         if (ProductNames is object && ProductNames.Length > 0)
                         {
-                            var OpportunityProducts = new OpportunityProductInfo[ProductNames.Length];
                             for (int i = 0, loopTo4 = ProductNames.Length - 1; i <= loopTo4; i++)
                             {
                                 try

@@ -94,7 +94,7 @@ namespace ACTFMFunctions {
                 }
                 try {
                     // ToString only probes the value; its result is never used.
-                    string tmpString12 = estCloseDate.ToString("yyyy-MM-dd h:mm:ss tt");
+                    estCloseDate.ToString("yyyy-MM-dd h:mm:ss tt");
                     // Dates before 1970, including default(DateTime), are treated as not supplied.
                     // The estimated close date then becomes today's date plus 30 days, with the
                     // time cleared.
@@ -106,7 +106,7 @@ namespace ACTFMFunctions {
                     estCloseDate = Microsoft.VisualBasic.DateAndTime.Now.Date.AddDays(30D);
                 }
                 try {
-                    string tmpString13 = actCloseDate.ToString("yyyy-MM-dd h:mm:ss tt");
+                    actCloseDate.ToString("yyyy-MM-dd h:mm:ss tt");
                     if ((actCloseDate.Year < 1970)) {
                         // An actual close date before 1970 is reset to DateTime ticks 0, which is
                         // 1 January of year 1. Later checks of Year > 1970 rely on this.
@@ -117,7 +117,7 @@ namespace ACTFMFunctions {
                     actCloseDate = new DateTime(0L);
                 }
                 try {
-                    string tmpString14 = OpenDate.ToString("yyyy-MM-dd h:mm:ss tt");
+                    OpenDate.ToString("yyyy-MM-dd h:mm:ss tt");
                     if ((OpenDate.Year < 1970)) {
                         // An open date before 1970 becomes today's date with no time part.
                         OpenDate = Microsoft.VisualBasic.DateAndTime.Now.Date;
@@ -127,13 +127,13 @@ namespace ACTFMFunctions {
                     OpenDate = Microsoft.VisualBasic.DateAndTime.Now.Date;
                 }
                 try {
-                    string tmpString15 = MakeItPrivate.ToString();
+                    MakeItPrivate.ToString();
                 }
                 catch (System.Exception) {
                     MakeItPrivate = false;
                 }
                 try {
-                    string xx = Name.ToString();
+                    Name.ToString();
                 }
                 catch (System.Exception) {
                     Name = "New Opportunity";
@@ -860,7 +860,7 @@ namespace ACTFMFunctions {
                 try {
                     // The format call only probes OppTotal. Any failure resets the total to 0
                     // before it is written.
-                    string str1 = OppTotal.ToString("#,###");
+                    OppTotal.ToString("#,###");
                 }
                 catch (System.Exception) {
                     OppTotal = 0;
@@ -874,7 +874,7 @@ namespace ACTFMFunctions {
                     //Do Nothing
                 }
                 try {
-                    string tmpString28 = OpenDate.ToString("yyyy-MM-dd h:mm:ss tt");
+                    OpenDate.ToString("yyyy-MM-dd h:mm:ss tt");
                 }
                 catch (System.Exception) {
                     OpenDate = DateTime.Now;
