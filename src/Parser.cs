@@ -113,17 +113,17 @@ public class Parser
     internal static bool IsInStrLoose(string Haystack, string Needle)
     {
         string[] splits = Needle.Split(' ');
-        bool totalout = true;
+        bool allFound = true;
         for (int x = 0; x <= splits.Length - 1; x++)
         {
             if (!Conversions.ToBoolean(Strings.InStr(Parser.GetString(Haystack), splits[x], CompareMethod.Text)))
             {
-                totalout = false;
+                allFound = false;
                 break;
             }
         }
 
-        return totalout;
+        return allFound;
     }
 
     /// <summary>
@@ -242,7 +242,7 @@ public class Parser
                     string inputstr = Conversions.ToString(Input);
                     // GetDouble gives 0 for any text that is not a plain number, such as "Now+2
                     // days". The comparison below relies on that.
-                    decimal numboef = Conversions.ToDecimal(GetDouble(inputstr));
+                    decimal parsedNumber = Conversions.ToDecimal(GetDouble(inputstr));
                     // The match ignores case, so "now+" is accepted too. The prefix is removed
                     // only after upper-casing, and the rest, such as "2 DAYS", goes to
                     // ParseDuration.
@@ -259,7 +259,7 @@ public class Parser
                         // This holds only when the text is a plain number. For example, "123abc"
                         // parses to 0 but yields 123 as digits, so it skips every all-digit layout
                         // below.
-                        if (decimal.Compare(numboef, Conversions.ToDecimal(JustNumbers(inputstr, true))) == 0)
+                        if (decimal.Compare(parsedNumber, Conversions.ToDecimal(JustNumbers(inputstr, true))) == 0)
                         {
                             // Text of 9 to 11 digits is read as seconds since the Unix epoch.
                             // ToLocalTime treats the Unspecified result as UTC and shifts it to
@@ -267,7 +267,7 @@ public class Parser
                             if (Strings.Len(inputstr) > 8 & Strings.Len(inputstr) < 12 & !Parser.IsInStr(inputstr, "/") & !Parser.IsInStr(inputstr, "-") & !Parser.IsInStr(inputstr, ":"))
                             {
                                 DateTime tempdate = Conversions.ToDate("1970-01-01 00:00:00");
-                                tempdate = tempdate.AddSeconds(Conversions.ToDouble(numboef));
+                                tempdate = tempdate.AddSeconds(Conversions.ToDouble(parsedNumber));
                                 return tempdate.ToLocalTime();
                             }
 
@@ -276,7 +276,7 @@ public class Parser
                             if (Strings.Len(inputstr) == 13 && !Parser.IsInStr(inputstr, "-") && !Parser.IsInStr(inputstr, ":"))
                             {
                                 DateTime tempdate = Conversions.ToDate("1970-01-01 00:00:00");
-                                tempdate = tempdate.AddMilliseconds(Conversions.ToDouble(numboef));
+                                tempdate = tempdate.AddMilliseconds(Conversions.ToDouble(parsedNumber));
                                 return tempdate.ToLocalTime();
                             }
 
@@ -285,33 +285,33 @@ public class Parser
                             // day are 12 or less, the month-first reading is taken.
                             if (Strings.Len(inputstr) == 8)
                             {
-                                int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
-                                int yint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
-                                int zint = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
+                                int year = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
+                                int month = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
+                                int day = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
                                 // The year must be 1901 to 2099, the month 1 to 12 and the day 1
                                 // to 31. A day too large for its month makes ToDate throw, and the
                                 // catch below moves on to the next test.
-                                if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                                if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    DateTime tempdate = Conversions.ToDate(xint + "-" + yint + "-" + zint);
+                                    DateTime tempdate = Conversions.ToDate(year + "-" + month + "-" + day);
                                     return tempdate;
                                 }
 
-                                xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                                yint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                                zint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                                if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                                year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                                month = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                                day = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                                if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    DateTime tempdate = Conversions.ToDate(xint + "-" + yint + "-" + zint);
+                                    DateTime tempdate = Conversions.ToDate(year + "-" + month + "-" + day);
                                     return tempdate;
                                 }
 
-                                xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                                yint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                                zint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                                if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                                year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                                month = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                                day = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                                if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    DateTime tempdate = Conversions.ToDate(xint + "-" + yint + "-" + zint);
+                                    DateTime tempdate = Conversions.ToDate(year + "-" + month + "-" + day);
                                     return tempdate;
                                 }
                             }
@@ -319,28 +319,28 @@ public class Parser
                             // Twelve digits use the same three orders, followed by HHmm.
                             if (Strings.Len(inputstr) == 12)
                             {
-                                int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
-                                int yint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
-                                int zint = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
-                                if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                                int year = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
+                                int month = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
+                                int day = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
+                                if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
+                                    return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
                                 }
 
-                                xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                                yint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                                zint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                                if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                                year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                                month = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                                day = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                                if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
+                                    return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
                                 }
 
-                                xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                                yint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                                zint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                                if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                                year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                                month = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                                day = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                                if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
+                                    return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
                                 }
                             }
                         }
@@ -364,25 +364,25 @@ public class Parser
                         {
                             if (inputstr.Length == 24)
                             {
-                                int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
-                                int yint = Conversions.ToInteger(Strings.Mid(inputstr, 6, 2));
-                                int zint = Conversions.ToInteger(Strings.Mid(inputstr, 9, 2));
-                                int aint = Conversions.ToInteger(Strings.Mid(inputstr, 12, 2));
-                                int bint = Conversions.ToInteger(Strings.Mid(inputstr, 15, 2));
-                                int cint = Conversions.ToInteger(Strings.Mid(inputstr, 18, 2));
-                                int dint = Conversions.ToInteger(Strings.Mid(inputstr, 21, 3));
-                                return Conversions.ToDate(xint.ToString("0000") + "-" + yint.ToString("00") + "-" + zint.ToString("00") + " " + aint.ToString("00") + ":" + bint.ToString("00") + ":" + cint.ToString("00") + "." + dint.ToString("000")).ToLocalTime();
+                                int year = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
+                                int month = Conversions.ToInteger(Strings.Mid(inputstr, 6, 2));
+                                int day = Conversions.ToInteger(Strings.Mid(inputstr, 9, 2));
+                                int hour = Conversions.ToInteger(Strings.Mid(inputstr, 12, 2));
+                                int minute = Conversions.ToInteger(Strings.Mid(inputstr, 15, 2));
+                                int second = Conversions.ToInteger(Strings.Mid(inputstr, 18, 2));
+                                int millisecond = Conversions.ToInteger(Strings.Mid(inputstr, 21, 3));
+                                return Conversions.ToDate(year.ToString("0000") + "-" + month.ToString("00") + "-" + day.ToString("00") + " " + hour.ToString("00") + ":" + minute.ToString("00") + ":" + second.ToString("00") + "." + millisecond.ToString("000")).ToLocalTime();
                             }
 
                             if (inputstr.Length == 20)
                             {
-                                int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
-                                int yint = Conversions.ToInteger(Strings.Mid(inputstr, 6, 2));
-                                int zint = Conversions.ToInteger(Strings.Mid(inputstr, 9, 2));
-                                int aint = Conversions.ToInteger(Strings.Mid(inputstr, 12, 2));
-                                int bint = Conversions.ToInteger(Strings.Mid(inputstr, 15, 2));
-                                int cint = Conversions.ToInteger(Strings.Mid(inputstr, 18, 2));
-                                return Conversions.ToDate(xint.ToString("0000") + "-" + yint.ToString("00") + "-" + zint.ToString("00") + " " + aint.ToString("00") + ":" + bint.ToString("00") + ":" + cint.ToString("00")).ToLocalTime();
+                                int year = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
+                                int month = Conversions.ToInteger(Strings.Mid(inputstr, 6, 2));
+                                int day = Conversions.ToInteger(Strings.Mid(inputstr, 9, 2));
+                                int hour = Conversions.ToInteger(Strings.Mid(inputstr, 12, 2));
+                                int minute = Conversions.ToInteger(Strings.Mid(inputstr, 15, 2));
+                                int second = Conversions.ToInteger(Strings.Mid(inputstr, 18, 2));
+                                return Conversions.ToDate(year.ToString("0000") + "-" + month.ToString("00") + "-" + day.ToString("00") + " " + hour.ToString("00") + ":" + minute.ToString("00") + ":" + second.ToString("00")).ToLocalTime();
                             }
                         }
                         catch (Exception)
@@ -393,76 +393,76 @@ public class Parser
                     else if (Strings.Len(inputstr.Replace("-", "").Replace("/", "").Replace(".", "").Replace(" ", "").Replace(":", "")) == 12 & Strings.Len(inputstr) > 12)
                     {
                         inputstr = inputstr.Replace("-", "").Replace("/", "").Replace(".", "").Replace(" ", "").Replace(":", "");
-                        int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
-                        int yint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
-                        int zint = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        int year = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
+                        int month = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
+                        int day = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
-                            return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
+                            return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
                         }
 
-                        xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                        yint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                        zint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                        month = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                        day = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
-                            return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
+                            return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
                         }
 
-                        xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                        yint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                        zint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                        month = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                        day = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
-                            return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
+                            return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2));
                         }
                     }
 
                     else if (Strings.Len(inputstr.Replace("-", "").Replace("/", "").Replace(".", "").Replace(" ", "").Replace(":", "")) == 14 & Strings.Len(inputstr) > 14)
                     {
                         inputstr = inputstr.Replace("-", "").Replace("/", "").Replace(".", "").Replace(" ", "").Replace(":", "");
-                        int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
-                        int yint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
-                        int zint = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        int year = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
+                        int month = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
+                        int day = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
                             if (Strings.Mid(inputstr, 13, 2).ToUpper() == "AM" | Strings.Mid(inputstr, 13, 2) == "PM")
                             {
-                                return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + " " + Strings.Mid(inputstr, 13, 2));
+                                return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + " " + Strings.Mid(inputstr, 13, 2));
                             }
                             else
                             {
-                                return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2));
+                                return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2));
                             }
                         }
 
-                        xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                        yint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                        zint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                        month = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                        day = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
                             if (Strings.Mid(inputstr, 13, 2).ToUpper() == "AM" | Strings.Mid(inputstr, 13, 2) == "PM")
                             {
-                                return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + " " + Strings.Mid(inputstr, 13, 2));
+                                return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + " " + Strings.Mid(inputstr, 13, 2));
                             }
                             else
                             {
-                                return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2));
+                                return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2));
                             }
                         }
 
-                        xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                        yint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                        zint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                        month = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                        day = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
                             if (Strings.Mid(inputstr, 13, 2).ToUpper() == "AM" | Strings.Mid(inputstr, 13, 2) == "PM")
                             {
-                                return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + " " + Strings.Mid(inputstr, 13, 2));
+                                return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + " " + Strings.Mid(inputstr, 13, 2));
                             }
                             else
                             {
-                                return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2));
+                                return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2));
                             }
                         }
                     }
@@ -470,28 +470,28 @@ public class Parser
                     else if (Strings.Len(inputstr.Replace("-", "").Replace("/", "").Replace(".", "").Replace(" ", "").Replace(":", "")) == 16 & Strings.Len(inputstr) > 16)
                     {
                         inputstr = inputstr.Replace("-", "").Replace("/", "").Replace(".", "").Replace(" ", "").Replace(":", "");
-                        int xint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
-                        int yint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
-                        int zint = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        int year = Conversions.ToInteger(Strings.Mid(inputstr, 1, 4));
+                        int month = Conversions.ToInteger(Strings.Mid(inputstr, 5, 2));
+                        int day = Conversions.ToInteger(Strings.Mid(inputstr, 7, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
-                            return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2) + " " + Strings.Mid(inputstr, 15, 2));
+                            return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2) + " " + Strings.Mid(inputstr, 15, 2));
                         }
 
-                        xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                        yint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                        zint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                        month = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                        day = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
-                            return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2) + " " + Strings.Mid(inputstr, 15, 2));
+                            return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2) + " " + Strings.Mid(inputstr, 15, 2));
                         }
 
-                        xint = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
-                        yint = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
-                        zint = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
-                        if (xint > 1900 & xint < 2100 & yint > 0 & yint < 13 & zint > 0 & zint < 32)
+                        year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
+                        month = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
+                        day = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
+                        if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                         {
-                            return Conversions.ToDate(xint + "-" + yint + "-" + zint + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2) + " " + Strings.Mid(inputstr, 15, 2));
+                            return Conversions.ToDate(year + "-" + month + "-" + day + " " + Strings.Mid(inputstr, 9, 2) + ":" + Strings.Mid(inputstr, 11, 2) + ":" + Strings.Mid(inputstr, 13, 2) + " " + Strings.Mid(inputstr, 15, 2));
                         }
                     }
                 }
@@ -558,112 +558,112 @@ public class Parser
     /// </summary>
     internal static TimeSpan ParseDuration(string Input)
     {    
-        string mytmod = Strings.UCase(Input);
+        string upperInput = Strings.UCase(Input);
 
         TimeSpan returnme = default;
-        if (Parser.IsInStr(mytmod, "HR"))
+        if (Parser.IsInStr(upperInput, "HR"))
         {
-            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(mytmod, "HR")));
+            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(upperInput, "HR")));
         }
-        else if (Parser.IsInStr(mytmod, "HOURS"))
+        else if (Parser.IsInStr(upperInput, "HOURS"))
         {
-            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(mytmod, "HOURS")));
+            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(upperInput, "HOURS")));
         }
-        else if (Parser.IsInStr(mytmod, "HOUR"))
+        else if (Parser.IsInStr(upperInput, "HOUR"))
         {
-            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(mytmod, "HOUR")));
+            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(upperInput, "HOUR")));
         }
-        else if (Parser.IsInStr(mytmod, "H"))
+        else if (Parser.IsInStr(upperInput, "H"))
         {
-            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(mytmod, "H")));
-        }
-
-        if (Parser.IsInStr(mytmod, "MIN"))
-        {
-            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(mytmod, "MIN")));
-        }
-        else if (Parser.IsInStr(mytmod, "MINUTES"))
-        {
-            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(mytmod, "MINUTES")));
-        }
-        else if (Parser.IsInStr(mytmod, "M") & !Parser.IsInStr(mytmod, "MONTH"))
-        {
-            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(mytmod, "M")));
-        }
-        else if (Parser.IsInStr(mytmod, "MINS"))
-        {
-            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(mytmod, "MINS")));
+            returnme = returnme.Add(TimeSpan.FromHours(GetNumberBefore(upperInput, "H")));
         }
 
-        if (Parser.IsInStr(mytmod, " S"))
+        if (Parser.IsInStr(upperInput, "MIN"))
         {
-            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(mytmod, "S")));
+            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(upperInput, "MIN")));
         }
-        else if (Parser.IsInStr(mytmod, "SEC"))
+        else if (Parser.IsInStr(upperInput, "MINUTES"))
         {
-            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(mytmod, "SEC")));
+            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(upperInput, "MINUTES")));
         }
-        else if (Parser.IsInStr(mytmod, "SECOND"))
+        else if (Parser.IsInStr(upperInput, "M") & !Parser.IsInStr(upperInput, "MONTH"))
         {
-            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(mytmod, "SECOND")));
+            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(upperInput, "M")));
         }
-        else if (Parser.IsInStr(mytmod, "SECONDS"))
+        else if (Parser.IsInStr(upperInput, "MINS"))
         {
-            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(mytmod, "SECONDS")));
+            returnme = returnme.Add(TimeSpan.FromMinutes(GetNumberBefore(upperInput, "MINS")));
+        }
+
+        if (Parser.IsInStr(upperInput, " S"))
+        {
+            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(upperInput, "S")));
+        }
+        else if (Parser.IsInStr(upperInput, "SEC"))
+        {
+            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(upperInput, "SEC")));
+        }
+        else if (Parser.IsInStr(upperInput, "SECOND"))
+        {
+            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(upperInput, "SECOND")));
+        }
+        else if (Parser.IsInStr(upperInput, "SECONDS"))
+        {
+            returnme = returnme.Add(TimeSpan.FromSeconds(GetNumberBefore(upperInput, "SECONDS")));
         }
 
 
         // For "2 DAYS", GetNumberBefore matches "2 D", which adds two days.
-        if (Parser.IsInStr(mytmod, "D"))
+        if (Parser.IsInStr(upperInput, "D"))
         {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "D")));
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "D")));
         }
-        else if (Parser.IsInStr(mytmod, "DAY"))
+        else if (Parser.IsInStr(upperInput, "DAY"))
         {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "DAY")));
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "DAY")));
         }
-        else if (Parser.IsInStr(mytmod, "DAYS"))
+        else if (Parser.IsInStr(upperInput, "DAYS"))
         {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "DAYS")));
-        }
-
-        if (Parser.IsInStr(mytmod, "W"))
-        {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "W") * 7d));
-        }
-        else if (Parser.IsInStr(mytmod, "WK"))
-        {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "WK") * 7d));
-        }
-        else if (Parser.IsInStr(mytmod, "WEEK"))
-        {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "WEEK") * 7d));
-        }
-        else if (Parser.IsInStr(mytmod, "WEEKS"))
-        {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "WEEKS") * 7d));
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "DAYS")));
         }
 
-        if (Parser.IsInStr(mytmod, "MONTH"))
+        if (Parser.IsInStr(upperInput, "W"))
         {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "MONTH") * 30d));
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "W") * 7d));
         }
-        else if (Parser.IsInStr(mytmod, "MONTHS"))
+        else if (Parser.IsInStr(upperInput, "WK"))
         {
-            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(mytmod, "MONTHS") * 30d));
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "WK") * 7d));
+        }
+        else if (Parser.IsInStr(upperInput, "WEEK"))
+        {
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "WEEK") * 7d));
+        }
+        else if (Parser.IsInStr(upperInput, "WEEKS"))
+        {
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "WEEKS") * 7d));
         }
 
-        TimeSpan tempo;
+        if (Parser.IsInStr(upperInput, "MONTH"))
+        {
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "MONTH") * 30d));
+        }
+        else if (Parser.IsInStr(upperInput, "MONTHS"))
+        {
+            returnme = returnme.Add(TimeSpan.FromDays(GetNumberBefore(upperInput, "MONTHS") * 30d));
+        }
+
+        TimeSpan oneYear;
         // A year is the tick span from one year ago to now, so it is 365 or 366 days depending on
         // whether a leap day falls in the past year. "1.5 YEAR" adds 1.5 times that span.
-        tempo = TimeSpan.FromTicks(DateAndTime.Now.Ticks - DateAndTime.Now.AddYears(-1).Ticks);
-        if (Parser.IsInStr(mytmod, "YEAR"))
+        oneYear = TimeSpan.FromTicks(DateAndTime.Now.Ticks - DateAndTime.Now.AddYears(-1).Ticks);
+        if (Parser.IsInStr(upperInput, "YEAR"))
         {
-            returnme = returnme.Add(TimeSpan.FromTicks((long)(GetNumberBefore(mytmod, "YEAR") * tempo.Ticks)));
+            returnme = returnme.Add(TimeSpan.FromTicks((long)(GetNumberBefore(upperInput, "YEAR") * oneYear.Ticks)));
         }
-        else if (Parser.IsInStr(mytmod, "YEARS"))
+        else if (Parser.IsInStr(upperInput, "YEARS"))
         {
-            returnme = returnme.Add(TimeSpan.FromTicks((long)(GetNumberBefore(mytmod, "YEARS") * tempo.Ticks)));
+            returnme = returnme.Add(TimeSpan.FromTicks((long)(GetNumberBefore(upperInput, "YEARS") * oneYear.Ticks)));
         }
 
 
@@ -682,11 +682,11 @@ public class Parser
         {
             if ((Parser.GetString(Input).Trim().Length > 0) && MyNumbersRegex.IsMatch(Parser.GetString(Input)))
             {
-                var myregexp = MyNumbersRegex.Matches(Conversions.ToString(Input));
+                var matches = MyNumbersRegex.Matches(Conversions.ToString(Input));
 
-                for (int i = 0, loopTo = myregexp.Count - 1; i <= loopTo; i++)
+                for (int i = 0, loopTo = matches.Count - 1; i <= loopTo; i++)
                 {
-                    stb.Append(myregexp[i].Value);
+                    stb.Append(matches[i].Value);
                 }
 
                 strtoreturn = stb.ToString();
@@ -716,12 +716,12 @@ public class Parser
 
         for (int x = 0; x < inputstring.Length; x++)
         {
-            char tempy = inputstring[x];
+            char ch = inputstring[x];
             try
             {
-                if (char.IsNumber(tempy))
+                if (char.IsNumber(ch))
                 {
-                    returnstr += tempy;
+                    returnstr += ch;
                 }
             }
             catch
@@ -731,9 +731,9 @@ public class Parser
 
             try
             {
-                if (AllowPeriods & tempy.ToString() == ".")
+                if (AllowPeriods & ch.ToString() == ".")
                 {
-                    returnstr += tempy;
+                    returnstr += ch;
                 }
             }
             catch
@@ -744,9 +744,9 @@ public class Parser
             {
                 // A minus is kept only when nothing has been kept yet, so only a leading sign
                 // survives.
-                if (AllowNegatives && (tempy.ToString() == "-") && (returnstr.Trim().Length == 0))
+                if (AllowNegatives && (ch.ToString() == "-") && (returnstr.Trim().Length == 0))
                 {
-                    returnstr += tempy;
+                    returnstr += ch;
                 }
             }
             catch
@@ -755,9 +755,9 @@ public class Parser
 
             try
             {
-                if (AllowMathOperators && (tempy.ToString() == "!" || tempy.ToString() == "^" || tempy.ToString() == "*" || tempy.ToString() == "(" || tempy.ToString() == ")" || tempy.ToString() == "/" || tempy.ToString() == "+" || tempy.ToString() == "-"))
+                if (AllowMathOperators && (ch.ToString() == "!" || ch.ToString() == "^" || ch.ToString() == "*" || ch.ToString() == "(" || ch.ToString() == ")" || ch.ToString() == "/" || ch.ToString() == "+" || ch.ToString() == "-"))
                 {
-                    returnstr += tempy;
+                    returnstr += ch;
                 }
             }
             catch
@@ -799,37 +799,37 @@ public class Parser
 
         var mytype = Item.GetType();
 
-        var myinfo = mytype.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
+        var propertyInfo = mytype.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
 
         object returnprop = null;
 
-        if (myinfo is not null)
+        if (propertyInfo is not null)
         {
-            returnprop = myinfo.GetValue(Item);
+            returnprop = propertyInfo.GetValue(Item);
         }
         else
         {
-            var myinfo1 = mytype.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
-            if (myinfo1 is not null)
+            var fieldInfo = mytype.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
+            if (fieldInfo is not null)
             {
-                returnprop = myinfo1.GetValue(Item);
+                returnprop = fieldInfo.GetValue(Item);
             }
         }
 
         // A null value on the derived member also triggers the base-type lookup.
         if (returnprop is null)
         {
-            myinfo = mytype.BaseType.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
-            if (myinfo is not null)
+            propertyInfo = mytype.BaseType.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
+            if (propertyInfo is not null)
             {
-                returnprop = myinfo.GetValue(Item);
+                returnprop = propertyInfo.GetValue(Item);
             }
             else
             {
-                var myinfo1 = mytype.BaseType.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
-                if (myinfo1 is not null)
+                var fieldInfo = mytype.BaseType.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
+                if (fieldInfo is not null)
                 {
-                    returnprop = myinfo1.GetValue(Item);
+                    returnprop = fieldInfo.GetValue(Item);
                 }
             }
         }
@@ -865,37 +865,37 @@ public class Parser
        
         var mytype = Item.GetType();
 
-        var myinfo = mytype.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
+        var propertyInfo = mytype.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
 
         bool DidIt = false;
-        if (myinfo is not null)
+        if (propertyInfo is not null)
         {
-            myinfo.SetValue(Item, Value);
+            propertyInfo.SetValue(Item, Value);
             DidIt = true;
         }
         else
         {
-            var myinfo1 = mytype.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
-            if (myinfo1 is not null)
+            var fieldInfo = mytype.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
+            if (fieldInfo is not null)
             {
-                myinfo1.SetValue(Item, Value);
+                fieldInfo.SetValue(Item, Value);
                 DidIt = true;
             }
         }
 
         if (DidIt == false)
         {
-            myinfo = mytype.BaseType.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
-            if (myinfo is not null)
+            propertyInfo = mytype.BaseType.GetProperty(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetProperty);
+            if (propertyInfo is not null)
             {
-                myinfo.SetValue(Item, Value);
+                propertyInfo.SetValue(Item, Value);
             }
             else
             {
-                var myinfo1 = mytype.BaseType.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
-                if (myinfo1 is not null)
+                var fieldInfo = mytype.BaseType.GetField(PropertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.GetField);
+                if (fieldInfo is not null)
                 {
-                    myinfo1.SetValue(Item, Value);
+                    fieldInfo.SetValue(Item, Value);
                 }
             }
         }
@@ -932,8 +932,8 @@ public class Parser
         {
             if (!string.IsNullOrEmpty(FullPath.Trim()))
             {
-                int mylength = Strings.InStr(strrev(FullPath), ".");
-                return Strings.Mid(FullPath, Strings.Len(FullPath) - (mylength - 2), mylength - 1);
+                int dotPosFromEnd = Strings.InStr(strrev(FullPath), ".");
+                return Strings.Mid(FullPath, Strings.Len(FullPath) - (dotPosFromEnd - 2), dotPosFromEnd - 1);
             }
 
             return "";
