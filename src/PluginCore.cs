@@ -161,11 +161,11 @@ namespace ACTFMFunctions
 			this.RequestedName = FieldName;
 			// The runtime type name is upper-cased, so "Contact" and "contact" produce the same
 			// RequestedObjectType and ID.
-			this.RequestedObjectType = Strings.UCase(ACTObject.GetType().Name.ToString());
+			this.RequestedObjectType = Strings.UCase(ACTObject.GetType().Name);
 			// A custom sub-entity takes its entity name instead of its type name, and that name is
 			// not upper-cased.
 			if (RequestedObjectType == "CUSTOMSUBENTITY")
-				this.RequestedObjectType = Conversions.ToString(((CustomSubEntity)ACTObject).EntityName);
+				this.RequestedObjectType = ((CustomSubEntity)ACTObject).EntityName;
 	
 			// The ID hashes the requested name, the object type and the current database, so the
 			// same field name on the same object type gets a different ID in each database.
