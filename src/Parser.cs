@@ -216,20 +216,17 @@ public class Parser
 
                 if (Input is DBNull)
                 {
-                    DateTime functionReturnValue = default;
-                    return functionReturnValue;
+                    return default;
                 }
 
                 if (Input is null)
                 {
-                    DateTime functionReturnValue = default;
-                    return functionReturnValue;
+                    return default;
                 }
 
                 if (string.IsNullOrEmpty(Input.ToString().Trim()))
                 {
-                    DateTime functionReturnValue = default;
-                    return functionReturnValue;
+                    return default;
                 }
                            
 
@@ -249,8 +246,7 @@ public class Parser
                     if (Parser.IsInStr(inputstr, "Now+"))
                     {
                     string inputstrmod = inputstr.ToUpper().Replace("NOW+", "");
-                    DateTime tempn = DateAndTime.Now;
-                        return tempn.Add(ParseDuration(inputstrmod));
+                        return DateAndTime.Now.Add(ParseDuration(inputstrmod));
                     }
                     // Any failure in the all-digit layouts is swallowed here, so the text still
                     // gets the "Now" and separator checks below.
@@ -293,8 +289,7 @@ public class Parser
                                 // catch below moves on to the next test.
                                 if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    DateTime tempdate = Conversions.ToDate(year + "-" + month + "-" + day);
-                                    return tempdate;
+                                    return Conversions.ToDate(year + "-" + month + "-" + day);
                                 }
 
                                 year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
@@ -302,8 +297,7 @@ public class Parser
                                 day = Conversions.ToInteger(Strings.Mid(inputstr, 3, 2));
                                 if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    DateTime tempdate = Conversions.ToDate(year + "-" + month + "-" + day);
-                                    return tempdate;
+                                    return Conversions.ToDate(year + "-" + month + "-" + day);
                                 }
 
                                 year = Conversions.ToInteger(Strings.Mid(inputstr, 5, 4));
@@ -311,8 +305,7 @@ public class Parser
                                 day = Conversions.ToInteger(Strings.Mid(inputstr, 1, 2));
                                 if (year > 1900 & year < 2100 & month > 0 & month < 13 & day > 0 & day < 32)
                                 {
-                                    DateTime tempdate = Conversions.ToDate(year + "-" + month + "-" + day);
-                                    return tempdate;
+                                    return Conversions.ToDate(year + "-" + month + "-" + day);
                                 }
                             }
 
@@ -508,10 +501,7 @@ public class Parser
                 }
                 catch (Exception)
                 {
-                    {
-                    DateTime functionReturnValue = default;
-                    return functionReturnValue;
-                    }
+                    return default;
                 }
             }
             catch (Exception)
@@ -545,8 +535,7 @@ public class Parser
     {
         if (Parser.IsInStr(Input, Needle))
         {
-            var MyNumbersRegex = new Regex(@"([0-9.,]+\x20){1}" + Needle);
-            return GetDouble(MyNumbersRegex.Match(Input).Groups[1].ToString().Trim());
+            return GetDouble(new Regex(@"([0-9.,]+\x20){1}" + Needle).Match(Input).Groups[1].ToString().Trim());
         }
 
         return 0d;
@@ -782,8 +771,7 @@ public class Parser
 
     private static string OnlyBackSlashes(string Input)
     {
-        Input = Input.Replace("/", @"\");
-        return Input;
+        return Input.Replace("/", @"\");
     }
     /// <summary>
     /// The lookup covers the runtime type and then only its direct base type. Private members
