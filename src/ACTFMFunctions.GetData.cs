@@ -22,7 +22,6 @@ namespace ACTFMFunctions
             {
                 // CurrentStep is updated before each step so the error message can say which step
                 // was running when the exception occurred.
-                CurrentStep = "Getting the Start DateTime";
                 var ObjectType = "";
                 CurrentStep = "Getting the ObjectType";
                 // Type names are upper-cased so they match the switch cases. A custom sub-entity
